@@ -1,0 +1,21 @@
+using com.pelvevel.biz.search;
+using com.common.api;
+using com.common.api.IndexApi;
+using com.lucene.biz.search;
+using com.common.api.IndexApi.node.apiString;
+using com.common.api.IndexApi.suggestions;
+
+namespace DM2DNXWebBusiness
+{
+    public static class IndexingServiceFactory
+    {
+        /// <summary>
+        /// The cast uses "as", so a null is returned if SearchImpl does not implement
+        /// IndexingService.
+        /// </summary>
+        public static IndexingService CreateService()
+        {            
+            return new global::com.pelvevel.biz.search.SearchImpl() as IndexingService;
+        }
+    }
+}

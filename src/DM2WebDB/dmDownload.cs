@@ -1,0 +1,9 @@
+namespace DM2WebDB
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class dmDownload
+    {
+    }
+}
