@@ -448,6 +448,21 @@ public class Constants
     public static string CI_STATE_SUCCESS_EXCHANGE = "1";
     public static string CI_STATE_SKIPPED_FS = "17";
 
+    //Central index: lock name prefix of the per-subclient operations and index field names
+    public const string CentralIndexLockPrefix = "Mutex_Central_Index_";
+    public const string INHERIT_FROM_PARENT = "INHERIT_FROM_PARENT";
+    public const string CONTENT_ID_KEY = "CONTENTID";
+    public const string CV_TURBO_GUID_KEY = "CV_TURBO_GUID";
+    public const string PARENT_GUID_KEY = "PARENT_GUID";
+    public const string CV_OBJECTGUID_KEY = "CV_OBJECT_GUID";
+    public const string SIZE_KEY = "SIZEINKB";
+    public const string DATA_TYPE_KEY = "DATA_TYPE";
+    public const string MODIFIED_TIME_KEY = "MODIFIEDTIME";
+    public const string BACKUP_TIME_KEY = "BACKUPTIME";
+    public const string CI_STATUS_KEY = "CI_STATUS";
+    public const string DATE_DELETED_KEY = "DATE_DELETED";
+    public const string CISTATE_KEY = "CISTATE";
+
     // End User Download Readme Content Search Setting for SearchLogic QL
     public static string DOWNLOAD_CENTER_PACKAGE_README_SEARCH_SETTING = "DisableDownloadCenterReadmeContentSearch";
 

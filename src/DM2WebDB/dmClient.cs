@@ -13,6 +13,7 @@ using DM2CollabLib;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.CustomGen;
 using DM2WebLib.DM2TokenApi;
@@ -799,10 +800,10 @@ namespace DM2WebDB
         /// Posts the routes to create them and returns the decoded name-value maps. Returns null on
         /// an empty response or any exception.
         /// </summary>
-        public static DM2ContentIndexingMsg.NameValueMaps CreateDataSourceRoutes(SEDataSourceRoutes routes)
+        public static AppMsg.NameValueMaps CreateDataSourceRoutes(SEDataSourceRoutes routes)
         {
             const string method = "dmClient:CreateRoutes";
-            DM2ContentIndexingMsg.NameValueMaps res = null;
+            AppMsg.NameValueMaps res = null;
             try
             {
                 string req = XMLEncoder.encode(routes);
@@ -810,7 +811,7 @@ namespace DM2WebDB
 
                 if (!string.IsNullOrEmpty(resStr))
                 {
-                    res = new DM2ContentIndexingMsg.NameValueMaps();
+                    res = new AppMsg.NameValueMaps();
                     XMLDecoder.ReadXml(resStr, res);
                     GlobalInitializer.getLogger().DebugLvl(method, 5, "Response: [" + resStr + "]");
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using com.pelvevel.biz.legacy;
 
 namespace DM2WebDB

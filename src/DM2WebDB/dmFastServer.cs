@@ -15,5 +15,10 @@ namespace DM2WebDB
             }
             return subClientDetails.cloudId;
         }
+
+        public static bool IsExchangeIndexServerCloud(int cloudId, out DM2ContentIndexingMsg.SearchProviderSubType searchProvider)
+        {
+            throw new System.NotImplementedException();
+        }
     }
 }

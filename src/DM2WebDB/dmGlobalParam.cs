@@ -1,5 +1,6 @@
 using System;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using com.pelvevel.biz.legacy;
 
 namespace DM2WebDB

@@ -4,6 +4,7 @@ using System.IO;
 using DM2ContentIndexingMsg;
 using CvEntitiesMsg;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using System.Linq;
 using com.pelvevel.biz.legacy;

@@ -5,5 +5,9 @@ namespace DM2WebDB
     /// </summary>
     public class dmWebServer
     {
+        public void GetShareFolderInfo(int shareFolderId, ref string path, ref int cloudId, ref int type, ref string name)
+        {
+            throw new System.NotImplementedException();
+        }
     }
 }

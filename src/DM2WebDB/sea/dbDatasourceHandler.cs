@@ -1,7 +1,7 @@
 using AppMsg;
 using CvEntity;
 using CvEnum.Search;
-using DbHelper;
+using static DM2WebDB.DbHelper;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
@@ -29,7 +29,7 @@ namespace DM2WebDB.sea
             input.AddValue(DbInOutParam.DataSourceId, dataSourceId);
             input.AddValues(DbInOutParam.DataSourcePropertiesName, properties);
 
-            string resp = DbHelper.DbHelper.ExecuteDBHandler(WMethod.DM_GetDatasourceProperty, input);
+            string resp = DbHelper.ExecuteDBHandler(WMethod.DM_GetDatasourceProperty, input);
             if (!string.IsNullOrEmpty(resp))
             {
 
@@ -63,7 +63,7 @@ namespace DM2WebDB.sea
             input.AddValues(DbInOutParam.CoreNames, coreNames);
             input.AddValue(DbInOutParam.CloudId, cloudId);
 
-            string resp = DbHelper.DbHelper.ExecuteDBHandler(WMethod.DM_GetCoresInfo, input);
+            string resp = DbHelper.ExecuteDBHandler(WMethod.DM_GetCoresInfo, input);
             if (!string.IsNullOrEmpty(resp))
             {
                 NameValueMapsList msgIn = new NameValueMapsList();
@@ -93,7 +93,7 @@ namespace DM2WebDB.sea
             NameValueMaps input = new NameValueMaps();
             input.AddValue(DbInOutParam.IndexScalingJobResult, XMLEncoder.encode(scaleJobResult));
 
-            string resp = DbHelper.DbHelper.ExecuteDBHandler(WMethod.DM_UpdateIndexScalingResult, input);
+            string resp = DbHelper.ExecuteDBHandler(WMethod.DM_UpdateIndexScalingResult, input);
             if (!string.IsNullOrEmpty(resp))
             {
                 NameValueMapsList msgIn = new NameValueMapsList();

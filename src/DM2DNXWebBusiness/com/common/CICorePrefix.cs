@@ -1,6 +1,6 @@
 using System;
 
-namespace DM2DNXWebBusiness.com.common
+namespace Pelvevel.InfoRetrieval.Constants
 {
     /// <summary>
     /// These are prefixes of index core names. None being empty means a name carries no prefix.
@@ -16,5 +16,15 @@ namespace DM2DNXWebBusiness.com.common
         public static string Version3DFS = "nfsindexversion";
         public static string LatestFS = "fsindex";
         public static string VersionFS = "fsindexversion";
+        public static string FS = "fsindex";
+        public static string MetaInfo = "metainfo";
+        public static string VirtualMachine = "vmindex";
+        public static string VirtualMachineVersion = "vmindexversion";
+        public static string ActiveDirectory = "admetainfo";
+        public static string CloudPaaS = "cloudpaasindex";
+        public static string Dynamic365 = "dynamic365";
+        public static string OneDrive = "onedriveindex";
+        public static string SharePoint = "sharepointindex";
+        public static string Teams = "teams";
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace DM2DNXWebBusiness.com.common
+namespace Pelvevel.InfoRetrieval.Constants
 {
     public class CIEngineRole
     {
@@ -12,5 +12,12 @@ namespace DM2DNXWebBusiness.com.common
         public static string ExchangeRole = "Exchange";
         public static string NFSRole = "NFS Index";
         public static string FSRole = "FileSystem Index";
+        public static string VirtualMachineRole = "Virtual Machine";
+        public static string ActiveDirectoryRole = "ActiveDirectory Index";
+        public static string OneDriveRole = "OneDrive Index";
+        public static string SharePointRole = "SharePoint Index";
+        public static string Dynamic365Role = "Dynamic365 Index";
+        public static string TeamsRole = "Teams Index";
+        public static string CloudPaaSRole = "Cloud PaaS Index";
     }
 }

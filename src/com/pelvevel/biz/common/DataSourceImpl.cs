@@ -1,4 +1,5 @@
 using DM2ContentIndexingMsg;
+using AppMsg;
 using DM2DNX.Utils;
 using DM2WebDB;
 using DM2WebLib.Utils;

@@ -5,13 +5,13 @@ using System;
 using XmlManagedMsg;
 using com.pelvevel.biz.legacy;
 
-namespace com.pelvevel.biz.common
+namespace com.pelvevel.biz.common.utils
 {
     /// <summary>
     /// Serializes an object to XML with no indentation. Null input, or any exception during
     /// encoding, yields null. The exception is logged, not rethrown.
     /// </summary>
-    public class utils
+    public class SerializationUtil
     {
         /// <summary>
         /// Encoding Wrapper to un-distruct Vutils.Encode*

@@ -46,7 +46,7 @@ namespace com.pelvevel.biz.dataService
                 var cachedCIServers = CacheImpl.Get("GET_ALL_CI_SERVERS", CacheImpl.CacheEntity.CIServers);
                 if (cachedCIServers == null || (returnedCIServers = cachedCIServers as List<CIServer>) == null)
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(LogName, 0, "Request to get all CI servers");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(LogName, 0, "Request to get all CI servers");
                     // Runs on every cache miss; failures and empty replies are not cached, so the
                     // next call retries.
                     string responseXml = CvHttpClient.Get(GET_ALL_CI_SERVERS, true);
@@ -66,7 +66,7 @@ namespace com.pelvevel.biz.dataService
                             // requested again next time.
                             if (returnedCIServers.Count > 0)
                             {
-                                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(LogName, 10, "Adding xml[{0}] to cache: ", responseXml);
+                                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(LogName, 10, "Adding xml[{0}] to cache: ", responseXml);
                                 CacheImpl.Add("GET_ALL_CI_SERVERS", returnedCIServers, CacheImpl.CacheEntity.CIServers);
                             }
                         }
@@ -75,7 +75,7 @@ namespace com.pelvevel.biz.dataService
             }
             catch (Exception e)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException(LogName, e);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException(LogName, e);
             }
 
             return returnedCIServers;

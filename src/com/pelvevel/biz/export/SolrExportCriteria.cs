@@ -40,7 +40,7 @@ namespace com.pelvevel.biz.export
         }
 
         protected Pelvevel.InfoRetrieval.ExportStream exportStream;
-        protected com.pelvevel.biz.search.SolrBaseSearchCriteria sourceSearchCriteria;
+        protected global::com.pelvevel.biz.search.SolrBaseSearchCriteria sourceSearchCriteria;
         protected bool IsCloudMode { get; set; }
         protected bool IsMultiNode { get; set; }
         public string ZipFilePath { get; set; }

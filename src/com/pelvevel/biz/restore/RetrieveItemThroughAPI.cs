@@ -14,5 +14,6 @@ namespace com.pelvevel.biz.restore
     /// </summary>
     public class RetrieveItemThroughAPI
     {
+        public static RetrieveResp Retrieve(RetrieveReq req) { throw new System.NotImplementedException(); }
     }
 }

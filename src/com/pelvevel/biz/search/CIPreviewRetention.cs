@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using XmlManagedMsg;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
 using AppMsg;

@@ -587,7 +587,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         /// <param name="searchFilter">The search filter.</param>
         /// <returns></returns>
-        public static PreviewRequest getPreviewRequest(CVSearchFilter searchFilter)
+        public static PreviewRequest getPreviewRequest(DM2ContentIndexingMsg.CVSearchFilter searchFilter)
         {
             EvDebugDM2Wrapper logger = GlobalInitializer.getLogger();
             PreviewRequest previewInputs = null;
@@ -619,7 +619,7 @@ namespace com.pelvevel.biz.search
                     ws.GetShareFolderInfo(shareFolderId, ref path, ref cloud, ref type, ref name);
 
                 }
-                foreach (FieldValue eachInput in searchFilter.filters)
+                foreach (DM2ContentIndexingMsg.FieldValue eachInput in searchFilter.filters)
                 {
                     if (eachInput != null && eachInput.field != null)
                     {
@@ -852,7 +852,7 @@ namespace com.pelvevel.biz.search
         /// <summary>
         /// Only the first value is used. Missing or empty value lists give an empty string.
         /// </summary>
-        public static string GetValueFromFieldValue(FieldValue eachInput)
+        public static string GetValueFromFieldValue(DM2ContentIndexingMsg.FieldValue eachInput)
         {
             if (eachInput.fieldValues == null || eachInput.fieldValues.values == null || eachInput.fieldValues.values.Count <= 0)
             {

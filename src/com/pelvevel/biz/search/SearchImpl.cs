@@ -2500,7 +2500,7 @@ namespace com.pelvevel.biz.search
                     {
                         importIdxResp.error.errLogMessage = "Index server [" + StringUtil.JoinValues(",", failedServers) + "] is down";
                     }
-                    importIdxResp.error.customMap = new DM2ContentIndexingMsg.NameValueMap { name = "INDEX_SERVERS", values = failedServers != null ? failedServers.ToList() : null };
+                    importIdxResp.error.customMap = new AppMsg.NameValueMap { name = "INDEX_SERVERS", values = failedServers != null ? failedServers.ToList() : null };
                 }
             }
             //Print as error to avoid noise

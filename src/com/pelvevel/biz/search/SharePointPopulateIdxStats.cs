@@ -16,7 +16,7 @@ namespace com.pelvevel.biz.search
 
             foreach (IndexingMsg.SharePointIdxStatsReq item in idxDBStatsReq.sharePointIdxStatsReq)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(MethodName, 2, "Got request to compute statistics for subclient [{0}] with request type [{1}]", item.subclientId, item.type);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(MethodName, 2, "Got request to compute statistics for subclient [{0}] with request type [{1}]", item.subclientId, item.type);
 
                 BaseStatsProcessor? processor;
 
@@ -76,7 +76,7 @@ namespace com.pelvevel.biz.search
                 return false;
             }
 
-            SharePointIndexSearchCriteria idxSearchCriteria = new SharePointIndexSearchCriteria((int)subclient, SearchImpl.GetCIServer((int)subclient));
+            SharePointIndexSearchCriteria idxSearchCriteria = new SharePointIndexSearchCriteria((int)subclient, SearchImpl.GetCIServer((int)subclient, 0));
             var allUsers = idxSearchCriteria.GetSiteGUIDs();
 
             for (int i = 0; ;)

@@ -1,0 +1,14 @@
+namespace DM2WebLib.DM2Cache
+{
+    public class CvCacheCallbackWrapper
+    {
+        public enum CvCacheRemovedReason
+        {
+            Removed,
+            Expired,
+            Evicted
+        }
+
+        public delegate void CvCacheRemoveCallback(object key, object value, CvCacheRemovedReason reason);
+    }
+}

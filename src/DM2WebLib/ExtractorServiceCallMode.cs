@@ -1,0 +1,7 @@
+namespace DM2WebLib
+{
+    public enum ExtractorServiceCallMode
+    {
+        Synchronous
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace IndexingMsg
+{
+    public class PopulateIdxStatsReq
+    {
+        public int appType;
+        public List<SharePointIdxStatsReq> sharePointIdxStatsReq;
+        [XmlIgnore]
+        public bool isappTypeSet;
+        [XmlIgnore]
+        public bool appTypeSpecified { get { return isappTypeSet; } set { isappTypeSet = value; } }
+    }
+
+    public class SharePointIdxStatsReq
+    {
+        public ulong subclientId;
+        public PopulateIdxStatsType type;
+    }
+
+    public enum PopulateIdxStatsType
+    {
+        SUBCLIENT_STATS = 0,
+        SITE_STATS = 1
+    }
+
+    /// <summary>
+    /// Index statistics of one subclient's mailboxes (or sites), saved by the web server.
+    /// </summary>
+    public class SetOffice365MailboxIdxStats
+    {
+        public ulong subclientId;
+        public ulong collectionTime;
+        public List<MailboxStats> stats;
+    }
+
+    public class MailboxStats
+    {
+        public string mbxGUID;
+        public long size;
+        public long itemsIndexed;
+        public long itemsContentIndexed;
+    }
+
+    public class ExchangeIdxStatsReq
+    {
+    }
+
+    /// <summary>
+    /// One item entry of an action log.
+    /// </summary>
+    public class IdxItem
+    {
+        public FSItem fsItem;
+        public IdxMetadataMsg.IdxMetadata metaData;
+    }
+
+    public class FSItem
+    {
+        public string objectGuid;
+        public string versionGuid;
+        public string parentGuid;
+        public uint flags;
+        public ulong size;
+        public long modifiedtime;
+        public long backupTime;
+    }
+
+    /// <summary>
+    /// One archive file entry of an action log.
+    /// </summary>
+    public class IdxAfileInfo
+    {
+    }
+
+    [Flags]
+    public enum ItemFlagsRet : uint
+    {
+        FLAG_IS_DIR = 0x1
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace com.pelvevel.biz.export
+{
+    /// <summary>
+    /// Read-only stream over another stream (an export's output); disposing it disposes that
+    /// stream. Without an inner stream it is empty.
+    /// </summary>
+    public class CVStream : Stream
+    {
+        protected Stream innerStream;
+
+        public CVStream(Stream inner)
+        {
+            innerStream = inner;
+        }
+
+        public override bool CanRead => innerStream == null || innerStream.CanRead;
+        public override bool CanSeek => innerStream != null && innerStream.CanSeek;
+        public override bool CanWrite => false;
+        public override long Length => innerStream?.Length ?? 0;
+
+        public override long Position
+        {
+            get => innerStream?.Position ?? 0;
+            set
+            {
+                if (innerStream == null) throw new NotSupportedException();
+                innerStream.Position = value;
+            }
+        }
+
+        public override void Flush()
+        {
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            return innerStream?.Read(buffer, offset, count) ?? 0;
+        }
+
+        public override Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
+        {
+            return innerStream?.ReadAsync(buffer, offset, count, cancellationToken) ?? Task.FromResult(0);
+        }
+
+        public override ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken cancellationToken = default)
+        {
+            return innerStream?.ReadAsync(buffer, cancellationToken) ?? new ValueTask<int>(0);
+        }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            if (innerStream == null) throw new NotSupportedException();
+            return innerStream.Seek(offset, origin);
+        }
+
+        public override void SetLength(long value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            throw new NotSupportedException();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                innerStream?.Dispose();
+                innerStream = null;
+            }
+            base.Dispose(disposing);
+        }
+    }
+}

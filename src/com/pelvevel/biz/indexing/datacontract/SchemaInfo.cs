@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace com.pelvevel.biz.indexing.datacontract
+{
+    public class SchemaInfo
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using DM2ContentIndexingMsg;
+
+namespace com.pelvevel.biz.search
+{
+    /// <summary>
+    /// Criteria over an Exchange index (mailbox documents), searched through the Exchange query layer.
+    /// </summary>
+    public class ExchangeIdxSearchCriteria : CentralIndexSearchCriteria
+    {
+        public ExchangeIdxSearchCriteria(int subclientId, List<CIServer> servers, bool isV2Schema)
+            : base(subclientId, servers)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

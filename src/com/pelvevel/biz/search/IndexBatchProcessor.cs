@@ -1,0 +1,21 @@
+using System;
+using AppMsg;
+
+namespace com.pelvevel.biz.search
+{
+    /// <summary>
+    /// Accepts collect requests and processes them in the background, one processor per
+    /// transaction.
+    /// </summary>
+    public static class IndexBatchProcessor
+    {
+        /// <summary>
+        /// Takes the request's collect file into its transaction folder, queues it and returns the
+        /// transaction's processor with RUNNING status.
+        /// </summary>
+        public static EdgeProcessor AddRequest(CVCentralIndexItemReq collectReq)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

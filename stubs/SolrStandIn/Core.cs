@@ -1,0 +1,492 @@
+// Stand-in for the Solr index server (and its admin plug-ins) used in development/tests.
+// Index side: cores kept as Lucene indexes, one folder per core under the data dir.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
+using Lucene.Net.Analysis.Miscellaneous;
+using Lucene.Net.Analysis.Standard;
+using Lucene.Net.Documents;
+using Lucene.Net.Index;
+using Lucene.Net.QueryParsers.Classic;
+using Lucene.Net.Search;
+using Lucene.Net.Store;
+using Lucene.Net.Util;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace SolrStandIn
+{
+    sealed class BadRequestException : Exception
+    {
+        public BadRequestException(string msg) : base(msg) { }
+    }
+
+    // All cores of one node.
+    sealed class Node : IDisposable
+    {
+        readonly string dataDir;
+        readonly HashSet<string> textFields;
+        readonly Dictionary<string, Core> cores = new Dictionary<string, Core>();
+        public volatile string Routes = "";
+
+        public Node(string dataDir, IEnumerable<string> textFields)
+        {
+            this.dataDir = Path.GetFullPath(dataDir);
+            this.textFields = new HashSet<string>(textFields);
+            System.IO.Directory.CreateDirectory(this.dataDir);
+        }
+
+        string PathOf(string name)
+        {
+            if (!Regex.IsMatch(name ?? "", @"^[A-Za-z0-9_.\-]+$") || name.Trim('.').Length == 0)
+                throw new BadRequestException($"Invalid core name [{name}]");
+            return Path.Combine(dataDir, name);
+        }
+
+        public bool Exists(string name)
+        {
+            lock (cores) return cores.ContainsKey(name) || System.IO.Directory.Exists(PathOf(name));
+        }
+
+        // Opens the core (creating its folder if needed).
+        public Core Get(string name, string uniqueKey = null)
+        {
+            string path = PathOf(name);
+            lock (cores)
+            {
+                if (!cores.TryGetValue(name, out Core core)) cores[name] = core = new Core(path, uniqueKey, textFields);
+                return core;
+            }
+        }
+
+        public bool Delete(string name, bool deleteData)
+        {
+            string path = PathOf(name);
+            lock (cores)
+            {
+                if (cores.Remove(name, out Core core)) core.Dispose();
+                else if (!System.IO.Directory.Exists(path)) return false;
+                if (deleteData && System.IO.Directory.Exists(path)) System.IO.Directory.Delete(path, true);
+                return true;
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (cores)
+            {
+                foreach (Core c in cores.Values) c.Dispose();
+                cores.Clear();
+            }
+        }
+    }
+
+    // One core: an IndexWriter, readers from the last commit, and held commit points.
+    // Each field value is indexed under its name (exact, or words for text fields); numbers also
+    // under "name$n" (numeric, for ranges and sort); the first value under "name$s" for sort.
+    // The whole document is stored as JSON in "_json_".
+    sealed class Core : IDisposable
+    {
+        const LuceneVersion V = LuceneVersion.LUCENE_48;
+        const string JsonField = "_json_";
+        public readonly string Key;
+        readonly HashSet<string> textFields;
+        readonly Analyzer analyzer;
+        readonly FSDirectory dir;
+        readonly SnapshotDeletionPolicy snapshots = new SnapshotDeletionPolicy(new KeepOnlyLastCommitDeletionPolicy());
+        readonly IndexWriter writer;
+        readonly SearcherManager searchers;
+        readonly List<IndexCommit> held = new List<IndexCommit>();
+        readonly object sync = new object();
+
+        public Core(string path, string uniqueKey, HashSet<string> textFields)
+        {
+            System.IO.Directory.CreateDirectory(path);
+            string props = Path.Combine(path, "core.properties");
+            if (File.Exists(props)) Key = File.ReadAllText(props).Split('=', 2)[1].Trim();
+            else File.WriteAllText(props, "uniqueKey=" + (Key = string.IsNullOrEmpty(uniqueKey) ? "CONTENTID" : uniqueKey) + "\n");
+            this.textFields = textFields;
+            analyzer = new PerFieldAnalyzerWrapper(new KeywordAnalyzer(), textFields.ToDictionary(f => f, f => (Analyzer)new StandardAnalyzer(V)));
+            dir = FSDirectory.Open(path);
+            writer = new IndexWriter(dir, new IndexWriterConfig(V, analyzer) { IndexDeletionPolicy = snapshots });
+            writer.Commit(); // a new index gets its first commit, so readers can open it
+            searchers = new SearcherManager(dir, null);
+        }
+
+        public void Dispose()
+        {
+            lock (sync)
+            {
+                searchers.Dispose();
+                writer.Dispose();
+                dir.Dispose();
+            }
+        }
+
+        // ---- JSON helpers ----
+        static IEnumerable<JToken> Values(JToken t) => t == null || t.Type == JTokenType.Null ? Enumerable.Empty<JToken>() : t is JArray a ? a : new[] { t };
+        static string Str(JToken v) => v.Type == JTokenType.String ? (string)v : v.ToString(Formatting.None);
+        static bool IsNum(JToken v) => v.Type == JTokenType.Integer || v.Type == JTokenType.Float;
+
+        // Update body: an array of docs, or an object of commands (repeated keys allowed).
+        public static List<KeyValuePair<string, JToken>> ReadCommands(string body)
+        {
+            var list = new List<KeyValuePair<string, JToken>>();
+            using var r = new JsonTextReader(new StringReader(body ?? "")) { DateParseHandling = DateParseHandling.None };
+            if (!r.Read()) return list;
+            if (r.TokenType == JsonToken.StartArray)
+                return JArray.Load(r).Select(d => new KeyValuePair<string, JToken>("doc", d)).ToList();
+            if (r.TokenType != JsonToken.StartObject) throw new BadRequestException("Expected a JSON array or object");
+            while (r.Read() && r.TokenType == JsonToken.PropertyName)
+            {
+                string name = (string)r.Value;
+                r.Read();
+                list.Add(new KeyValuePair<string, JToken>(name, JToken.Load(r)));
+            }
+            if (r.TokenType != JsonToken.EndObject || r.Read()) throw new BadRequestException("Malformed JSON body");
+            return list;
+        }
+
+        Document ToLucene(JObject doc)
+        {
+            var d = new Document { new StoredField(JsonField, doc.ToString(Formatting.None)) };
+            foreach (JProperty p in doc.Properties())
+            {
+                bool first = true;
+                foreach (JToken v in Values(p.Value).Where(x => x.Type != JTokenType.Null))
+                {
+                    string s = Str(v);
+                    if (textFields.Contains(p.Name)) d.Add(new TextField(p.Name, s, Field.Store.NO));
+                    else if (s.Length <= 8000) d.Add(new StringField(p.Name, s, Field.Store.NO));
+                    if (IsNum(v)) d.Add(new DoubleField(p.Name + "$n", (double)v, Field.Store.NO));
+                    if (!first) continue;
+                    first = false;
+                    d.Add(new SortedDocValuesField(p.Name + "$s", new BytesRef(s.Length > 4000 ? s.Substring(0, 4000) : s)));
+                    if (IsNum(v)) d.Add(new DoubleDocValuesField(p.Name + "$n", (double)v));
+                }
+            }
+            return d;
+        }
+
+        // ---- update ----
+        static readonly string[] AtomicOps = { "set", "add", "add-distinct", "remove", "inc" };
+
+        public void Update(List<KeyValuePair<string, JToken>> commands, bool commit)
+        {
+            lock (sync)
+            {
+                var written = new Dictionary<string, JObject>(); // this request's writes (null = deleted)
+                DirectoryReader nrt = null; // sees uncommitted changes; only for atomic-update lookups
+                try
+                {
+                    foreach (var c in commands)
+                    {
+                        if (c.Key == "doc") Add(c.Value, written, ref nrt);
+                        else if (c.Key == "add")
+                            foreach (JToken a in c.Value is JArray arr ? arr : new JArray(c.Value))
+                                Add(a is JObject o && o["doc"] is JObject d ? d : a, written, ref nrt);
+                        else if (c.Key == "commit" || c.Key == "optimize") commit = true;
+                        else if (c.Key == "delete")
+                        {
+                            JToken v = c.Value;
+                            if (v is JObject o && o["query"] != null)
+                            {
+                                nrt = Reopen(nrt);
+                                writer.DeleteDocuments(Fix(NewParser(MultiFields.GetMergedFieldInfos(nrt), null).Parse((string)o["query"])));
+                                written.Clear();
+                                nrt.Dispose();
+                                nrt = null;
+                                continue;
+                            }
+                            foreach (JToken id in Values(v is JObject ob ? ob["id"] : v))
+                            {
+                                string s = Str(id is JObject io ? io["id"] : id);
+                                writer.DeleteDocuments(new Term(Key, s));
+                                written[s] = null;
+                            }
+                        }
+                    }
+                }
+                finally { nrt?.Dispose(); }
+                if (commit) Commit();
+            }
+        }
+
+        DirectoryReader Reopen(DirectoryReader nrt) => nrt ?? DirectoryReader.Open(writer, true);
+
+        void Add(JToken token, Dictionary<string, JObject> written, ref DirectoryReader nrt)
+        {
+            if (!(token is JObject doc)) throw new BadRequestException("Expected a document object");
+            JToken keyValue = doc[Key];
+            if (keyValue == null || keyValue.Type == JTokenType.Null || keyValue is JContainer)
+                throw new BadRequestException($"Document is missing mandatory uniqueKey field: {Key}");
+            string id = Str(keyValue);
+            if (doc.Properties().Any(p => p.Value is JObject o && o.Properties().Any(x => AtomicOps.Contains(x.Name))))
+            {
+                if (!written.TryGetValue(id, out JObject current))
+                {
+                    nrt = Reopen(nrt);
+                    TopDocs hit = new IndexSearcher(nrt).Search(new TermQuery(new Term(Key, id)), 1);
+                    if (hit.TotalHits > 0) current = JObject.Parse(nrt.Document(hit.ScoreDocs[0].Doc).Get(JsonField));
+                }
+                JObject merged = (JObject)current?.DeepClone() ?? new JObject { [Key] = keyValue.DeepClone() };
+                foreach (JProperty p in doc.Properties()) ApplyField(merged, p);
+                doc = merged;
+            }
+            writer.UpdateDocument(new Term(Key, id), ToLucene(doc));
+            written[id] = doc;
+        }
+
+        static void ApplyField(JObject doc, JProperty p)
+        {
+            if (!(p.Value is JObject ops) || !ops.Properties().Any(x => AtomicOps.Contains(x.Name)))
+            {
+                doc[p.Name] = p.Value.DeepClone();
+                return;
+            }
+            foreach (JProperty op in ops.Properties())
+            {
+                List<JToken> list = Values(doc[p.Name]).ToList();
+                switch (op.Name)
+                {
+                    case "set":
+                        if (op.Value.Type == JTokenType.Null) doc.Remove(p.Name);
+                        else doc[p.Name] = op.Value.DeepClone();
+                        break;
+                    case "add":
+                    case "add-distinct":
+                        foreach (JToken v in Values(op.Value))
+                            if (op.Name == "add" || !list.Any(x => JToken.DeepEquals(x, v))) list.Add(v.DeepClone());
+                        doc[p.Name] = new JArray(list);
+                        break;
+                    case "remove":
+                        list.RemoveAll(x => Values(op.Value).Any(v => JToken.DeepEquals(x, v)));
+                        if (list.Count == 0) doc.Remove(p.Name);
+                        else doc[p.Name] = new JArray(list);
+                        break;
+                    case "inc":
+                        JToken cur = list.FirstOrDefault();
+                        if ((cur == null || cur.Type == JTokenType.Integer) && op.Value.Type == JTokenType.Integer)
+                            doc[p.Name] = (cur == null ? 0L : (long)cur) + (long)op.Value;
+                        else
+                            doc[p.Name] = (cur == null ? 0d : Convert.ToDouble(Str(cur), CultureInfo.InvariantCulture)) + (double)op.Value;
+                        break;
+                }
+            }
+        }
+
+        void Commit()
+        {
+            writer.Commit();
+            searchers.MaybeRefreshBlocking();
+        }
+
+        // Commits pending changes and holds the commit so its files stay on disk for copying.
+        public void TakeCommitPoint()
+        {
+            lock (sync)
+            {
+                Commit();
+                held.Add(snapshots.Snapshot());
+            }
+        }
+
+        public void ReleaseCommitPoints()
+        {
+            lock (sync)
+            {
+                foreach (IndexCommit c in held) snapshots.Release(c);
+                held.Clear();
+                writer.DeleteUnusedFiles();
+            }
+        }
+
+        // ---- select ----
+        sealed class Parser : QueryParser
+        {
+            readonly FieldInfos infos;
+            readonly HashSet<string> text;
+
+            public Parser(FieldInfos infos, HashSet<string> text, string df, Analyzer a) : base(V, df, a)
+            {
+                this.infos = infos;
+                this.text = text;
+                AllowLeadingWildcard = true;
+            }
+
+            static bool Num(string s, out double? d)
+            {
+                d = null;
+                if (s == null || s == "*") return true;
+                bool ok = double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double x);
+                d = x;
+                return ok;
+            }
+
+            protected override Query GetRangeQuery(string field, string part1, string part2, bool startInclusive, bool endInclusive)
+            {
+                if (infos.FieldInfo(field + "$n") != null && Num(part1, out double? a) && Num(part2, out double? b))
+                    return NumericRangeQuery.NewDoubleRange(field + "$n", a, b, startInclusive, endInclusive);
+                LowercaseExpandedTerms = text.Contains(field);
+                return base.GetRangeQuery(field, part1 == "*" ? null : part1, part2 == "*" ? null : part2, startInclusive, endInclusive);
+            }
+
+            protected override Query GetPrefixQuery(string field, string termStr)
+            {
+                LowercaseExpandedTerms = text.Contains(field);
+                return base.GetPrefixQuery(field, termStr);
+            }
+
+            protected override Query GetWildcardQuery(string field, string termStr)
+            {
+                LowercaseExpandedTerms = text.Contains(field);
+                return base.GetWildcardQuery(field, termStr);
+            }
+        }
+
+        Parser NewParser(FieldInfos infos, string df) => new Parser(infos, textFields, df ?? textFields.FirstOrDefault() ?? "BODY", analyzer);
+
+        // A query of only negative clauses matches everything but those (as Solr does).
+        static Query Fix(Query q)
+        {
+            if (q is BooleanQuery bq)
+            {
+                foreach (BooleanClause c in bq.Clauses) Fix(c.Query);
+                if (bq.Clauses.Count > 0 && bq.Clauses.All(c => c.Occur == Occur.MUST_NOT)) bq.Add(new MatchAllDocsQuery(), Occur.MUST);
+            }
+            return q;
+        }
+
+        public JObject Select(List<KeyValuePair<string, string>> p)
+        {
+            string Get(string name) => p.LastOrDefault(kv => kv.Key == name).Value;
+            IEnumerable<string> All(string name) => p.Where(kv => kv.Key == name && !string.IsNullOrWhiteSpace(kv.Value)).Select(kv => kv.Value);
+            int Int(string name, int def) => string.IsNullOrEmpty(Get(name)) ? def : int.Parse(Get(name), CultureInfo.InvariantCulture);
+
+            IndexSearcher s = searchers.Acquire();
+            try
+            {
+                FieldInfos infos = MultiFields.GetMergedFieldInfos(s.IndexReader);
+                Parser parser = NewParser(infos, Get("df"));
+                if ("AND".Equals(Get("q.op"), StringComparison.OrdinalIgnoreCase)) parser.DefaultOperator = Operator.AND;
+                string q = Get("q");
+                var query = new BooleanQuery { { Fix(parser.Parse(string.IsNullOrWhiteSpace(q) ? "*:*" : q)), Occur.MUST } };
+                foreach (string fq in All("fq")) query.Add(Fix(parser.Parse(fq)), Occur.MUST);
+
+                int start = Int("start", 0), rows = Int("rows", 10);
+                string cursor = Get("cursorMark");
+                var sortFields = new List<SortField>();
+                foreach (string part in (Get("sort") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                {
+                    string[] t = part.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (t.Length != 2 || (t[1] != "asc" && t[1] != "desc")) throw new BadRequestException($"Can't determine a Sort Order (asc or desc) in sort spec '{part}'");
+                    bool desc = t[1] == "desc";
+                    if (t[0] == "score") sortFields.Add(new SortField(null, SortFieldType.SCORE, !desc));
+                    else if (infos.FieldInfo(t[0] + "$n") != null) sortFields.Add(new SortField(t[0] + "$n", SortFieldType.DOUBLE, desc));
+                    else sortFields.Add(new SortField(t[0] + "$s", SortFieldType.STRING, desc));
+                }
+                if (cursor != null && !sortFields.Any(f => f.Field == Key + "$s")) sortFields.Add(new SortField(Key + "$s", SortFieldType.STRING));
+                Sort sort = sortFields.Count == 0 ? Sort.RELEVANCE : new Sort(sortFields.ToArray());
+
+                TopDocs top;
+                if (cursor != null && cursor != "*")
+                {
+                    JArray vals;
+                    try { vals = JArray.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(cursor))); }
+                    catch (Exception) { throw new BadRequestException($"Unable to parse 'cursorMark' after totem: value={cursor}"); }
+                    if (vals.Count != sortFields.Count) throw new BadRequestException("cursorMark does not match the sort");
+                    var after = sortFields.Select((f, i) => f.Type == SortFieldType.STRING ? (vals[i].Type == JTokenType.Null ? null : new BytesRef((string)vals[i]))
+                        : f.Type == SortFieldType.DOUBLE ? (object)J2N.Numerics.Double.GetInstance((double)vals[i]) : J2N.Numerics.Single.GetInstance((float)vals[i])).ToArray();
+                    top = s.SearchAfter(new FieldDoc(int.MaxValue, float.NaN, after), query, Math.Max(1, rows), sort);
+                    start = 0;
+                }
+                else top = s.Search(query, Math.Max(1, cursor != null ? rows : start + rows), sort);
+
+                string[] fl = (Get("fl") ?? "").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                bool allFields = fl.Length == 0 || fl.Contains("*");
+                ScoreDoc[] hits = top.ScoreDocs.Skip(cursor != null ? 0 : start).Take(rows).ToArray();
+                var docs = new JArray();
+                foreach (ScoreDoc h in hits)
+                {
+                    JObject d = JObject.Parse(s.Doc(h.Doc).Get(JsonField));
+                    if (!allFields)
+                        foreach (JProperty prop in d.Properties().ToList())
+                            if (!fl.Any(f => f == prop.Name || (f.EndsWith("*") && prop.Name.StartsWith(f.TrimEnd('*'), StringComparison.Ordinal)))) prop.Remove();
+                    docs.Add(d);
+                }
+                var result = new JObject { ["response"] = new JObject { ["numFound"] = top.TotalHits, ["start"] = start, ["docs"] = docs } };
+
+                bool facet = Get("facet") == "true", stats = Get("stats") == "true";
+                if (facet || stats)
+                {
+                    List<JObject> matched = s.Search(query, Math.Max(1, s.IndexReader.MaxDoc)).ScoreDocs
+                        .Select(h => JObject.Parse(s.Doc(h.Doc).Get(JsonField))).ToList();
+                    if (facet) result["facet_counts"] = Facets(s.IndexReader, matched, All("facet.field"), Int("facet.limit", 100), Int("facet.mincount", 0));
+                    if (stats) result["stats"] = new JObject { ["stats_fields"] = new JObject(All("stats.field").Distinct().Select(f => new JProperty(f, Stats(matched, f)))) };
+                }
+                if (cursor != null)
+                    result["nextCursorMark"] = hits.Length == 0 ? cursor : Convert.ToBase64String(Encoding.UTF8.GetBytes(new JArray(((FieldDoc)hits[^1]).Fields
+                        .Select(v => v is BytesRef b ? new JValue(b.Utf8ToString()) : v == null ? JValue.CreateNull() : new JValue(Convert.ToDouble(v, CultureInfo.InvariantCulture)))).ToString(Formatting.None)));
+                return result;
+            }
+            finally { searchers.Release(s); }
+        }
+
+        JObject Facets(IndexReader reader, List<JObject> matched, IEnumerable<string> fields, int limit, int mincount)
+        {
+            var facetFields = new JObject();
+            foreach (string f in fields.Distinct())
+            {
+                var counts = new Dictionary<string, long>();
+                foreach (JObject d in matched)
+                    foreach (JToken v in Values(d[f]))
+                        counts[Str(v)] = counts.GetValueOrDefault(Str(v)) + 1;
+                Terms terms = mincount <= 0 && !textFields.Contains(f) ? MultiFields.GetTerms(reader, f) : null;
+                if (terms != null)
+                {
+                    TermsEnum te = terms.GetEnumerator();
+                    while (te.MoveNext()) counts.TryAdd(te.Term.Utf8ToString(), 0);
+                }
+                var arr = new JArray();
+                foreach (var kv in counts.Where(kv => kv.Value >= mincount).OrderByDescending(kv => kv.Value).ThenBy(kv => kv.Key, StringComparer.Ordinal)
+                             .Take(limit < 0 ? int.MaxValue : limit))
+                {
+                    arr.Add(kv.Key);
+                    arr.Add(kv.Value);
+                }
+                facetFields[f] = arr;
+            }
+            return new JObject { ["facet_queries"] = new JObject(), ["facet_fields"] = facetFields };
+        }
+
+        static JObject Stats(List<JObject> matched, string f)
+        {
+            double sum = 0, min = double.MaxValue, max = double.MinValue;
+            long count = 0, missing = 0;
+            foreach (JObject d in matched)
+            {
+                var nums = Values(d[f]).Select(v => double.TryParse(Str(v), NumberStyles.Float, CultureInfo.InvariantCulture, out double x) ? (double?)x : null)
+                    .Where(x => x.HasValue).Select(x => x.Value).ToList();
+                if (nums.Count == 0) missing++;
+                foreach (double x in nums)
+                {
+                    count++;
+                    sum += x;
+                    min = Math.Min(min, x);
+                    max = Math.Max(max, x);
+                }
+            }
+            return new JObject
+            {
+                ["min"] = count > 0 ? min : null, ["max"] = count > 0 ? max : null, ["count"] = count, ["missing"] = missing,
+                ["sum"] = sum, ["mean"] = count > 0 ? sum / count : null,
+            };
+        }
+    }
+}
