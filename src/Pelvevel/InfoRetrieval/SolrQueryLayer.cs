@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 using DM2ContentIndexingMsg;
+using DM2WebLib;
+using Newtonsoft.Json.Linq;
+using Pelvevel.InfoRetrieval.Exceptions;
 using static DM2ContentIndexingMsg.CVSearchConstants;
 
 namespace Pelvevel.InfoRetrieval
@@ -25,6 +29,59 @@ namespace Pelvevel.InfoRetrieval
         public List<string> Fields { get; set; } = new List<string>();
 
         public Dictionary<string, List<string>> ExtendedSearchParameters { get; } = new Dictionary<string, List<string>>();
+
+        /// <summary>
+        /// The index servers the queries go to, each naming the collection that holds the documents.
+        /// </summary>
+        public List<CIServer> Servers { get; set; } = new List<CIServer>();
+
+        /// <summary>
+        /// Runs a Solr select (wt=json) on each server's collection and returns the replies, in the
+        /// order of the servers. A server that fails or answers an error throws SearchServerException.
+        /// </summary>
+        public virtual List<JObject> Select(NameValueCollection parameters)
+        {
+            NameValueCollection query = new NameValueCollection(parameters) { ["wt"] = "json" };
+            return GetServers().Select(server =>
+            {
+                string error = null;
+                string reply = HttpUtil.Get(CollectionUrl(server, "select"), query, ref error);
+                if (string.IsNullOrEmpty(error) == false)
+                {
+                    throw new SearchServerException("Select on [" + server.cIServerURL + "] failed: " + error, new[] { server.hostName });
+                }
+                return JObject.Parse(reply);
+            }).ToList();
+        }
+
+        /// <summary>
+        /// Sends a Solr JSON update (documents, atomic updates or delete commands) to the first
+        /// server's collection, committing when asked.
+        /// </summary>
+        public virtual void Update(JToken body, bool commit)
+        {
+            CIServer server = GetServers()[0];
+            string error = null;
+            HttpUtil.Post(CollectionUrl(server, "update" + (commit ? "?commit=true" : string.Empty)), body.ToString(Newtonsoft.Json.Formatting.None), "application/json", ref error, false, false);
+            if (string.IsNullOrEmpty(error) == false)
+            {
+                throw new SearchServerException("Update on [" + server.cIServerURL + "] failed: " + error, new[] { server.hostName });
+            }
+        }
+
+        private List<CIServer> GetServers()
+        {
+            if (Servers == null || Servers.Count == 0)
+            {
+                throw new SolrServerInitializationFailedException("No index server is known for the query");
+            }
+            return Servers;
+        }
+
+        private static string CollectionUrl(CIServer server, string handler)
+        {
+            return HttpUtil.CombineUrl(server.cIServerURL, "solr/" + server.collectionName + "/" + handler);
+        }
 
         /// <summary>
         /// field:term, or field:(term1 AND term2 ...) when the value holds several whitespace
