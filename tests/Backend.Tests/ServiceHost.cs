@@ -1,34 +1,67 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting.Server;
-using Microsoft.AspNetCore.Hosting.Server.Features;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Backend.Tests
 {
     /// <summary>
-    /// The service started in-process on a free loopback port, shared by the tests of a collection.
+    /// The stand-ins (two index-server nodes, the web server) and the service, started in-process on
+    /// free loopback ports once for all tests.
     /// </summary>
     public class ServiceHost : IDisposable
     {
-        public readonly WebApplication App;
+        public readonly string RepoRoot;
+        public readonly string WorkFolder;
+        public readonly string[] IndexServerUrls;
+        public readonly string WebServerUrl;
         public readonly HttpClient Client;
+        private readonly WebApplication[] apps;
 
         public ServiceHost()
         {
-            App = Program.Start(new[] { "--urls", "http://127.0.0.1:0" });
-            string address = App.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
-            Client = new HttpClient { BaseAddress = new Uri(address) };
+            RepoRoot = AppContext.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(RepoRoot, "stubs")))
+            {
+                RepoRoot = Path.GetDirectoryName(RepoRoot.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            WorkFolder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+            int[] ports = Enumerable.Range(0, 4).Select(_ => FreePort()).ToArray();
+            IndexServerUrls = new[] { "http://127.0.0.1:" + ports[0], "http://127.0.0.1:" + ports[1] };
+            WebServerUrl = "http://127.0.0.1:" + ports[2] + WebServerStandIn.Server.BasePath;
+            apps = new[]
+            {
+                SolrStandIn.Server.Start(ports[0], Path.Combine(WorkFolder, "node1")),
+                SolrStandIn.Server.Start(ports[1], Path.Combine(WorkFolder, "node2")),
+                WebServerStandIn.Server.Start(ports[2], Path.Combine(RepoRoot, "stubs", "WebServerStandIn", "data.json"), IndexServerUrls),
+                Program.Start(new[]
+                {
+                    "--urls", "http://127.0.0.1:" + ports[3],
+                    "--Registry:Indexgateway:sWebServerURL=" + WebServerUrl,
+                    "--Registry:Indexgateway:sRestoreFolder=" + Path.Combine(WorkFolder, "restore"),
+                }),
+            };
+            Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + ports[3]) };
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>
-        /// Posts the XML body to /{operation}{query} and returns the status and the reply's XML root.
+        /// Posts the XML body to /{operation}{query} and returns the status and the reply.
         /// </summary>
         public async Task<(int status, string body)> Post(string operationAndQuery, string xml = "")
         {
@@ -36,18 +69,31 @@ namespace Backend.Tests
             return ((int)resp.StatusCode, await resp.Content.ReadAsStringAsync());
         }
 
+        /// <summary>
+        /// Posts and returns the root of the XML reply, which must come with status 200.
+        /// </summary>
         public async Task<XElement> PostXml(string operationAndQuery, string xml = "")
         {
             var (status, body) = await Post(operationAndQuery, xml);
-            Assert.Equal(200, status);
+            Assert.True(status == 200, body);
             return XElement.Parse(body);
         }
 
         public void Dispose()
         {
             Client.Dispose();
-            App.StopAsync().Wait();
-            App.DisposeAsync().AsTask().Wait();
+            foreach (WebApplication app in apps.Reverse())
+            {
+                app.StopAsync().Wait();
+                app.DisposeAsync().AsTask().Wait();
+            }
+            try
+            {
+                Directory.Delete(WorkFolder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 
