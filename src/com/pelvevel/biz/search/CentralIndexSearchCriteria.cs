@@ -10,7 +10,7 @@ namespace com.pelvevel.biz.search
     /// keyed by CONTENTID) on the given index servers. One instance serves one request and keeps
     /// what the item lookups found for the later insert and response steps.
     /// </summary>
-    public class CentralIndexSearchCriteria : SolrBaseSearchCriteria
+    public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria
     {
         protected int subclientId;
         protected List<CIServer> indexServers;
@@ -24,14 +24,6 @@ namespace com.pelvevel.biz.search
         public int DataSourceId { get; set; }
         public string DataSourceName { get; set; }
         public string DataSourceType { get; set; }
-
-        /// <summary>
-        /// The criteria for searches of the given role (CIEngineRole).
-        /// </summary>
-        public static CentralIndexSearchCriteria Create(string role)
-        {
-            throw new NotImplementedException();
-        }
 
         /// <summary>
         /// The criteria for the subclient's documents on the given servers. Subclient 0 with an
@@ -154,21 +146,6 @@ namespace com.pelvevel.biz.search
         /// useParentGuid the items are placed under their given parentGuid.
         /// </summary>
         public void UpdatePath(CVCentralIndexItemReq req, bool isFolderUpdate = true, bool useParentGuid = false)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void HideItemsByQuery(CVSearchReq req)
-        {
-            throw new NotImplementedException();
-        }
-
-        public CVImportIndexResp ImportIndex(CVImportIndexReq req, SolrBaseSearchCriteria sourceCriteria)
-        {
-            throw new NotImplementedException();
-        }
-
-        public GenericAsyncResp ProcessCIPreviewRetention(CVCentralIndexItemReq req)
         {
             throw new NotImplementedException();
         }
