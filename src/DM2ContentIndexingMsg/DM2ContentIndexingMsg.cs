@@ -58,6 +58,10 @@ namespace DM2ContentIndexingMsg
     public class CVSearchProcessingInfo
     {
         public int pageSize;
+        /// <summary>
+        /// Position of the first result of the page (0 for the first page).
+        /// </summary>
+        public int resultOffset;
         public List<SearchParameters> queryParams;
     }
 

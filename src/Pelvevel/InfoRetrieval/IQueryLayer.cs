@@ -46,5 +46,10 @@ namespace Pelvevel.InfoRetrieval
         /// Runs the query and returns up to rows results.
         /// </summary>
         CVSearchResp Execute(string query, int rows);
+
+        /// <summary>
+        /// Runs the query and returns up to rows results from start on; totalHits counts all matches.
+        /// </summary>
+        CVSearchResp Execute(string query, int start, int rows);
     }
 }

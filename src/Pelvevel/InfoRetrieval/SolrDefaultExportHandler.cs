@@ -38,5 +38,7 @@ namespace Pelvevel.InfoRetrieval
         public object Execute(SearchType searchType, string query) => baseLayer.Execute(searchType, query);
 
         public CVSearchResp Execute(string query, int rows) => baseLayer.Execute(query, rows);
+
+        public CVSearchResp Execute(string query, int start, int rows) => baseLayer.Execute(query, start, rows);
     }
 }

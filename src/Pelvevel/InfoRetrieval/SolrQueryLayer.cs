@@ -5,7 +5,10 @@ using System.Linq;
 using System.Text;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
+using AppMsg;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Pelvevel.InfoRetrieval.Constants;
 using Pelvevel.InfoRetrieval.Exceptions;
 using static DM2ContentIndexingMsg.CVSearchConstants;
 
@@ -41,17 +44,23 @@ namespace Pelvevel.InfoRetrieval
         /// </summary>
         public virtual List<JObject> Select(NameValueCollection parameters)
         {
+            return GetServers().Select(server => Select(server, parameters)).ToList();
+        }
+
+        /// <summary>
+        /// Runs a Solr select (wt=json) on one server's collection. Dates stay as the text Solr
+        /// sends.
+        /// </summary>
+        protected virtual JObject Select(CIServer server, NameValueCollection parameters)
+        {
             NameValueCollection query = new NameValueCollection(parameters) { ["wt"] = "json" };
-            return GetServers().Select(server =>
+            string error = null;
+            string reply = HttpUtil.Get(CollectionUrl(server, "select"), query, ref error);
+            if (string.IsNullOrEmpty(error) == false)
             {
-                string error = null;
-                string reply = HttpUtil.Get(CollectionUrl(server, "select"), query, ref error);
-                if (string.IsNullOrEmpty(error) == false)
-                {
-                    throw new SearchServerException("Select on [" + server.cIServerURL + "] failed: " + error, new[] { server.hostName });
-                }
-                return JObject.Parse(reply);
-            }).ToList();
+                throw new SearchServerException("Select on [" + server.cIServerURL + "] failed: " + error, new[] { server.hostName });
+            }
+            return JsonConvert.DeserializeObject<JObject>(reply, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         }
 
         /// <summary>
@@ -146,14 +155,148 @@ namespace Pelvevel.InfoRetrieval
             Facets.Remove(field);
         }
 
+        /// <summary>
+        /// FACET_RESULT: the counts of the values of the facets added with AddFacet, summed over the
+        /// servers, as a Dictionary&lt;string, int&gt; of value to count.
+        /// </summary>
         public virtual object Execute(SearchType searchType, string query)
         {
-            throw new NotImplementedException();
+            NameValueCollection parameters = QueryParameters(query, 0, 0);
+            parameters["facet"] = "true";
+            foreach (KeyValuePair<string, StringParameter> facet in Facets)
+            {
+                parameters.Add("facet.field", facet.Key);
+                // The facets the code adds share their limits, so they are sent once for all.
+                parameters["facet.limit"] = facet.Value.count.ToString();
+                parameters["facet.mincount"] = facet.Value.minCount.ToString();
+            }
+            Dictionary<string, int> counts = new Dictionary<string, int>();
+            foreach (JObject reply in Select(parameters))
+            {
+                foreach (JProperty field in (reply["facet_counts"]?["facet_fields"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+                {
+                    JArray pairs = (JArray)field.Value;
+                    for (int i = 0; i + 1 < pairs.Count; i += 2)
+                    {
+                        counts[Text(pairs[i])] = counts.GetValueOrDefault(Text(pairs[i])) + (int)pairs[i + 1];
+                    }
+                }
+            }
+            return counts;
         }
 
         public virtual CVSearchResp Execute(string query, int rows)
         {
-            throw new NotImplementedException();
+            return Execute(query, 0, rows);
+        }
+
+        /// <summary>
+        /// Runs the query with the fields, sort order and extended parameters set, and returns the
+        /// rows from start on of each server: totalHits counts all matches.
+        /// </summary>
+        public virtual CVSearchResp Execute(string query, int start, int rows)
+        {
+            CVSearchResp resp = new CVSearchResp
+            {
+                searchResult = new CVSearchResult { resultItem = new List<GResultItem>() },
+                proccessingInfo = new CVProcessingInfo()
+            };
+            foreach (JObject reply in Select(QueryParameters(query, start, rows)))
+            {
+                resp.proccessingInfo.totalHits += (long?)reply["response"]?["numFound"] ?? 0;
+                foreach (JObject doc in (reply["response"]?["docs"] as JArray) ?? new JArray())
+                {
+                    resp.searchResult.resultItem.Add(ToResultItem(doc));
+                }
+            }
+            return resp;
+        }
+
+        /// <summary>
+        /// Every document the query matches, server after server, read in pages of rows with
+        /// cursorMark (sorted as SortFields, then by CONTENTID).
+        /// </summary>
+        public virtual IEnumerable<JObject> ExecuteAll(string query, int rows)
+        {
+            foreach (CIServer server in GetServers())
+            {
+                NameValueCollection parameters = QueryParameters(query, 0, rows);
+                parameters.Remove("start");
+                parameters["sort"] = (parameters["sort"] == null ? string.Empty : parameters["sort"] + ",") + SolrMetaField.CONTENTID + " asc";
+                string cursorMark = "*";
+                while (true)
+                {
+                    parameters["cursorMark"] = cursorMark;
+                    JObject reply = Select(server, parameters);
+                    foreach (JObject doc in (reply["response"]?["docs"] as JArray) ?? new JArray())
+                    {
+                        yield return doc;
+                    }
+                    string next = (string)reply["nextCursorMark"];
+                    if (next == null || next == cursorMark)
+                    {
+                        break;
+                    }
+                    cursorMark = next;
+                }
+            }
+        }
+
+        /// <summary>
+        /// q, start, rows (when positive), fl from Fields, sort from SortFields and the extended
+        /// parameters.
+        /// </summary>
+        protected virtual NameValueCollection QueryParameters(string query, int start, int rows)
+        {
+            NameValueCollection parameters = new NameValueCollection
+            {
+                ["q"] = string.IsNullOrWhiteSpace(query) ? "*:*" : query,
+                ["start"] = start.ToString(),
+                ["rows"] = rows.ToString()
+            };
+            if (Fields != null && Fields.Count > 0)
+            {
+                parameters["fl"] = string.Join(",", Fields);
+            }
+            if (SortFields != null && SortFields.Count > 0)
+            {
+                parameters["sort"] = string.Join(",", SortFields.Select(sort => sort.Key + (sort.Value > 0 ? " asc" : " desc")));
+            }
+            foreach (KeyValuePair<string, List<string>> parameter in ExtendedSearchParameters)
+            {
+                parameter.Value?.ForEach(value => parameters.Add(parameter.Key, value));
+            }
+            return parameters;
+        }
+
+        /// <summary>
+        /// A result row of a Solr document: documentId is its CONTENTID, appId its APPID, and every
+        /// field is a custom property (a multi-valued field gives values, and value joined by ",").
+        /// </summary>
+        public static GResultItem ToResultItem(JObject doc)
+        {
+            GResultItem item = new GResultItem
+            {
+                documentId = doc[SolrMetaField.CONTENTID] == null ? null : Text(doc[SolrMetaField.CONTENTID]),
+                customProperties = new NameValueMaps { nameValues = new List<NameValueMap>() }
+            };
+            int.TryParse(doc["APPID"] == null ? null : Text(doc["APPID"]), out item.appId);
+            foreach (JProperty field in doc.Properties())
+            {
+                JArray values = field.Value as JArray;
+                item.customProperties.nameValues.Add(values == null
+                    ? new NameValueMap { name = field.Name, value = Text(field.Value) }
+                    : new NameValueMap { name = field.Name, value = string.Join(",", values.Select(Text)), values = values.Select(Text).ToList() });
+            }
+            return item;
+        }
+
+        /// <summary>
+        /// The text of a JSON value as Solr wrote it (strings unquoted).
+        /// </summary>
+        public static string Text(JToken value)
+        {
+            return value.Type == JTokenType.String ? (string)value : value.ToString(Formatting.None);
         }
 
         /// <summary>

@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DM2ContentIndexingMsg;
+using DM2WebLib;
+using DM2WebLib.DM2Cache;
+using DM2WebLib.ExportSearchResponse;
+using IndexingMsg;
 using Pelvevel.InfoRetrieval;
+using com.pelvevel.biz.common;
 using com.pelvevel.biz.export;
+using com.pelvevel.biz.legacy;
+using static DM2ContentIndexingMsg.CVSearchConstants;
 
 namespace com.pelvevel.biz.search
 {
@@ -44,7 +52,38 @@ namespace com.pelvevel.biz.search
         protected void InitSearchEngine(List<CIServer> servers)
         {
             ciServers = servers;
+            SolrQueryLayer layer = QueryLayer as SolrQueryLayer;
+            if (layer != null)
+            {
+                layer.Servers = servers;
+            }
         }
+
+        /// <summary>
+        /// Rows of a page when the request gives no page size (Solr's default).
+        /// </summary>
+        protected const int DefaultPageSize = 10;
+
+        /// <summary>
+        /// The query parameter that asks Search to keep the results for GetNextSearchResults.
+        /// </summary>
+        public const string StreamResultsParam = "STREAM_RESULTS";
+
+        /// <summary>
+        /// The kind of query layer init takes from QueryLayerFactory (by role, see
+        /// CentralIndexSearchCriteria.Create).
+        /// </summary>
+        protected QueryLayerType queryLayerType = QueryLayerType.Normal;
+
+        protected CVSearchReq searchRequest;
+
+        /// <summary>
+        /// The query init built from the request.
+        /// </summary>
+        protected string searchQuery;
+
+        protected int pageStart;
+        protected int pageSize = DefaultPageSize;
 
         /// <summary>
         /// The query layer the criteria builds and runs its queries with.
@@ -56,14 +95,91 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public CVSearchResp SearchResponse { get; protected set; }
 
+        /// <summary>
+        /// Takes the request's index servers and a query layer for them, and builds the query: the
+        /// keyword, the galaxy filter's subclients as APPID, live items only; RESPONSE_FIELD_LIST
+        /// as the fields, SORTFIELD as the (ascending) sort, pageSize and resultOffset as the page.
+        /// </summary>
         public virtual void init(CVSearchReq req)
         {
-            throw new NotImplementedException();
+            searchRequest = req;
+            SearchResponse = new CVSearchResp();
+            List<int> appIds = req.advSearchGrp?.galaxyFilter?.Where(g => g?.appIdList != null).SelectMany(g => g.appIdList).Distinct().ToList();
+            if (appIds == null || appIds.Count == 0)
+            {
+                AddError(CVResponse.InvalidGalaxySecurity, "No subclient is given in the galaxy filter");
+                return;
+            }
+            if (req.listOfCIServer == null || req.listOfCIServer.Count == 0)
+            {
+                AddError(CVResponse.SearchPreperationFailed, "No index server is known for the search");
+                return;
+            }
+            apid = appIds[0];
+            ciServers = req.listOfCIServer;
+            IsCloudMode = AnalyticsEngineImpl.IsCloudMode(ciServers[0].cloudID);
+            QueryLayer = QueryLayerFactory.GetQueryLayer(ciServers[0].type, queryLayerType, IsCloudMode, GetIsMultiNode());
+            InitSearchEngine(ciServers);
+
+            string fieldList = GetQueryParam(req, "RESPONSE_FIELD_LIST");
+            if (string.IsNullOrEmpty(fieldList) == false)
+            {
+                QueryLayer.Fields = fieldList.Split(',').Select(f => f.Trim()).Where(f => f.Length > 0).ToList();
+            }
+            string sortField = GetQueryParam(req, "SORTFIELD");
+            if (string.IsNullOrEmpty(sortField) == false)
+            {
+                QueryLayer.SortFields = new Dictionary<string, int> { { sortField, 1 } };
+            }
+            if (req.searchProcessingInfo != null)
+            {
+                pageSize = req.searchProcessingInfo.pageSize > 0 ? req.searchProcessingInfo.pageSize : DefaultPageSize;
+                pageStart = Math.Max(0, req.searchProcessingInfo.resultOffset);
+            }
+
+            List<string> clauses = new List<string>
+            {
+                QueryLayer.BuildQuery(req.advSearchGrp.cvSearchKeyword?.keyword),
+                QueryLayer.BuildQuery("APPID", appIds.Select(id => id.ToString()).ToList()),
+                "-" + QueryLayer.BuildQuery("CISTATE", new List<string> { Constants.CI_STATE_DELETED, Constants.CI_STATE_SOFT_DELETED, Constants.CI_STATE_RECURSIVE_SOFT_DELETED })
+            };
+            searchQuery = QueryLayer.BuildQuery(clauses, QueryOperator.AND);
+            GlobalInitializer.getLogger().DebugLvl("SolrBaseSearchCriteria:init", LogLevel.DETAIL, "Search query [{0}] on [{1}] server(s)", searchQuery, ciServers.Count);
         }
 
+        /// <summary>
+        /// Runs the query for the page. When the request asks for streamed results, the following
+        /// pages are kept in a reader cached under StreamResultsId_{id}, and the id is returned as
+        /// streamResultId.
+        /// </summary>
         public virtual void InitiateSearch()
         {
-            throw new NotImplementedException();
+            CVSearchResp resp = QueryLayer.Execute(searchQuery, pageStart, pageSize);
+            resp.errList = SearchResponse.errList;
+            if (string.Equals(GetQueryParam(searchRequest, StreamResultsParam), "true", StringComparison.OrdinalIgnoreCase))
+            {
+                resp.streamResultId = Guid.NewGuid().ToString("N");
+                CacheImpl.Add($@"StreamResultsId_{resp.streamResultId}", new CvSearchResponseStreamReader(QueryLayer, searchQuery, pageStart + pageSize, pageSize),
+                    CacheImpl.CacheEntity.SEARCHRESULTSTREAMREADER);
+            }
+            SearchResponse = resp;
+            GlobalInitializer.getLogger().DebugLvl("SolrBaseSearchCriteria:InitiateSearch", LogLevel.DETAIL, "Found [{0}] item(s), returned [{1}]",
+                resp.proccessingInfo.totalHits, resp.searchResult.resultItem.Count);
+        }
+
+        protected void AddError(int errorCode, string message)
+        {
+            GlobalInitializer.getLogger().DebugLvl("SolrBaseSearchCriteria:init", LogLevel.BRIEF, "Search not initialized: {0}", message);
+            SearchResponse.errList ??= new List<Error>();
+            SearchResponse.errList.Add(new Error { errorCode = errorCode, errLogMessage = message });
+        }
+
+        /// <summary>
+        /// The value of the request's query parameter of that name, or null.
+        /// </summary>
+        protected static string GetQueryParam(CVSearchReq req, string name)
+        {
+            return req?.searchProcessingInfo?.queryParams?.FirstOrDefault(p => p != null && string.Equals(p.param, name, StringComparison.Ordinal))?.value;
         }
 
         /// <summary>
