@@ -99,6 +99,7 @@ namespace DM2WebDB
             DataSourceProperty = 3,
             CoresInfo = 4,
             IndexScalingJobResult = 5,
+            DownloadStatus = 6,
         }
     }
 }

@@ -8,6 +8,7 @@ namespace DM2WebDB
         public const int DM_GetDatasourceProperty = (int)DbHelper.DbMessageId.DataSourceProperty;
         public const int DM_GetCoresInfo = (int)DbHelper.DbMessageId.CoresInfo;
         public const int DM_UpdateIndexScalingResult = (int)DbHelper.DbMessageId.IndexScalingJobResult;
+        public const int DM_UpdateDownload = (int)DbHelper.DbMessageId.DownloadStatus;
     }
 
     /// <summary>

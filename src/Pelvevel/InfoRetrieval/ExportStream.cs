@@ -15,6 +15,17 @@ namespace Pelvevel.InfoRetrieval
         {
         }
 
+        /// <summary>
+        /// A stream over the first of the written files (deleted when the stream is closed, when
+        /// asked).
+        /// </summary>
+        public ExportStream(List<string> outputFiles, bool deleteOnClose)
+            : base(new FileStream(outputFiles[0], FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096,
+                deleteOnClose ? FileOptions.DeleteOnClose : FileOptions.None))
+        {
+            OutputFiles = outputFiles;
+        }
+
         public List<string> OutputFiles { get; set; } = new List<string>();
 
         public long TotalRecordsRead { get; set; }

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using DM2ContentIndexingMsg;
+using Newtonsoft.Json.Linq;
+using com.pelvevel.biz.export;
 using static DM2ContentIndexingMsg.CVSearchConstants;
 
 namespace Pelvevel.InfoRetrieval
@@ -40,5 +43,23 @@ namespace Pelvevel.InfoRetrieval
         public CVSearchResp Execute(string query, int rows) => baseLayer.Execute(query, rows);
 
         public CVSearchResp Execute(string query, int start, int rows) => baseLayer.Execute(query, start, rows);
+
+        /// <summary>
+        /// Writes every document the query matches (read with cursorMark in pages of rows) as one
+        /// row of the Fields, in their order, through
+        /// exportInput.reportWriter. Returns a stream over the first file written (deleted once
+        /// read in streamed mode).
+        /// </summary>
+        public ExportStream Export(string query, int rows, ExportResultsInput exportInput)
+        {
+            List<string> fields = Fields;
+            long recordsRead = 0;
+            foreach (JObject doc in baseLayer.ExecuteAll(query, rows))
+            {
+                exportInput.reportWriter.WriteRow(fields, fields.Select(field => (object)SolrQueryLayer.Text(doc[field])).ToList());
+                recordsRead++;
+            }
+            return new ExportStream(exportInput.reportWriter.Close(), exportInput.streamedMode) { TotalRecordsRead = recordsRead };
+        }
     }
 }

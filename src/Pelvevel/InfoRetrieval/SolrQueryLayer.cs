@@ -48,8 +48,7 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// Runs a Solr select (wt=json) on one server's collection. Dates stay as the text Solr
-        /// sends.
+        /// Runs a Solr select (wt=json) on one server's collection.
         /// </summary>
         protected virtual JObject Select(CIServer server, NameValueCollection parameters)
         {
@@ -60,7 +59,15 @@ namespace Pelvevel.InfoRetrieval
             {
                 throw new SearchServerException("Select on [" + server.cIServerURL + "] failed: " + error, new[] { server.hostName });
             }
-            return JsonConvert.DeserializeObject<JObject>(reply, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            return Parse(reply);
+        }
+
+        /// <summary>
+        /// A JSON object of Solr's, its dates kept as the text Solr wrote.
+        /// </summary>
+        public static JObject Parse(string json)
+        {
+            return JsonConvert.DeserializeObject<JObject>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         }
 
         /// <summary>
@@ -280,22 +287,31 @@ namespace Pelvevel.InfoRetrieval
                 documentId = doc[SolrMetaField.CONTENTID] == null ? null : Text(doc[SolrMetaField.CONTENTID]),
                 customProperties = new NameValueMaps { nameValues = new List<NameValueMap>() }
             };
-            int.TryParse(doc["APPID"] == null ? null : Text(doc["APPID"]), out item.appId);
+            int.TryParse(Text(doc["APPID"]), out item.appId);
             foreach (JProperty field in doc.Properties())
             {
                 JArray values = field.Value as JArray;
                 item.customProperties.nameValues.Add(values == null
                     ? new NameValueMap { name = field.Name, value = Text(field.Value) }
-                    : new NameValueMap { name = field.Name, value = string.Join(",", values.Select(Text)), values = values.Select(Text).ToList() });
+                    : new NameValueMap { name = field.Name, value = Text(values), values = values.Select(Text).ToList() });
             }
             return item;
         }
 
         /// <summary>
-        /// The text of a JSON value as Solr wrote it (strings unquoted).
+        /// The text of a field's value as Solr wrote it (strings unquoted; a multi-valued field
+        /// joined by ","; empty when missing).
         /// </summary>
         public static string Text(JToken value)
         {
+            if (value == null)
+            {
+                return string.Empty;
+            }
+            if (value is JArray values)
+            {
+                return string.Join(",", values.Select(Text));
+            }
             return value.Type == JTokenType.String ? (string)value : value.ToString(Formatting.None);
         }
 

@@ -25,7 +25,6 @@ namespace com.pelvevel.biz.export
         /// Value converters by field name, applied to the exported values.
         /// </summary>
         public Dictionary<string, ValueConverter.ValueConverterInput> convertFields;
-        public Dictionary<string, ValueConverter.ValueConverterInput> transformFields;
         /// <summary>
         /// Created up front, as the summary is filled before the export is prepared.
         /// </summary>

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
 using Pelvevel.InfoRetrieval;
 
 namespace com.pelvevel.biz.export
@@ -11,6 +15,13 @@ namespace com.pelvevel.biz.export
     {
         protected string directory;
         protected string reportName;
+
+        /// <summary>
+        /// The file being written, and the rows in it.
+        /// </summary>
+        protected StreamWriter output;
+        protected int linesInFile;
+        protected List<string> files = new List<string>();
 
         protected ReportWriter(string directory, string reportName)
         {
@@ -29,19 +40,87 @@ namespace com.pelvevel.biz.export
         public Dictionary<string, ValueConverter.ValueConverterInput> ConvertFields { get; set; }
 
         /// <summary>
-        /// Writes one row: the values of the given fields, in that order.
+        /// The file name extension (with the dot).
+        /// </summary>
+        protected abstract string Extension { get; }
+
+        /// <summary>
+        /// Whether ConvertFields is applied to the values.
+        /// </summary>
+        protected virtual bool ApplyConvertFields => true;
+
+        /// <summary>
+        /// Writes one row: the values of the given fields, in that order. A file full at MaxLines
+        /// is ended and the next one ({reportName}_{n}) begun.
         /// </summary>
         public virtual void WriteRow(IList<string> fieldNames, IList<object> values)
         {
-            throw new NotImplementedException();
+            if (output == null || (MaxLines > 0 && linesInFile >= MaxLines))
+            {
+                EndFile();
+                BeginFile();
+            }
+            WriteValues(fieldNames, values.Select((value, i) => Convert(fieldNames[i], value)).ToList());
+            linesInFile++;
         }
 
         /// <summary>
-        /// Ends the output and returns the files written.
+        /// Ends the output and returns the files written (one, with no rows, when nothing was
+        /// written).
         /// </summary>
         public virtual List<string> Close()
         {
-            throw new NotImplementedException();
+            if (output == null && files.Count == 0)
+            {
+                BeginFile();
+            }
+            EndFile();
+            return files;
+        }
+
+        protected abstract void WriteValues(IList<string> fieldNames, IList<string> values);
+
+        /// <summary>
+        /// Writes what a file holds before its rows.
+        /// </summary>
+        protected virtual void WriteFileStart()
+        {
+        }
+
+        /// <summary>
+        /// Writes what a file holds after its rows.
+        /// </summary>
+        protected virtual void WriteFileEnd()
+        {
+        }
+
+        private void BeginFile()
+        {
+            string path = Path.Combine(directory, reportName + (files.Count == 0 ? string.Empty : "_" + files.Count) + Extension);
+            files.Add(path);
+            output = new StreamWriter(path, false, new UTF8Encoding(false));
+            linesInFile = 0;
+            WriteFileStart();
+        }
+
+        private void EndFile()
+        {
+            if (output != null)
+            {
+                WriteFileEnd();
+                output.Dispose();
+                output = null;
+            }
+        }
+
+        private string Convert(string fieldName, object value)
+        {
+            string text = value as string ?? System.Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (ApplyConvertFields && ConvertFields != null && ConvertFields.TryGetValue(fieldName, out ValueConverter.ValueConverterInput converter) && converter?.convert != null)
+            {
+                text = converter.convert(text, converter.converterInput);
+            }
+            return text;
         }
     }
 }

@@ -602,7 +602,7 @@ namespace com.pelvevel.biz.export
             // type.
             reportWriter.MaxLines = (exportInput.streamedMode == true) ? -1 : ExportConstants.MaxCsvLines;
 
-            reportWriter.ConvertFields = exportInput.transformFields;
+            reportWriter.ConvertFields = exportInput.convertFields;
 
             return reportWriter;
         }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace com.pelvevel.biz.export
 {
     /// <summary>
@@ -24,5 +27,34 @@ namespace com.pelvevel.biz.export
         /// Apply ConvertFields to the values.
         /// </summary>
         public bool TransformFields { get; set; }
+
+        protected override string Extension => ".csv";
+
+        protected override bool ApplyConvertFields => TransformFields;
+
+        protected override void WriteFileStart()
+        {
+            if (string.IsNullOrEmpty(Headers) == false)
+            {
+                output.WriteLine(Headers);
+            }
+        }
+
+        protected override void WriteValues(IList<string> fieldNames, IList<string> values)
+        {
+            output.WriteLine(string.Join(",", values.Where((value, i) => ExcludeColumns == null || ExcludeColumns.Contains(i) == false).Select(Quote)));
+        }
+
+        /// <summary>
+        /// A value holding a comma, quote or line break is quoted, its quotes doubled.
+        /// </summary>
+        private static string Quote(string value)
+        {
+            if (value == null || value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            {
+                return value;
+            }
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
     }
 }

@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using AppMsg;
 using DM2ContentIndexingMsg;
+using DM2WebLib;
+using IndexingMsg;
+using Newtonsoft.Json.Linq;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Constants;
+using Pelvevel.Utils;
+using com.pelvevel.biz.legacy;
+using static DM2ContentIndexingMsg.CVSearchConstants;
 
 namespace com.pelvevel.biz.search
 {
@@ -42,14 +50,81 @@ namespace com.pelvevel.biz.search
             return new CentralIndexSearchCriteria(0, null) { queryLayerType = layerType };
         }
 
+        /// <summary>
+        /// Hides, as EraseItems does, the subclient's items the request's keyword query matches:
+        /// each gets CISTATE deleted (CI_STATE_DELETED) and DATE_DELETED now, so searches of live
+        /// items no longer find them.
+        /// </summary>
         public void HideItemsByQuery(CVSearchReq req)
         {
-            throw new NotImplementedException();
+            SolrQueryLayer layer = (SolrQueryLayer)QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.UpdateDocs);
+            layer.Servers = indexServers;
+            layer.Fields = new List<string> { SolrMetaField.CONTENTID };
+            string query = layer.BuildQuery(new List<string>
+            {
+                layer.BuildQuery(req.advSearchGrp?.cvSearchKeyword?.keyword),
+                layer.BuildQuery("APPID", subclientId.ToString(), QueryOperator.AND)
+            }, QueryOperator.AND);
+            string deletedTime = Helpers.DateTimeToUnixTimeAsString(DateTime.Now);
+            JArray updates = new JArray(layer.ExecuteAll(query, 1000).Select(doc => new JObject
+            {
+                [SolrMetaField.CONTENTID] = doc[SolrMetaField.CONTENTID],
+                ["CISTATE"] = new JObject { ["set"] = Constants.CI_STATE_DELETED },
+                [Constants.DATE_DELETED_KEY] = new JObject { ["set"] = deletedTime }
+            }).ToList());
+            GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteria:HideItemsByQuery", LogLevel.DETAIL, "Hiding [{0}] item(s) of subclient [{1}] matching [{2}]", updates.Count, subclientId, query);
+            layer.Update(updates, true);
         }
 
+        /// <summary>
+        /// CAPTURE reads every document (all fields) the source criteria's search finds into the
+        /// job's staging file (ImportIndex/{jobId}.json under the restore folder); IMPORT writes the
+        /// staged documents into this criteria's (the destination subclient's) collection with
+        /// APPID set to the destination, commits and drops the staging file; CAPTURE_N_IMPORT does
+        /// both.
+        /// </summary>
         public CVImportIndexResp ImportIndex(CVImportIndexReq req, SolrBaseSearchCriteria sourceCriteria)
         {
-            throw new NotImplementedException();
+            const string methodName = "CentralIndexSearchCriteria:ImportIndex";
+            string stagingFile = Path.Combine(dmConf.getRestoreFolderPath(), "ImportIndex", req.jobId + ".json");
+            ulong jobId = Convert.ToUInt64(req.jobId);
+            if (req.importOpType == ImportIndexOpType.CAPTURE || req.importOpType == ImportIndexOpType.CAPTURE_N_IMPORT)
+            {
+                CVDirectory.CreateDirectory(Path.GetDirectoryName(stagingFile));
+                sourceCriteria.QueryLayer.Fields = new List<string>();
+                using (Stream rows = sourceCriteria.ExecuteStream())
+                using (FileStream staged = File.Create(stagingFile))
+                {
+                    rows.CopyTo(staged);
+                }
+                GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.DETAIL, jobId, "Captured the source documents into [{0}]", stagingFile);
+            }
+            if (req.importOpType == ImportIndexOpType.IMPORT || req.importOpType == ImportIndexOpType.CAPTURE_N_IMPORT)
+            {
+                SolrQueryLayer layer = (SolrQueryLayer)QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.UpdateDocs);
+                layer.Servers = indexServers;
+                JArray batch = new JArray();
+                long imported = 0;
+                foreach (string line in File.ReadLines(stagingFile).Where(l => l.Length > 0))
+                {
+                    JObject doc = SolrQueryLayer.Parse(line);
+                    // The index server's version of the source document would fail the update.
+                    doc.Remove("_version_");
+                    doc["APPID"] = req.destinationAppId.ToString();
+                    batch.Add(doc);
+                    if (batch.Count == ScanPageSize)
+                    {
+                        layer.Update(batch, false);
+                        imported += batch.Count;
+                        batch = new JArray();
+                    }
+                }
+                layer.Update(batch, true);
+                imported += batch.Count;
+                File.Delete(stagingFile);
+                GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.DETAIL, jobId, "Imported [{0}] document(s) into subclient [{1}]", imported, req.destinationAppId);
+            }
+            return new CVImportIndexResp();
         }
     }
 }

@@ -7,7 +7,10 @@ using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.ExportSearchResponse;
 using IndexingMsg;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Pelvevel.InfoRetrieval;
+using Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.export;
 using com.pelvevel.biz.legacy;
@@ -84,6 +87,16 @@ namespace com.pelvevel.biz.search
 
         protected int pageStart;
         protected int pageSize = DefaultPageSize;
+
+        /// <summary>
+        /// Rows per select when all matches are read (export, compare, import).
+        /// </summary>
+        protected const int ScanPageSize = 1000;
+
+        /// <summary>
+        /// The column a compare adds to each row: ADDED, DELETED or MODIFIED.
+        /// </summary>
+        public const string ChangeTypeField = "CHANGE_TYPE";
 
         /// <summary>
         /// The query layer the criteria builds and runs its queries with.
@@ -183,28 +196,102 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// The index servers' raw result stream; the caller disposes it.
+        /// The index servers' raw result stream: every match as one line of Solr JSON; the caller
+        /// disposes it.
         /// </summary>
         public virtual Stream ExecuteStream()
         {
-            throw new NotImplementedException();
+            return WriteRawRows(QueryLayer is SolrQueryLayer layer ? layer.ExecuteAll(searchQuery, ScanPageSize) : Enumerable.Empty<JObject>());
         }
 
         /// <summary>
-        /// Exports all results through exportInput.reportWriter; returns an ExportStream.
+        /// Exports all results through exportInput.reportWriter; returns an ExportStream. Every
+        /// export type is read the same way (cursorMark), by the Default export layer.
         /// </summary>
         public virtual Stream Export(ExportType exportType, ExportResultsInput exportInput)
         {
-            throw new NotImplementedException();
+            SolrDefaultExportHandler exportLayer = (SolrDefaultExportHandler)QueryLayerFactory.GetExportLayer(ciServers[0].type, ExportType.Default, QueryLayer);
+            // The export criteria may have added the sort column to the request's field list.
+            exportLayer.Fields = GetQueryParam(searchRequest, "RESPONSE_FIELD_LIST").Split(',').Select(f => f.Trim()).ToList();
+            return exportLayer.Export(searchQuery, ScanPageSize, exportInput);
         }
 
         /// <summary>
         /// Compares the results of the request's two time ranges; returns an ExportStream, or the
         /// raw stream when exportInput.rawMode is set.
+        /// A range holds the matches backed up in it (BACKUPTIME from fromTime to toTime); items are
+        /// the same item when their path (CI_URL) is: in the second range only it is ADDED, in the
+        /// first only DELETED, in both with another MODIFIEDTIME MODIFIED. A row is the item's
+        /// fields (of the later range) followed by CHANGE_TYPE.
         /// </summary>
         public virtual Stream CompareResults(PITCompareSearchReq compareReq, ExportResultsInput exportInput)
         {
-            throw new NotImplementedException();
+            SolrQueryLayer layer = (SolrQueryLayer)QueryLayer;
+            List<string> fields = exportInput.rawMode ? new List<string>() : GetQueryParam(searchRequest, "RESPONSE_FIELD_LIST").Split(',').Select(f => f.Trim()).ToList();
+            layer.Fields = exportInput.rawMode ? new List<string>() : fields.Union(new[] { "CI_URL", "MODIFIEDTIME" }).ToList();
+            Dictionary<string, JObject> before = new Dictionary<string, JObject>();
+            foreach (JObject doc in layer.ExecuteAll(TimeRangeQuery(compareReq.timeRange1), ScanPageSize))
+            {
+                before[SolrQueryLayer.Text(doc["CI_URL"])] = doc;
+            }
+            List<JObject> changes = new List<JObject>();
+            foreach (JObject doc in layer.ExecuteAll(TimeRangeQuery(compareReq.timeRange2), ScanPageSize))
+            {
+                string path = SolrQueryLayer.Text(doc["CI_URL"]);
+                if (before.TryGetValue(path, out JObject earlier) == false)
+                {
+                    changes.Add(Change(doc, "ADDED"));
+                }
+                else if (SolrQueryLayer.Text(earlier["MODIFIEDTIME"]) != SolrQueryLayer.Text(doc["MODIFIEDTIME"]))
+                {
+                    changes.Add(Change(doc, "MODIFIED"));
+                }
+                before.Remove(path);
+            }
+            changes.AddRange(before.Values.Select(doc => Change(doc, "DELETED")));
+            GlobalInitializer.getLogger().DebugLvl("SolrBaseSearchCriteria:CompareResults", LogLevel.DETAIL, "[{0}] change(s) between the time ranges", changes.Count);
+            if (exportInput.rawMode)
+            {
+                return WriteRawRows(changes);
+            }
+
+            List<string> columns = fields.Concat(new[] { ChangeTypeField }).ToList();
+            csvWriter csv = exportInput.reportWriter as csvWriter;
+            if (csv != null && string.IsNullOrEmpty(csv.Headers) == false)
+            {
+                csv.Headers += "," + ChangeTypeField;
+            }
+            changes.ForEach(change => exportInput.reportWriter.WriteRow(columns, columns.Select(column => (object)SolrQueryLayer.Text(change[column])).ToList()));
+            return new ExportStream(exportInput.reportWriter.Close(), exportInput.streamedMode) { TotalRecordsRead = changes.Count };
+        }
+
+        private string TimeRangeQuery(CVSearchTimeRange range)
+        {
+            return QueryLayer.BuildQuery(new List<string> { searchQuery, "BACKUPTIME:[" + range.fromTime + " TO " + range.toTime + "]" }, QueryOperator.AND);
+        }
+
+        private static JObject Change(JObject doc, string changeType)
+        {
+            doc[ChangeTypeField] = changeType;
+            return doc;
+        }
+
+        /// <summary>
+        /// The rows as lines of JSON in a file under the restore folder, deleted when the returned
+        /// stream is closed.
+        /// </summary>
+        protected static Stream WriteRawRows(IEnumerable<JObject> rows)
+        {
+            string path = Path.Combine(dmConf.getRestoreFolderPath(), Guid.NewGuid().ToString("N") + ".json");
+            CVDirectory.CreateDirectory(dmConf.getRestoreFolderPath());
+            using (StreamWriter writer = new StreamWriter(path))
+            {
+                foreach (JObject row in rows)
+                {
+                    writer.WriteLine(row.ToString(Formatting.None));
+                }
+            }
+            return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, FileOptions.DeleteOnClose);
         }
 
         /// <summary>
