@@ -2,7 +2,6 @@
 // for development and tests. It answers the routes the service calls from one data file and keeps in
 // memory what the service writes to it. It is not the real server.
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -12,7 +11,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Hosting;
-using Newtonsoft.Json.Linq;
+using Microsoft.Extensions.Logging;
 using XmlManagedMsg;
 
 namespace WebServerStandIn
@@ -30,7 +29,9 @@ namespace WebServerStandIn
                 else if (args[i] == "--data") dataFile = args[i + 1];
                 else if (args[i] == "--index-server") urls.Add(args[i + 1]);
             }
-            Server.Start(port, dataFile, urls.ToArray()).WaitForShutdown();
+            WebApplication app = Server.Start(port, dataFile, urls.ToArray());
+            Console.WriteLine($"Web-server stand-in on http://127.0.0.1:{port}{Server.BasePath}, data {Path.GetFullPath(dataFile)}");
+            app.WaitForShutdown();
         }
     }
 
@@ -45,10 +46,12 @@ namespace WebServerStandIn
         public static WebApplication Start(int port, string dataFile, params string[] indexServerUrls)
         {
             var builder = WebApplication.CreateBuilder(new[] { "--urls", "http://127.0.0.1:" + port });
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             var state = new State(dataFile, indexServerUrls);
             RouteGroupBuilder api = app.MapGroup(BasePath);
             api.MapGet("/", () => "OK");
+            api.MapGet("/standin/state", () => Results.Text(state.Snapshot(), "application/json"));
             api.MapPost("/Login", async context =>
             {
                 CheckCredentialReq req = XMLDecoder.ReadXml(await Body(context), new CheckCredentialReq());
@@ -60,8 +63,51 @@ namespace WebServerStandIn
                 }
                 await Reply(context, new CheckCredentialResp { token = token });
             });
+
+            // Unsecured routes (no token needed).
+            Map(api, state, "GET", "/dblayer/GetDelimiter", false, (c, b) => state.SubclientText(Query(c, "subclientId"), "delimiter"));
+            Map(api, state, "GET", "/dblayer/GetIndexingClientType", false, (c, b) => state.SubclientText(Query(c, "subclientId"), "indexingClientType"));
+            Map(api, state, "GET", "/dblayer/GetEnablePermissionCheck", false, (c, b) => state.SubclientText(Query(c, "subclientId"), "enablePermissionCheck"));
+            Map(api, state, "POST", "/dblayer/GetCIServer", false, (c, b) => state.GetCIServer(XMLDecoder.ReadXml(b, new CIServerReq())));
+
+            // Secured routes (a token the stand-in issued, in Authtoken or Cookie2).
+            Map(api, state, "GET", "/IndexingGateway/IsSubclientValid", true, (c, b) => state.SubclientText(Query(c, "subclientId"), "valid"));
+            Map(api, state, "GET", "/IndexingGateway/GetSubclientDetails", true, (c, b) => state.SubclientDetails(Query(c, "subclientId")));
+            Map(api, state, "GET", "/IndexingGateway/GetGlobalParam", true, (c, b) => state.GetGlobalParam(Query(c, "paramName")));
+            Map(api, state, "GET", "/IndexingGateway/GetAllCIServers", true, (c, b) => state.GetAllCIServers());
             app.Start();
             return app;
+        }
+
+        /// <summary>
+        /// Maps a route whose answer is computed from the request and its body: a string is sent as text,
+        /// any other object as its XML. A secured route answers 401 without a token the stand-in issued; a
+        /// request the stand-in cannot take answers 400.
+        /// </summary>
+        private static void Map(RouteGroupBuilder api, State state, string verb, string pattern, bool secured, Func<HttpContext, string, object> answer)
+        {
+            api.MapMethods(pattern, new[] { verb }, async (HttpContext context) =>
+            {
+                string token = context.Request.Headers["Authtoken"].FirstOrDefault() ?? context.Request.Headers["Cookie2"].FirstOrDefault();
+                if (secured && !state.IsValidToken(token))
+                {
+                    return Results.Unauthorized();
+                }
+                try
+                {
+                    object reply = answer(context, await Body(context));
+                    return reply is string text ? Results.Text(text, "text/plain") : Results.Text(XMLEncoder.encode(reply), "application/xml");
+                }
+                catch (Exception e) when (e is BadRequestException || e is InvalidOperationException || e is FormatException)
+                {
+                    return Results.BadRequest(e.Message);
+                }
+            });
+        }
+
+        private static string Query(HttpContext context, string name)
+        {
+            return context.Request.Query[name].FirstOrDefault();
         }
 
         internal static async Task<string> Body(HttpContext context)
@@ -73,45 +119,6 @@ namespace WebServerStandIn
         {
             context.Response.ContentType = "application/xml";
             return context.Response.WriteAsync(XMLEncoder.encode(message));
-        }
-    }
-
-    /// <summary>
-    /// The data file's content and what the service wrote, in memory.
-    /// </summary>
-    public class State
-    {
-        public readonly JObject Data;
-        private readonly ConcurrentDictionary<string, string> tokens = new ConcurrentDictionary<string, string>();
-
-        public State(string dataFile, string[] indexServerUrls)
-        {
-            string text = File.ReadAllText(dataFile);
-            var original = JObject.Parse(text).SelectTokens("$..cIServerURL").Select(t => (string)t).Distinct().ToList();
-            for (int i = 0; i < indexServerUrls.Length && i < original.Count; i++)
-            {
-                text = text.Replace(original[i], indexServerUrls[i]);
-            }
-            Data = JObject.Parse(text);
-        }
-
-        /// <summary>
-        /// A new token for a user the data file knows, or null.
-        /// </summary>
-        public string Login(string username)
-        {
-            if (Data["users"]?.Any(u => (string)u == username) != true)
-            {
-                return null;
-            }
-            string token = "QSDK " + Guid.NewGuid().ToString("N");
-            tokens[token] = username;
-            return token;
-        }
-
-        public bool IsValidToken(string token)
-        {
-            return token != null && tokens.ContainsKey(token);
         }
     }
 }
