@@ -66,6 +66,9 @@ namespace IndexingMsg
         public ulong size;
         public long modifiedtime;
         public long backupTime;
+        public string path;
+        public long afileId;
+        public long afileOffset;
     }
 
     /// <summary>
@@ -73,6 +76,36 @@ namespace IndexingMsg
     /// </summary>
     public class IdxAfileInfo
     {
+        public long afileId;
+        public ulong jobId;
+    }
+
+    /// <summary>
+    /// An action log (collect file): the commands of a backup in the order they were logged.
+    /// </summary>
+    public class IdxActionLog
+    {
+        public List<IdxActionLogCmd> cmds;
+    }
+
+    /// <summary>
+    /// One command of an action log: an item command carries item, an archive file command
+    /// afileInfo.
+    /// </summary>
+    public class IdxActionLogCmd
+    {
+        public IdxCmdType cmdType;
+        public IdxItem item;
+        public IdxAfileInfo afileInfo;
+    }
+
+    public enum IdxCmdType
+    {
+        ADD_ITEM = 0,
+        DEL_ITEM = 1,
+        ADD_AFILE_INFO = 2,
+        UPDATE_AFILE_INFO = 3,
+        UPDATE_SYS_STATE_AFILE_INFO = 4
     }
 
     [Flags]

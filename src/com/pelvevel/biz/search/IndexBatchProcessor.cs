@@ -1,4 +1,3 @@
-using System;
 using AppMsg;
 
 namespace com.pelvevel.biz.search
@@ -15,7 +14,11 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public static EdgeProcessor AddRequest(CVCentralIndexItemReq collectReq)
         {
-            throw new NotImplementedException();
+            EdgeProcessor processor = EdgeProcessor.Create(collectReq.tranClientId, collectReq.appId.subclientId, collectReq.transactionID);
+            processor.Start(collectReq);
+            IndexBatchLogger.Logger.DebugLvl("IndexBatchProcessor:AddRequest", IndexingMsg.LogLevel.DETAIL, "Queued transaction [{0}] of subclient [{1}] in [{2}]",
+                processor.TransactionID, collectReq.appId.subclientId, processor.TransactionPath);
+            return processor;
         }
     }
 }

@@ -3,6 +3,14 @@ namespace com.pelvevel.biz.search
     public static class IndexConstants
     {
         /// <summary>
+        /// Index fields of the archive file that holds an item's backed-up data, and of the job
+        /// that wrote it.
+        /// </summary>
+        public const string ArchiveFileIdKey = "ARCHIVE_FILE_ID";
+        public const string ArchiveFileOffsetKey = "ARCHIVE_FILE_OFFSET";
+        public const string JobIdKey = "JOBID";
+
+        /// <summary>
         /// Index fields of Dynamics 365 items.
         /// </summary>
         public static class D365Field
