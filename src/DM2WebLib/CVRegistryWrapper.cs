@@ -27,6 +27,8 @@ namespace DM2WebLib
             { "WebSearchServer:bGenerateCommonPreview", "false" },
             { "WebSearchServer:bCIDiagnostic", "false" },
             { "WebSearchServer:bCIFailedOnly", "false" },
+            { "ActiveMQ:sHost", "127.0.0.1" },
+            { "ActiveMQ:nPort", "61613" },
             { "Log:level", "3" },
             { "Log:path", Path.Combine(Path.GetTempPath(), "backend-logs", "backend.log") },
         };

@@ -33,7 +33,7 @@ namespace Backend.Tests
                 RepoRoot = Path.GetDirectoryName(RepoRoot.TrimEnd(Path.DirectorySeparatorChar));
             }
             WorkFolder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
-            int[] ports = Enumerable.Range(0, 4).Select(_ => FreePort()).ToArray();
+            int[] ports = Enumerable.Range(0, 5).Select(_ => FreePort()).ToArray();
             IndexServerUrls = new[] { "http://127.0.0.1:" + ports[0], "http://127.0.0.1:" + ports[1] };
             WebServerUrl = "http://127.0.0.1:" + ports[2] + WebServerStandIn.Server.BasePath;
             apps = new[]
@@ -41,11 +41,13 @@ namespace Backend.Tests
                 SolrStandIn.Server.Start(ports[0], Path.Combine(WorkFolder, "node1")),
                 SolrStandIn.Server.Start(ports[1], Path.Combine(WorkFolder, "node2")),
                 WebServerStandIn.Server.Start(ports[2], Path.Combine(RepoRoot, "stubs", "WebServerStandIn", "data.json"), IndexServerUrls),
+                ContentExtractorStandIn.Server.Start(ports[4]),
                 Program.Start(new[]
                 {
                     "--urls", "http://127.0.0.1:" + ports[3],
                     "--Registry:Indexgateway:sWebServerURL=" + WebServerUrl,
                     "--Registry:Indexgateway:sRestoreFolder=" + Path.Combine(WorkFolder, "restore"),
+                    "--Registry:Indexgateway:sContentPreviewServiceURL=http://127.0.0.1:" + ports[4] + "/genPreview/",
                 }),
             };
             Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + ports[3]) };

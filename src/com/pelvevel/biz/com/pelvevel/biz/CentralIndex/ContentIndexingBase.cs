@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using AppMsg;
 using DM2ContentIndexingMsg;
 using com.pelvevel.biz.search;
+using PelvevelService.Logger;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 {
@@ -14,7 +15,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
     /// text through the content extractor and writes it to the index, as a pipeline of tasks
     /// joined by bounded queues.
     /// </summary>
-    public class ContentIndexingBase
+    public abstract class ContentIndexingBase
     {
         // Attribute keys sent to the content extractor with each request.
         protected const string INDEXSERVERLANGUAGE = "indexServerLanguage";
@@ -60,23 +61,58 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
             public bool deleteSearchTextFileAfterProcessing = true;
         }
 
-        public virtual void Commit() { throw new NotImplementedException(); }
-        public virtual RetrieveResp DownloadFile(GResultItem resultItem) { throw new NotImplementedException(); }
-        protected virtual void setExactSearchEnabled() { throw new NotImplementedException(); }
-        public virtual bool IsExactSearchEnabled() { throw new NotImplementedException(); }
-        public virtual PreviewResponse CreateText(SearchTextReq req) { throw new NotImplementedException(); }
-        public virtual CVSearchResp FindItemsForCI() { throw new NotImplementedException(); }
-        public virtual bool Initialize(CVCentralIndexItemReq req) { throw new NotImplementedException(); }
-        public virtual Tuple<List<Task>, BlockingCollection<SearchTextReq>> GetTaskDelegates(object input) { throw new NotImplementedException(); }
-        public virtual GenericResp InsertText(SearchTextReq req) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Requests the pipeline failed to extract or to write, in the order they failed.
+        /// </summary>
+        protected ConcurrentQueue<SearchTextReq> FailedRequests = new ConcurrentQueue<SearchTextReq>();
+
+        public abstract void Commit();
+        public abstract RetrieveResp DownloadFile(GResultItem resultItem);
+        protected abstract void setExactSearchEnabled();
+        public abstract bool IsExactSearchEnabled();
+        public abstract PreviewResponse CreateText(SearchTextReq req);
+        public abstract CVSearchResp FindItemsForCI();
+        public abstract bool Initialize(CVCentralIndexItemReq req);
+        public abstract Tuple<List<Task>, BlockingCollection<SearchTextReq>> GetTaskDelegates(object input);
+        public abstract GenericResp InsertText(SearchTextReq req);
 
         /// <summary>
-        /// Takes each request from input, creates its text (CreateText) and passes it to output;
-        /// completes output when input is done.
+        /// Takes each request from input, creates its text (CreateText) and passes it to output with
+        /// ItemPath set to the text file; completes output when input is done.
         /// </summary>
         protected virtual void TextGeneratorTask(BlockingCollection<SearchTextReq> output, BlockingCollection<SearchTextReq> input)
         {
-            throw new NotImplementedException();
+            string methodName = "ContentIndexingBase:TextGeneratorTask";
+            try
+            {
+                foreach (SearchTextReq req in input.GetConsumingEnumerable())
+                {
+                    PreviewResponse previewResponse = null;
+                    try
+                    {
+                        previewResponse = CreateText(req);
+                    }
+                    catch (Exception e)
+                    {
+                        IndexLogger.Logger.DebugLvl(methodName, 1, JobId, "Failed to create the text for [{0}], error:{1}", req.ItemGuid, e.Message);
+                    }
+                    if (previewResponse == null || !previewResponse.Success)
+                    {
+                        FailedRequests.Enqueue(req);
+                        continue;
+                    }
+                    req.ItemPath = previewResponse.SearchTextPath;
+                    req.PreviewPath = previewResponse.PreviewPath;
+                    req.ErrNo = previewResponse.ErrNo;
+                    req.GeoLocationTags = previewResponse.GeoLocationTags;
+                    req.CustomProperties = previewResponse.CustomProperties;
+                    output.Add(req);
+                }
+            }
+            finally
+            {
+                output.CompleteAdding();
+            }
         }
 
         /// <summary>
@@ -84,7 +120,25 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
         /// </summary>
         protected virtual void InsertTextTask(BlockingCollection<SearchTextReq> input)
         {
-            throw new NotImplementedException();
+            string methodName = "ContentIndexingBase:InsertTextTask";
+            foreach (SearchTextReq req in input.GetConsumingEnumerable())
+            {
+                // InsertText counts the items it wrote; one it marked failed instead is not counted.
+                int written = SuccessItemCount;
+                try
+                {
+                    GenericResp resp = InsertText(req);
+                    if (resp.errorCode == 0 && SuccessItemCount > written)
+                    {
+                        continue;
+                    }
+                }
+                catch (Exception e)
+                {
+                    IndexLogger.Logger.DebugLvl(methodName, 1, JobId, "Failed to insert the text for [{0}], error:{1}", req.ItemGuid, e.Message);
+                }
+                FailedRequests.Enqueue(req);
+            }
         }
 
         /// <summary>
@@ -92,24 +146,25 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
         /// </summary>
         protected virtual IndexingOptions GetIndexingOptions()
         {
-            throw new NotImplementedException();
+            return indexRequest.indexingOptions;
         }
 
         /// <summary>
-        /// True when the subclient is a data source whose properties go into each document.
+        /// True when the subclient is a data source whose properties go into each document: the
+        /// SearchText requests, whose index server comes from the data source.
         /// </summary>
         protected virtual bool IsDataSource()
         {
-            throw new NotImplementedException();
+            return indexRequest.opType == IndexOperationType.SearchText;
         }
 
         /// <summary>
-        /// Drops from the extractor's response what must not be indexed; applying it twice gives
-        /// the same result.
+        /// Drops from the extractor's response what must not be indexed (the status of the call);
+        /// applying it twice gives the same result.
         /// </summary>
         protected virtual void FilterContentAnalyzerResponse(ref PreviewResponse previewResponse)
         {
-            throw new NotImplementedException();
+            previewResponse?.CustomProperties?.nameValues?.RemoveAll(prop => prop.name == "status");
         }
     }
 }
