@@ -575,8 +575,14 @@ namespace DM2ContentIndexingMsg
         public SearchAndUpdateResp searchAndUpdateResp;
     }
 
+    /// <summary>
+    /// The documents the search finds get each of updateFields set (name to value; an empty value
+    /// removes the field).
+    /// </summary>
     public class SearchAndUpdateReq
     {
+        public CVSearchReq searchReq;
+        public AppMsg.NameValueMaps updateFields;
     }
 
     public class SearchAndUpdateResp

@@ -1,4 +1,4 @@
-using System;
+using System.Linq;
 using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.common
@@ -11,7 +11,7 @@ namespace com.pelvevel.biz.common
         /// </summary>
         public static string GetCustomProperty(GResultItem item, string name)
         {
-            throw new NotImplementedException();
+            return item?.customProperties?.nameValues?.FirstOrDefault(nv => nv.name == name)?.value;
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using DM2ContentIndexingMsg;
 
@@ -11,7 +10,18 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public static List<CIServer> getIndexServers(int apid, string mailboxGuid)
         {
-            throw new NotImplementedException();
+            CIServers entities = new CIServers
+            {
+                listOfCIServer = new List<CIServer>
+                {
+                    new CIServer
+                    {
+                        entityType = CvEntitiesMsg.EntityType.USER,
+                        entityGUID = mailboxGuid
+                    }
+                }
+            };
+            return SearchImpl.GetIndexServer(apid, entities);
         }
     }
 }

@@ -1,15 +1,17 @@
-using System;
-using System.Collections.Generic;
 using AppMsg;
-using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.search
 {
     public partial class CentralIndexSearchCriteria
     {
+        /// <summary>
+        /// Starts pruning the previews of the subclient's inactive mailboxes (see
+        /// InactiveMailboxCIPreviewRetention); the token of the response is polled with
+        /// GetIndexOperationStatus.
+        /// </summary>
         public GenericAsyncResp ProcessCIPreviewRetention(CVCentralIndexItemReq req)
         {
-            throw new NotImplementedException();
+            return new InactiveMailboxCIPreviewRetention(subclientId, indexServers).ApplyRetention(req);
         }
     }
 }

@@ -1,6 +1,6 @@
-using System;
 using System.Collections.Generic;
 using DM2ContentIndexingMsg;
+using Pelvevel.InfoRetrieval;
 
 namespace com.pelvevel.biz.search
 {
@@ -12,7 +12,9 @@ namespace com.pelvevel.biz.search
         public ExchangeIdxSearchCriteria(int subclientId, List<CIServer> servers, bool isV2Schema)
             : base(subclientId, servers)
         {
-            throw new NotImplementedException();
+            apid = subclientId;
+            QueryLayer = QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.ExchangeIndex, IsCloudMode, isV2Schema);
+            InitSearchEngine(servers);
         }
     }
 }

@@ -2827,11 +2827,13 @@ namespace com.pelvevel.biz.search
             }
             catch (CustomException cex)
             {
+                resp.status = ProcessingStatus.FAILED;
                 resp.errorCode = cex.ErrorCode;
                 resp.errorMessage = cex.Message;
             }
             catch (Exception ex)
             {
+                resp.status = ProcessingStatus.FAILED;
                 resp.errorCode = CVResponse.UnknownError;
                 resp.errorMessage = ex.Message;
             }
@@ -3712,7 +3714,7 @@ namespace com.pelvevel.biz.search
                 {
                     pollTaskResp = new AsyncTaskResp();
 
-                    pollTaskResp = AsyncTaskReqHandler.getTaskStatus(asyncTaskReq);
+                    pollTaskResp = AsyncTaskReqHandler.getTaskStatus(pollTaskReq);
                     if (pollTaskResp.searchAndUpdateResp?.numFound > 0 && bFoundResultsLogged == false)
                     {
                         GlobalInitializer.getLogger().DebugLvl("SearchImpl:DoSearchAndUpdate", (int)LogLevel.DEBUG_LEVEL_10, $"TaskId {asyncTaskResp.taskId} numFound {pollTaskResp.searchAndUpdateResp.numFound} numUpdated {pollTaskResp.searchAndUpdateResp.numFound}");
@@ -3732,7 +3734,7 @@ namespace com.pelvevel.biz.search
             {
                 // The task is always ended, so its in-memory state is freed even when polling
                 // throws.
-                AsyncTaskReqHandler.endTask(asyncTaskReq);
+                AsyncTaskReqHandler.endTask(new AsyncTaskReq { taskId = asyncTaskResp.taskId });
             }
         }
 
