@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
+using com.pelvevel.biz.common;
 
 namespace com.pelvevel.biz.search
 {
@@ -13,6 +14,7 @@ namespace com.pelvevel.biz.search
             : base(subclientId, servers)
         {
             apid = subclientId;
+            IsCloudMode = AnalyticsEngineImpl.IsCloudMode(servers[0].cloudID);
             QueryLayer = QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.ExchangeIndex, IsCloudMode, isV2Schema);
             InitSearchEngine(servers);
         }

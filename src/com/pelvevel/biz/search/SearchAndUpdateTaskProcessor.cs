@@ -88,8 +88,9 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// Runs the search as the Search operation does (its index servers are filled into the
-        /// request) and returns the ids of all documents it matches.
+        /// Runs the search as the Search operation does (which fills the request's index servers)
+        /// and returns the ids of all documents it matches. Each server pages on its own, so the
+        /// offset moves by a whole page until no server returns more.
         /// </summary>
         private List<string> FindDocuments(CVSearchReq searchReq)
         {
@@ -97,28 +98,22 @@ namespace com.pelvevel.biz.search
             SearchImpl search = new SearchImpl();
             searchReq.searchProcessingInfo = searchReq.searchProcessingInfo ?? new CVSearchProcessingInfo();
             searchReq.searchProcessingInfo.pageSize = PAGE_SIZE;
+            searchReq.searchProcessingInfo.resultOffset = 0;
             List<GResultItem> page;
             do
             {
-                SetStart(searchReq, documentIds.Count);
                 CVSearchResp resp = search.Search(searchReq);
                 if (resp.errList?.Count > 0)
                 {
                     throw new CustomException(resp.errList[0].errorCode, resp.errList[0].errLogMessage);
                 }
-                Interlocked.Exchange(ref numFound, resp.proccessingInfo?.totalHits ?? 0);
-                page = resp.searchResult?.resultItem ?? new List<GResultItem>();
+                Interlocked.Exchange(ref numFound, resp.proccessingInfo.totalHits);
+                page = resp.searchResult.resultItem;
                 documentIds.AddRange(page.Select(item => item.documentId));
+                searchReq.searchProcessingInfo.resultOffset += PAGE_SIZE;
             }
             while (page.Count > 0 && documentIds.Count < numFound);
             return documentIds;
-        }
-
-        private static void SetStart(CVSearchReq searchReq, int start)
-        {
-            List<SearchParameters> queryParams = searchReq.searchProcessingInfo.queryParams = searchReq.searchProcessingInfo.queryParams ?? new List<SearchParameters>();
-            queryParams.RemoveAll(p => p.param == "START");
-            queryParams.Add(new SearchParameters { param = "START", value = start.ToString() });
         }
 
         private static JObject UpdateDocument(string documentId, AppMsg.NameValueMaps updateFields)
