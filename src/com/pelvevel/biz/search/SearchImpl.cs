@@ -898,7 +898,7 @@ namespace com.pelvevel.biz.search
                         // request applies to the item at its new path.
                         if (updatePathResp != null
                             && updatePathResp.indexItems != null
-                            && updateReq.indexItems.Count > 0)
+                            && updatePathResp.indexItems.Count > 0)
                         {
                             MoveOrRenameItems(updatePathResp);
                         }
@@ -3423,6 +3423,11 @@ namespace com.pelvevel.biz.search
                         response = new GenericResp();
                         response.errorCode = CVResponse.MutexSubclientTimeout;
                         response.errorMessage = "Another operation is in process for this subclient";
+                    }
+                    // A missing role type is a missing argument too (3022, below).
+                    catch (ArgumentException)
+                    {
+                        throw;
                     }
                     catch (Exception ex)
                     {
