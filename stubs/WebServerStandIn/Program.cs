@@ -69,12 +69,23 @@ namespace WebServerStandIn
             Map(api, state, "GET", "/dblayer/GetIndexingClientType", false, (c, b) => state.SubclientText(Query(c, "subclientId"), "indexingClientType"));
             Map(api, state, "GET", "/dblayer/GetEnablePermissionCheck", false, (c, b) => state.SubclientText(Query(c, "subclientId"), "enablePermissionCheck"));
             Map(api, state, "POST", "/dblayer/GetCIServer", false, (c, b) => state.GetCIServer(XMLDecoder.ReadXml(b, new CIServerReq())));
+            // The uns collection posts name their user in the UserId header.
+            Map(api, state, "POST", "/indexing/uns/collection", false, (c, b) => state.CreateCollection(b, UserId(c)));
+            Map(api, state, "POST", "/indexing/uns/collection/batch", false, (c, b) => state.CreateCollections(b, UserId(c)));
 
             // Secured routes (a token the stand-in issued, in Authtoken or Cookie2).
             Map(api, state, "GET", "/IndexingGateway/IsSubclientValid", true, (c, b) => state.SubclientText(Query(c, "subclientId"), "valid"));
             Map(api, state, "GET", "/IndexingGateway/GetSubclientDetails", true, (c, b) => state.SubclientDetails(Query(c, "subclientId")));
             Map(api, state, "GET", "/IndexingGateway/GetGlobalParam", true, (c, b) => state.GetGlobalParam(Query(c, "paramName")));
             Map(api, state, "GET", "/IndexingGateway/GetAllCIServers", true, (c, b) => state.GetAllCIServers());
+            Map(api, state, "GET", "/IndexingGateway/SubClient/0/OperationType/3", true, (c, b) => state.GetDataSources());
+            Map(api, state, "GET", "/IndexingGateway/GetPlanBasedEnableExactSearch", true, (c, b) => state.GetPlanExactSearch(Query(c, "planId")));
+            Map(api, state, "POST", "/IndexingGateway/ExecuteDBHandler", true, (c, b) => state.ExecuteDBHandler(Query(c, "messageId"), XMLDecoder.ReadXml(b, new AppMsg.NameValueMaps())));
+            Map(api, state, "POST", "/IndexingGateway/ExecuteAppMgrSP", true, (c, b) => state.ExecuteAppMgrSP(Query(c, "messageId"), b));
+            Map(api, state, "POST", "/indexing/getdsroutes", true, (c, b) => state.GetDataSourceRoutes(XMLDecoder.ReadXml(b, new SEGetDataSourceRoutesReq())));
+            Map(api, state, "POST", "/indexing/CreateDataSourceRoutes", true, (c, b) => state.CreateDataSourceRoutes(XMLDecoder.ReadXml(b, new SEDataSourceRoutes())));
+            Map(api, state, "POST", "/Entities/Action/Fetch", true, (c, b) => state.GetEntityDetails(b));
+            Map(api, state, "POST", "/dcube/SyncIndexServerStats/{id}", true, (c, b) => state.SyncIndexServerStats((string)c.Request.RouteValues["id"]));
             app.Start();
             return app;
         }
@@ -98,11 +109,20 @@ namespace WebServerStandIn
                     object reply = answer(context, await Body(context));
                     return reply is string text ? Results.Text(text, "text/plain") : Results.Text(XMLEncoder.encode(reply), "application/xml");
                 }
-                catch (Exception e) when (e is BadRequestException || e is InvalidOperationException || e is FormatException)
+                catch (UnauthorizedAccessException)
+                {
+                    return Results.Unauthorized();
+                }
+                catch (Exception e) when (e is BadRequestException || e is InvalidOperationException || e is System.Xml.XmlException || e is FormatException)
                 {
                     return Results.BadRequest(e.Message);
                 }
             });
+        }
+
+        private static string UserId(HttpContext context)
+        {
+            return context.Request.Headers["UserId"].FirstOrDefault() ?? throw new UnauthorizedAccessException("UserId header is missing");
         }
 
         private static string Query(HttpContext context, string name)
