@@ -9,6 +9,7 @@ using IndexingMsg;
 using Newtonsoft.Json.Linq;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Constants;
+using com.pelvevel.biz.common;
 using static DM2ContentIndexingMsg.CVSearchConstants;
 using GlobalInitializer = com.pelvevel.biz.legacy.GlobalInitializer;
 using NameValueMap = AppMsg.NameValueMap;
@@ -83,7 +84,8 @@ namespace com.pelvevel.biz.search
             {
                 criteria.queryLayerType = layerType;
             }
-            criteria.QueryLayer = QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, criteria.queryLayerType, false, criteria.GetIsMultiNode())
+            criteria.IsCloudMode = AnalyticsEngineImpl.IsCloudMode(servers[0].cloudID);
+            criteria.QueryLayer = QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, criteria.queryLayerType, criteria.IsCloudMode, criteria.GetIsMultiNode())
                 ?? new SolrQueryLayer();
             criteria.InitSearchEngine(servers);
             GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteria:Create", LogLevel.VERBOSE,
