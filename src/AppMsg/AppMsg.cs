@@ -181,6 +181,11 @@ namespace AppMsg
         public CvEntitiesMsg.GenericEntity appId;
         public CvEntitiesMsg.UserEntity user;
         public RecoveryPointInfo recoveryPoint;
+        /// <summary>
+        /// Mails older than this many days (by MODIFIEDTIME, counted back from now or from the
+        /// recovery point's time) are aged.
+        /// </summary>
+        public int retentionDays;
         [XmlIgnore]
         public bool isrecoveryPointSet;
         [XmlIgnore]

@@ -44,8 +44,12 @@ namespace IndexingMsg
         public long itemsContentIndexed;
     }
 
+    /// <summary>
+    /// Asks for the index statistics of every mailbox of the subclient.
+    /// </summary>
     public class ExchangeIdxStatsReq
     {
+        public ulong subclientId;
     }
 
     /// <summary>

@@ -9,7 +9,13 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public static BasePopulateIdxStats Create(IndexingMsg.PopulateIdxStatsReq idxDBStatsReq)
         {
-            throw new NotImplementedException();
+            switch (idxDBStatsReq.appType)
+            {
+                case APPTYPECONSTANTS.CV_APPTYPE_SHAREPOINT:
+                    return new SharePointPopulateIdxStats();
+                default:
+                    throw new ArgumentException(string.Format("Index statistics are not supported for app type [{0}]", idxDBStatsReq.appType));
+            }
         }
 
         public abstract void populateIdxStats(IndexingMsg.PopulateIdxStatsReq idxDBStatsReq);

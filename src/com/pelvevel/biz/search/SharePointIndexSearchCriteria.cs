@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using DM2ContentIndexingMsg;
+using Pelvevel.InfoRetrieval;
+using static DM2ContentIndexingMsg.CVSearchConstants;
 
 namespace com.pelvevel.biz.search
 {
@@ -9,14 +11,22 @@ namespace com.pelvevel.biz.search
     /// </summary>
     public class SharePointIndexSearchCriteria : CentralIndexSearchCriteria
     {
+        /// <summary>
+        /// The field that holds the GUID of the site a document belongs to.
+        /// </summary>
+        public const string SITE_GUID_KEY = "SITE_GUID";
+
         public SharePointIndexSearchCriteria(int subclientId, List<CIServer> servers)
             : base(subclientId, servers)
         {
+            SolrQueryLayer queryLayer = (SolrQueryLayer)QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.SharePoint);
+            queryLayer.Servers = servers;
+            QueryLayer = queryLayer;
         }
 
         public IEnumerable<string> GetSiteGUIDs()
         {
-            throw new NotImplementedException();
+            return GetFacetTerms(QueryLayer.BuildQuery("APPID", subclientId.ToString(), QueryOperator.AND), SITE_GUID_KEY);
         }
 
         /// <summary>
@@ -24,7 +34,14 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public void ProcessSiteIdxStatsReq(Dictionary<string, IdxStats> siteStats)
         {
-            throw new NotImplementedException();
+            foreach (KeyValuePair<string, IdxStats> site in siteStats)
+            {
+                FillIdxStats(QueryLayer.BuildQuery(new List<string>
+                {
+                    QueryLayer.BuildQuery("APPID", subclientId.ToString(), QueryOperator.AND),
+                    QueryLayer.BuildQuery(SITE_GUID_KEY, site.Key, QueryOperator.AND),
+                }, QueryOperator.AND), site.Value);
+            }
         }
     }
 }
