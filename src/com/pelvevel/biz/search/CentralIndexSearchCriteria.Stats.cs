@@ -56,22 +56,10 @@ namespace com.pelvevel.biz.search
         /// </summary>
         protected List<string> GetFacetTerms(string query, string field)
         {
-            List<string> terms = new List<string>();
-            foreach (JObject reply in SelectOnServers(query, 0, new NameValueCollection
-            {
-                { "facet", "true" },
-                { "facet.field", field },
-                { "facet.limit", "-1" },
-                { "facet.mincount", "1" },
-            }))
-            {
-                JArray counts = (JArray)reply.SelectToken("facet_counts.facet_fields." + field);
-                for (int i = 0; counts != null && i + 1 < counts.Count; i += 2)
-                {
-                    terms.Add((string)counts[i]);
-                }
-            }
-            return terms.Distinct().ToList();
+            QueryLayer.AddFacet(field, new StringParameter() { count = -1, minCount = 1 });
+            Dictionary<string, int> counts = (Dictionary<string, int>)QueryLayer.Execute(SearchType.FACET_RESULT, query);
+            QueryLayer.RemoveFacet(field);
+            return counts.Keys.ToList();
         }
 
         /// <summary>
@@ -79,16 +67,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         protected long CountDocs(string query)
         {
-            return SelectOnServers(query, 0, new NameValueCollection()).Sum(reply => (long)reply["response"]["numFound"]);
-        }
-
-        /// <summary>
-        /// Up to rows documents (per server) the query matches, with the given fields.
-        /// </summary>
-        protected List<JObject> GetDocs(string query, int rows, params string[] fields)
-        {
-            return SelectOnServers(query, rows, new NameValueCollection { { "fl", string.Join(",", fields) } })
-                .SelectMany(reply => reply["response"]["docs"].Children<JObject>()).ToList();
+            return QueryLayer.Execute(query, 0).proccessingInfo.totalHits;
         }
 
         private List<JObject> SelectOnServers(string query, int rows, NameValueCollection parameters)

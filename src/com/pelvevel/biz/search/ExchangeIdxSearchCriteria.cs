@@ -25,9 +25,8 @@ namespace com.pelvevel.biz.search
         public ExchangeIdxSearchCriteria(int subclientId, List<CIServer> servers, bool isV2Schema)
             : base(subclientId, servers)
         {
-            SolrQueryLayer queryLayer = (SolrQueryLayer)QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.ExchangeIndex, IsCloudMode, isV2Schema);
-            queryLayer.Servers = servers;
-            QueryLayer = queryLayer;
+            QueryLayer = QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.ExchangeIndex, IsCloudMode, isV2Schema);
+            InitSearchEngine(servers);
         }
 
         /// <summary>
@@ -78,9 +77,10 @@ namespace com.pelvevel.biz.search
 
             string toAgeQuery = DocsQuery(DocumentType.EMAIL, mailboxGUID, "NOT " + AGED_KEY + ":true",
                 Constants.MODIFIED_TIME_KEY + ":[* TO " + cutOffTime + "}");
-            for (List<JObject> mails = GetDocs(toAgeQuery, 1000, Constants.CONTENT_ID_KEY); mails.Count > 0; mails = GetDocs(toAgeQuery, 1000, Constants.CONTENT_ID_KEY))
+            QueryLayer.Fields = new List<string> { Constants.CONTENT_ID_KEY };
+            foreach (JObject[] mails in SolrLayer.ExecuteAll(toAgeQuery, 1000).ToList().Chunk(1000))
             {
-                ((SolrQueryLayer)QueryLayer).Update(new JArray(mails.Select(mail => new JObject
+                SolrLayer.Update(new JArray(mails.Select(mail => new JObject
                 {
                     [Constants.CONTENT_ID_KEY] = mail[Constants.CONTENT_ID_KEY],
                     [AGED_KEY] = new JObject { ["set"] = true },
@@ -98,12 +98,12 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public int RecreateMissingObjects(string mailboxGUID)
         {
-            string[] mailFields = { "APPID", OWNER_KEY, "CUSTODIAN", Constants.CISTATE_KEY, "CLIENT_ID", "FILE_FOLDER" };
+            QueryLayer.Fields = new List<string> { "APPID", OWNER_KEY, "CUSTODIAN", Constants.CISTATE_KEY, "CLIENT_ID", "FILE_FOLDER" };
             JArray docs = new JArray();
 
             if (CountDocs(DocsQuery(DocumentType.MAILBOX, mailboxGUID)) == 0)
             {
-                foreach (JObject mail in GetDocs(DocsQuery(DocumentType.EMAIL, mailboxGUID), 1, mailFields).Take(1))
+                foreach (JObject mail in SolrLayer.ExecuteAll(DocsQuery(DocumentType.EMAIL, mailboxGUID), 1).Take(1))
                 {
                     mail.Remove("FILE_FOLDER");
                     mail[Constants.CONTENT_ID_KEY] = mailboxGUID;
@@ -113,15 +113,11 @@ namespace com.pelvevel.biz.search
             }
 
             List<string> folderGUIDs = GetFacetTerms(DocsQuery(DocumentType.EMAIL, mailboxGUID), Constants.PARENT_GUID_KEY);
-            HashSet<string> existing = new HashSet<string>();
-            foreach (List<string> page in folderGUIDs.Chunk(100).Select(c => c.ToList()))
-            {
-                existing.UnionWith(GetDocs(DocsQuery(DocumentType.FOLDER, mailboxGUID, QueryLayer.BuildQuery(Constants.CONTENT_ID_KEY, page)), page.Count, Constants.CONTENT_ID_KEY)
-                    .Select(folder => (string)folder[Constants.CONTENT_ID_KEY]));
-            }
+            HashSet<string> existing = new HashSet<string>(GetFacetTerms(DocsQuery(DocumentType.FOLDER, mailboxGUID), Constants.CONTENT_ID_KEY));
             foreach (string folderGUID in folderGUIDs.Where(guid => existing.Contains(guid) == false))
             {
-                foreach (JObject mail in GetDocs(DocsQuery(DocumentType.EMAIL, mailboxGUID, QueryLayer.BuildQuery(Constants.PARENT_GUID_KEY, folderGUID, QueryOperator.AND)), 1, mailFields).Take(1))
+                foreach (JObject mail in SolrLayer.ExecuteAll(DocsQuery(DocumentType.EMAIL, mailboxGUID,
+                    QueryLayer.BuildQuery(Constants.PARENT_GUID_KEY, folderGUID, QueryOperator.AND)), 1).Take(1))
                 {
                     mail["CI_URL"] = mail["FILE_FOLDER"];
                     mail.Remove("FILE_FOLDER");
@@ -133,9 +129,14 @@ namespace com.pelvevel.biz.search
 
             if (docs.Count > 0)
             {
-                ((SolrQueryLayer)QueryLayer).Update(docs, true);
+                SolrLayer.Update(docs, true);
             }
             return docs.Count;
+        }
+
+        private SolrQueryLayer SolrLayer
+        {
+            get { return (SolrQueryLayer)QueryLayer; }
         }
     }
 }

@@ -19,9 +19,8 @@ namespace com.pelvevel.biz.search
         public SharePointIndexSearchCriteria(int subclientId, List<CIServer> servers)
             : base(subclientId, servers)
         {
-            SolrQueryLayer queryLayer = (SolrQueryLayer)QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.SharePoint);
-            queryLayer.Servers = servers;
-            QueryLayer = queryLayer;
+            QueryLayer = QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.SharePoint);
+            InitSearchEngine(servers);
         }
 
         public IEnumerable<string> GetSiteGUIDs()

@@ -54,8 +54,16 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
                 DateTime cutOff = (recoveryPoint > 0 ? recoveryTime : DateTime.UtcNow).AddDays(-req.retentionDays);
                 string mailboxGUID = req.user?.userGUID;
 
-                MbxValidAndAgedCnt counts = new ExchangeIdxSearchCriteria(subclientId, servers, false)
-                    .AgeMails(mailboxGUID, Pelvevel.Utils.Helpers.DateTimeToUnixTime(cutOff));
+                // Each server ages the mails it holds.
+                MbxValidAndAgedCnt counts = new MbxValidAndAgedCnt();
+                foreach (CIServer server in servers)
+                {
+                    MbxValidAndAgedCnt serverCounts = new ExchangeIdxSearchCriteria(subclientId, new List<CIServer> { server }, false)
+                        .AgeMails(mailboxGUID, Pelvevel.Utils.Helpers.DateTimeToUnixTime(cutOff));
+                    counts.validCount += serverCounts.validCount;
+                    counts.agedCountBefore += serverCounts.agedCountBefore;
+                    counts.agedCountAfter += serverCounts.agedCountAfter;
+                }
                 mailboxCount = new MailboxCount()
                 {
                     validCount = counts.validCount,
