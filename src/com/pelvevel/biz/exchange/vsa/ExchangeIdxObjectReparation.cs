@@ -36,10 +36,6 @@ namespace com.pelvevel.biz.exchange.vsa
 
         public static ExchangeIdxObjectReparation Create(ExchangeIdxReparationType reparationType, ExchangeIdxSubclientInfo subclientInfo, List<CIServer> servers, long jobId)
         {
-            if (subclientInfo.subclientId == 0)
-            {
-                throw new ArgumentException("SubclientId is missing.");
-            }
             switch (reparationType)
             {
                 case ExchangeIdxReparationType.MISSING_OBJECTS:
