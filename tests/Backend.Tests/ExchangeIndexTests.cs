@@ -17,7 +17,7 @@ namespace Backend.Tests
     public class ExchangeIndexTests
     {
         private readonly ServiceHost host;
-        private static readonly HttpClient solr = new HttpClient();
+        private static readonly HttpClient http = new HttpClient();
 
         public ExchangeIndexTests(ServiceHost host)
         {
@@ -26,7 +26,7 @@ namespace Backend.Tests
 
         private async Task Index(string collection, JArray docs)
         {
-            var resp = await solr.PostAsync(host.IndexServerUrls[0] + "/solr/" + collection + "/update?commit=true",
+            var resp = await http.PostAsync(host.IndexServerUrls[0] + "/solr/" + collection + "/update?commit=true",
                 new StringContent(docs.ToString(), Encoding.UTF8, "application/json"));
             resp.EnsureSuccessStatusCode();
         }
@@ -34,7 +34,7 @@ namespace Backend.Tests
         private async Task<JArray> Docs(string collection, string q)
         {
             string url = host.IndexServerUrls[0] + "/solr/" + collection + "/select?wt=json&rows=100&q=" + Uri.EscapeDataString(q);
-            return (JArray)JObject.Parse(await solr.GetStringAsync(url))["response"]["docs"];
+            return (JArray)JObject.Parse(await http.GetStringAsync(url))["response"]["docs"];
         }
 
         private static JObject Mail(string id, string owner, long ageDays, int sizeKb, int ciStatus, string folder = null) => new JObject
@@ -53,9 +53,12 @@ namespace Backend.Tests
         /// <summary>
         /// The MailboxStats rows written through ExecuteAppMgrSP for the subclient, latest first.
         /// </summary>
-        private XElement[] WrittenStats(int subclientId)
+        private async Task<XElement[]> WrittenStats(int subclientId)
         {
-            throw new NotImplementedException();
+            JObject state = JObject.Parse(await http.GetStringAsync(host.WebServerUrl + "/standin/state"));
+            return state["appMgrWrites"].Where(w => (string)w["messageId"] == "821376578").Reverse()
+                .Select(w => XElement.Parse((string)w["request"])).Where(r => (int)r.Element("subclientId") == subclientId)
+                .SelectMany(r => r.Element("stats").Elements("MailboxStats")).ToArray();
         }
 
         private static (long, long, long) Counts(XElement row) =>
@@ -75,7 +78,7 @@ namespace Backend.Tests
                 "<SharePointIdxStatsReq><subclientId>15</subclientId><type>SUBCLIENT_STATS</type></SharePointIdxStatsReq>" +
                 "</sharePointIdxStatsReq></PopulateIdxStatsReq>"));
 
-            XElement[] rows = WrittenStats(15);
+            XElement[] rows = await WrittenStats(15);
             Assert.Equal((15L, 2L, 1L), Counts(rows.First(r => (string)r.Element("mbxGUID") == siteA)));
             Assert.Equal((7L, 1L, 1L), Counts(rows.First(r => (string)r.Element("mbxGUID") == siteB)));
             Assert.Equal((await Docs("sharepointindex_15", "APPID:15")).Count, Counts(rows.First(r => r.Element("mbxGUID") == null)).Item2);
@@ -89,7 +92,7 @@ namespace Backend.Tests
 
             Assert.Equal(0, await ErrorCode("processExchangeIdxStatsReq", "<ExchangeIdxStatsReq><subclientId>13</subclientId></ExchangeIdxStatsReq>"));
 
-            Assert.Equal((7L, 2L, 1L), Counts(WrittenStats(13).First(r => (string)r.Element("mbxGUID") == mailbox)));
+            Assert.Equal((7L, 2L, 1L), Counts((await WrittenStats(13)).First(r => (string)r.Element("mbxGUID") == mailbox)));
         }
 
         [Fact]
