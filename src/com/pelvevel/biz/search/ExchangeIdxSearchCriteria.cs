@@ -36,7 +36,7 @@ namespace com.pelvevel.biz.search
         {
             List<string> query = new List<string>
             {
-                QueryLayer.BuildQuery("APPID", subclientId.ToString(), QueryOperator.AND),
+                QueryLayer.BuildQuery("APPID", apid.ToString(), QueryOperator.AND),
                 QueryLayer.BuildQuery(Constants.DATA_TYPE_KEY, ((int)documentType).ToString(), QueryOperator.AND),
             };
             if (string.IsNullOrEmpty(mailboxGUID) == false)
