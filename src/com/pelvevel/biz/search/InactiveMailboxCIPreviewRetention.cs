@@ -10,14 +10,14 @@ namespace com.pelvevel.biz.search
 {
     /// <summary>
     /// Prunes the previews of the mailboxes whose preview status in the database is no longer
-    /// active. Mailboxes still active keep their previews.
+    /// active. Mailboxes still active, or with no status, keep their previews.
     /// </summary>
     public class InactiveMailboxCIPreviewRetention : CIPreviewRetention
     {
         /// <summary>
-        /// Preview status of a mailbox whose previews are still in use.
+        /// Preview status of a mailbox whose previews are no longer in use.
         /// </summary>
-        const int ACTIVE_PREVIEW_STATUS = 1;
+        const string INACTIVE_PREVIEW_STATUS = "inactive";
 
         public InactiveMailboxCIPreviewRetention(int subclientId, List<CIServer> ciServers) : base(subclientId, ciServers)
         {
@@ -33,21 +33,22 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// Drops the input mailboxes the database reports with an active preview status.
+        /// Keeps only the input mailboxes the database reports with an inactive preview status;
+        /// the others, still active, keep their previews.
         /// </summary>
         protected override void FilterItems()
         {
             NameValueMaps request = new NameValueMaps();
             request.AddValue(DbInOutParam.SubclientId, apid);
             request.AddValues(DbInOutParam.MailboxGuids, mailboxGUIDs);
-            request.AddValue(DbInOutParam.PreviewStatus, ACTIVE_PREVIEW_STATUS);
+            request.AddValue(DbInOutParam.PreviewStatus, INACTIVE_PREVIEW_STATUS);
 
             NameValueMapsList rows = dmClient.GetMailboxesByPreviewStatus(request);
-            HashSet<string> activeMailboxes = new HashSet<string>(
+            HashSet<string> inactiveMailboxes = new HashSet<string>(
                 rows?.nameValueMaps?.Select(row => row.GetValue<string>(DbInOutParam.UserGuid)) ?? Enumerable.Empty<string>(),
                 StringComparer.InvariantCultureIgnoreCase);
-            int removed = mailboxGUIDs.RemoveAll(guid => activeMailboxes.Contains(guid));
-            ExchangeIndexLogger.Logger.DebugLvl(LogFunction, 4, $"[{LogPrefix}] [{removed}] mailboxes have an active preview and are kept, [{mailboxGUIDs.Count}] left to prune");
+            int kept = mailboxGUIDs.RemoveAll(guid => inactiveMailboxes.Contains(guid) == false);
+            ExchangeIndexLogger.Logger.DebugLvl(LogFunction, 4, $"[{LogPrefix}] [{kept}] mailboxes have an active preview and are kept, [{mailboxGUIDs.Count}] left to prune");
         }
     }
 }
