@@ -66,10 +66,10 @@ namespace Backend.Tests
             return resp;
         }
 
-        private async Task<string> PreviewPathInIndex(string guid)
+        private async Task<JToken> Doc(string guid)
         {
             JObject reply = JObject.Parse(await host.Client.GetStringAsync($"{host.IndexServerUrls[0]}/solr/usermbx_13/select?q=CONTENTID:{guid}&wt=json"));
-            return (string)reply["response"]["docs"].Single()["PREVIEW_PATH"];
+            return reply["response"]["docs"].Single();
         }
 
         [Fact]
@@ -83,10 +83,10 @@ namespace Backend.Tests
 
             Assert.Equal(ProcessingStatus.SUCCESS, (await Prune(false, Alice, Bob)).status);
             Assert.False(Directory.Exists(Path.Combine(Folder("alice"), run)));
-            Assert.Null(await PreviewPathInIndex(a1));
-            Assert.Null(await PreviewPathInIndex(a2));
+            // The preview path is cleared; the rest of the mail document stays.
+            Assert.Equal(new string[] { null, null, Alice, Alice }, new[] { (await Doc(a1))["PREVIEW_PATH"], (await Doc(a2))["PREVIEW_PATH"], (await Doc(a1))["OWNER"], (await Doc(a2))["OWNER"] }.Select(v => (string)v));
             Assert.True(File.Exists(Path.Combine(Folder("bob"), run, "b1.htm")));
-            Assert.Equal(run + "/b1.htm", await PreviewPathInIndex(b1));
+            Assert.Equal(run + "/b1.htm", (string)(await Doc(b1))["PREVIEW_PATH"]);
             Directory.Delete(Path.Combine(Folder("bob"), run), true);
         }
 
@@ -98,7 +98,7 @@ namespace Backend.Tests
 
             Assert.NotEqual(ProcessingStatus.RUNNING, (await Prune(true, Carol)).status);
             Assert.True(File.Exists(Path.Combine(Folder("carol"), run, "c1.htm")));
-            Assert.Equal(run + "/c1.htm", await PreviewPathInIndex(c1));
+            Assert.Equal(run + "/c1.htm", (string)(await Doc(c1))["PREVIEW_PATH"]);
             Directory.Delete(Path.Combine(Folder("carol"), run), true);
         }
 

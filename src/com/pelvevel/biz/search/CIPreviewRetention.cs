@@ -232,7 +232,7 @@ namespace com.pelvevel.biz.search
                             updateReq.indexItems.Add(GetPreviewUpdateIndexItem(id));
                         });
 
-                        InsertNewItems(updateReq, false, true);
+                        UpdateIndex(updateReq, false);
                         ExchangeIndexLogger.Logger.DebugLvl(LogFunction, 4, $"[{CustodianPrefix(custodian)}] : Batch:[{batchIndex}:{partitionIndex}] Succesfully reset preview path for [{documentIds.Count}] items in index");
                     }
                     catch (Exception e)

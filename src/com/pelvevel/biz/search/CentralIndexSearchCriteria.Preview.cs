@@ -11,7 +11,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public GenericAsyncResp ProcessCIPreviewRetention(CVCentralIndexItemReq req)
         {
-            return new InactiveMailboxCIPreviewRetention(subclientId, indexServers).ApplyRetention(req);
+            return new InactiveMailboxCIPreviewRetention(apid, ciServers).ApplyRetention(req);
         }
     }
 }
