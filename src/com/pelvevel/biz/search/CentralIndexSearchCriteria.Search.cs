@@ -51,29 +51,17 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// Hides, as EraseItems does, the subclient's items the request's keyword query matches:
-        /// each gets CISTATE deleted (CI_STATE_DELETED) and DATE_DELETED now, so searches of live
-        /// items no longer find them.
+        /// Hides, as EraseItems does, the subclient's items the request's keyword query matches and
+        /// not hidden yet (CI_STATE_DELETED, DATE_DELETED now), so searches of live items no longer
+        /// find them.
         /// </summary>
         public void HideItemsByQuery(CVSearchReq req)
         {
-            SolrQueryLayer layer = (SolrQueryLayer)QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.UpdateDocs);
-            layer.Servers = indexServers;
-            layer.Fields = new List<string> { SolrMetaField.CONTENTID };
-            string query = layer.BuildQuery(new List<string>
-            {
-                layer.BuildQuery(req.advSearchGrp?.cvSearchKeyword?.keyword),
-                layer.BuildQuery("APPID", subclientId.ToString(), QueryOperator.AND)
-            }, QueryOperator.AND);
-            string deletedTime = Helpers.DateTimeToUnixTimeAsString(DateTime.Now);
-            JArray updates = new JArray(layer.ExecuteAll(query, 1000).Select(doc => new JObject
-            {
-                [SolrMetaField.CONTENTID] = doc[SolrMetaField.CONTENTID],
-                ["CISTATE"] = new JObject { ["set"] = Constants.CI_STATE_DELETED },
-                [Constants.DATE_DELETED_KEY] = new JObject { ["set"] = deletedTime }
-            }).ToList());
-            GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteria:HideItemsByQuery", LogLevel.DETAIL, "Hiding [{0}] item(s) of subclient [{1}] matching [{2}]", updates.Count, subclientId, query);
-            layer.Update(updates, true);
+            string notHidden = "-" + QueryLayer.BuildQuery(CISTATE, new List<string> { Constants.CI_STATE_DELETED });
+            List<JObject> docs = FindDocs(new List<string> { QueryLayer.BuildQuery(req.advSearchGrp?.cvSearchKeyword?.keyword), AppIdClause(), notHidden }, SolrMetaField.CONTENTID);
+            long now = Helpers.DateTimeToUnixTime(DateTime.Now);
+            GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteria:HideItemsByQuery", LogLevel.DETAIL, "Hiding [{0}] item(s) of subclient [{1}]", docs.Count, apid);
+            Write(new JArray(docs.Select(d => SetState(d, Constants.CI_STATE_DELETED, now))), true);
         }
 
         /// <summary>
@@ -101,8 +89,6 @@ namespace com.pelvevel.biz.search
             }
             if (req.importOpType == ImportIndexOpType.IMPORT || req.importOpType == ImportIndexOpType.CAPTURE_N_IMPORT)
             {
-                SolrQueryLayer layer = (SolrQueryLayer)QueryLayerFactory.GetQueryLayer(SearchProvider.SOLR, QueryLayerType.UpdateDocs);
-                layer.Servers = indexServers;
                 JArray batch = new JArray();
                 long imported = 0;
                 foreach (string line in File.ReadLines(stagingFile).Where(l => l.Length > 0))
@@ -114,12 +100,12 @@ namespace com.pelvevel.biz.search
                     batch.Add(doc);
                     if (batch.Count == ScanPageSize)
                     {
-                        layer.Update(batch, false);
+                        Write(batch, false);
                         imported += batch.Count;
                         batch = new JArray();
                     }
                 }
-                layer.Update(batch, true);
+                Write(batch, true);
                 imported += batch.Count;
                 File.Delete(stagingFile);
                 GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.DETAIL, jobId, "Imported [{0}] document(s) into subclient [{1}]", imported, req.destinationAppId);
