@@ -96,7 +96,7 @@ namespace com.pelvevel.biz.search
                     JObject doc = SolrQueryLayer.Parse(line);
                     // The index server's version of the source document would fail the update.
                     doc.Remove("_version_");
-                    doc["APPID"] = req.destinationAppId.ToString();
+                    doc["APPID"] = req.destinationAppId;
                     batch.Add(doc);
                     if (batch.Count == ScanPageSize)
                     {
