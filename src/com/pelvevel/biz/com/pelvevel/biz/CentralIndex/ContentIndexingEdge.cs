@@ -629,8 +629,9 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
             try
             {
                 IndexLogger.Logger.DebugLvl(methodName, 3, indexRequest.jobId, "Updating erroneous item in index for [{0}] ", req.ItemGuid);
-                // The failure record is keyed by GetIndexingKey and carries ERRNO, APPID and
-                // CI_STATUS; caller properties appended later may repeat these names.
+                // The failure record names the item by guid, as InsertText does, and by
+                // GetIndexingKey, and carries ERRNO, APPID and CI_STATUS; caller properties
+                // appended later may repeat these names.
                 CVCentralIndexItemReq itemReq = new CVCentralIndexItemReq
                 {
                     appId = new GenericEntity { subclientId = subclientId },
@@ -656,6 +657,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                 itemReq.indexItems.Add( new CVCentralIndexItem
                 {
                     versionGuid = req.VersionGuid,
+                    guid = string.IsNullOrWhiteSpace(req.ItemGuid) ? null : req.ItemGuid,
                     customProperties = new NameValueMaps
                     {
                         nameValues = customProperties
