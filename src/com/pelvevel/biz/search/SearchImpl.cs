@@ -898,7 +898,7 @@ namespace com.pelvevel.biz.search
                         // request applies to the item at its new path.
                         if (updatePathResp != null
                             && updatePathResp.indexItems != null
-                            && updateReq.indexItems.Count > 0)
+                            && updatePathResp.indexItems.Count > 0)
                         {
                             MoveOrRenameItems(updatePathResp);
                         }
@@ -2827,11 +2827,13 @@ namespace com.pelvevel.biz.search
             }
             catch (CustomException cex)
             {
+                resp.status = ProcessingStatus.FAILED;
                 resp.errorCode = cex.ErrorCode;
                 resp.errorMessage = cex.Message;
             }
             catch (Exception ex)
             {
+                resp.status = ProcessingStatus.FAILED;
                 resp.errorCode = CVResponse.UnknownError;
                 resp.errorMessage = ex.Message;
             }
@@ -3424,6 +3426,11 @@ namespace com.pelvevel.biz.search
                         response.errorCode = CVResponse.MutexSubclientTimeout;
                         response.errorMessage = "Another operation is in process for this subclient";
                     }
+                    // A missing role type is a missing argument too (3022, below).
+                    catch (ArgumentException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         response = new GenericResp();
@@ -3712,7 +3719,7 @@ namespace com.pelvevel.biz.search
                 {
                     pollTaskResp = new AsyncTaskResp();
 
-                    pollTaskResp = AsyncTaskReqHandler.getTaskStatus(asyncTaskReq);
+                    pollTaskResp = AsyncTaskReqHandler.getTaskStatus(pollTaskReq);
                     if (pollTaskResp.searchAndUpdateResp?.numFound > 0 && bFoundResultsLogged == false)
                     {
                         GlobalInitializer.getLogger().DebugLvl("SearchImpl:DoSearchAndUpdate", (int)LogLevel.DEBUG_LEVEL_10, $"TaskId {asyncTaskResp.taskId} numFound {pollTaskResp.searchAndUpdateResp.numFound} numUpdated {pollTaskResp.searchAndUpdateResp.numFound}");
@@ -3732,7 +3739,7 @@ namespace com.pelvevel.biz.search
             {
                 // The task is always ended, so its in-memory state is freed even when polling
                 // throws.
-                AsyncTaskReqHandler.endTask(asyncTaskReq);
+                AsyncTaskReqHandler.endTask(new AsyncTaskReq { taskId = asyncTaskResp.taskId });
             }
         }
 
