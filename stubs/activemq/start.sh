@@ -10,7 +10,8 @@ if answers; then
     exit 0
 fi
 if [ ! -x /usr/bin/activemq ]; then
-    DEBIAN_FRONTEND=noninteractive apt-get install -y activemq >/dev/null
+    apt-get update -qq >/dev/null
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq activemq >/dev/null
 fi
 base="${TMPDIR:-/tmp}/backend-activemq"
 mkdir -p "$base/data" "$base/tmp"
