@@ -545,11 +545,18 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// The next batch (at most batchSize) of items still to be content indexed.
+        /// The next batch (at most batchSize) of items still to be content indexed: the subclient's
+        /// live files whose CI_STATUS is not success.
         /// </summary>
         public CVSearchResp FindItemsForCI(CVCentralIndexItemReq req, int batchSize)
         {
-            throw new NotImplementedException();
+            QueryLayer.Fields = new List<string>();
+            QueryLayer.SortFields = new Dictionary<string, int>();
+            return QueryLayer.Execute(QueryLayer.BuildQuery(new List<string>
+            {
+                AppIdClause(), LiveClause(), DATA_TYPE + ":" + (int)DataType.FILE,
+                "-" + Constants.CI_STATUS_KEY + ":" + (int)global::com.pelvevel.biz.com.pelvevel.biz.CentralIndex.CIStatus.CiSuccess,
+            }, QueryOperator.AND), batchSize);
         }
 
         private SolrQueryLayer SolrLayer
