@@ -55,12 +55,12 @@ namespace SolrStandIn
         }
 
         // Opens the core (creating its folder if needed).
-        public Core Get(string name, string uniqueKey = null)
+        public Core Get(string name)
         {
             string path = PathOf(name);
             lock (cores)
             {
-                if (!cores.TryGetValue(name, out Core core)) cores[name] = core = new Core(path, uniqueKey, textFields);
+                if (!cores.TryGetValue(name, out Core core)) cores[name] = core = new Core(path, textFields);
                 return core;
             }
         }
@@ -95,7 +95,7 @@ namespace SolrStandIn
     {
         const LuceneVersion V = LuceneVersion.LUCENE_48;
         const string JsonField = "_json_";
-        public readonly string Key;
+        const string Key = "CONTENTID";
         readonly HashSet<string> textFields;
         readonly Analyzer analyzer;
         readonly FSDirectory dir;
@@ -105,12 +105,9 @@ namespace SolrStandIn
         readonly List<IndexCommit> held = new List<IndexCommit>();
         readonly object sync = new object();
 
-        public Core(string path, string uniqueKey, HashSet<string> textFields)
+        public Core(string path, HashSet<string> textFields)
         {
             System.IO.Directory.CreateDirectory(path);
-            string props = Path.Combine(path, "core.properties");
-            if (File.Exists(props)) Key = File.ReadAllText(props).Split('=', 2)[1].Trim();
-            else File.WriteAllText(props, "uniqueKey=" + (Key = string.IsNullOrEmpty(uniqueKey) ? "CONTENTID" : uniqueKey) + "\n");
             this.textFields = textFields;
             analyzer = new PerFieldAnalyzerWrapper(new KeywordAnalyzer(), textFields.ToDictionary(f => f, f => (Analyzer)new StandardAnalyzer(V)));
             dir = FSDirectory.Open(path);
@@ -175,7 +172,6 @@ namespace SolrStandIn
         }
 
         // ---- update ----
-        static readonly string[] AtomicOps = { "set", "add", "add-distinct", "remove", "inc" };
 
         public void Update(List<KeyValuePair<string, JToken>> commands, bool commit)
         {
@@ -188,25 +184,21 @@ namespace SolrStandIn
                     foreach (var c in commands)
                     {
                         if (c.Key == "doc") Add(c.Value, written, ref nrt);
-                        else if (c.Key == "add")
-                            foreach (JToken a in c.Value is JArray arr ? arr : new JArray(c.Value))
-                                Add(a is JObject o && o["doc"] is JObject d ? d : a, written, ref nrt);
-                        else if (c.Key == "commit" || c.Key == "optimize") commit = true;
                         else if (c.Key == "delete")
                         {
                             JToken v = c.Value;
                             if (v is JObject o && o["query"] != null)
                             {
                                 nrt = Reopen(nrt);
-                                writer.DeleteDocuments(Fix(NewParser(MultiFields.GetMergedFieldInfos(nrt), null).Parse((string)o["query"])));
+                                writer.DeleteDocuments(Fix(NewParser(MultiFields.GetMergedFieldInfos(nrt)).Parse((string)o["query"])));
                                 written.Clear();
                                 nrt.Dispose();
                                 nrt = null;
                                 continue;
                             }
-                            foreach (JToken id in Values(v is JObject ob ? ob["id"] : v))
+                            foreach (JToken id in Values(v))
                             {
-                                string s = Str(id is JObject io ? io["id"] : id);
+                                string s = Str(id);
                                 writer.DeleteDocuments(new Term(Key, s));
                                 written[s] = null;
                             }
@@ -227,7 +219,7 @@ namespace SolrStandIn
             if (keyValue == null || keyValue.Type == JTokenType.Null || keyValue is JContainer)
                 throw new BadRequestException($"Document is missing mandatory uniqueKey field: {Key}");
             string id = Str(keyValue);
-            if (doc.Properties().Any(p => p.Value is JObject o && o.Properties().Any(x => AtomicOps.Contains(x.Name))))
+            if (doc.Properties().Any(p => p.Value is JObject o && o.ContainsKey("set")))
             {
                 if (!written.TryGetValue(id, out JObject current))
                 {
@@ -243,42 +235,15 @@ namespace SolrStandIn
             written[id] = doc;
         }
 
+        // A field given as {"set": value} replaces the stored value ({"set": null} removes it); any other replaces it as given.
         static void ApplyField(JObject doc, JProperty p)
         {
-            if (!(p.Value is JObject ops) || !ops.Properties().Any(x => AtomicOps.Contains(x.Name)))
-            {
+            if (!(p.Value is JObject op && op.ContainsKey("set")))
                 doc[p.Name] = p.Value.DeepClone();
-                return;
-            }
-            foreach (JProperty op in ops.Properties())
-            {
-                List<JToken> list = Values(doc[p.Name]).ToList();
-                switch (op.Name)
-                {
-                    case "set":
-                        if (op.Value.Type == JTokenType.Null) doc.Remove(p.Name);
-                        else doc[p.Name] = op.Value.DeepClone();
-                        break;
-                    case "add":
-                    case "add-distinct":
-                        foreach (JToken v in Values(op.Value))
-                            if (op.Name == "add" || !list.Any(x => JToken.DeepEquals(x, v))) list.Add(v.DeepClone());
-                        doc[p.Name] = new JArray(list);
-                        break;
-                    case "remove":
-                        list.RemoveAll(x => Values(op.Value).Any(v => JToken.DeepEquals(x, v)));
-                        if (list.Count == 0) doc.Remove(p.Name);
-                        else doc[p.Name] = new JArray(list);
-                        break;
-                    case "inc":
-                        JToken cur = list.FirstOrDefault();
-                        if ((cur == null || cur.Type == JTokenType.Integer) && op.Value.Type == JTokenType.Integer)
-                            doc[p.Name] = (cur == null ? 0L : (long)cur) + (long)op.Value;
-                        else
-                            doc[p.Name] = (cur == null ? 0d : Convert.ToDouble(Str(cur), CultureInfo.InvariantCulture)) + (double)op.Value;
-                        break;
-                }
-            }
+            else if (op["set"].Type == JTokenType.Null)
+                doc.Remove(p.Name);
+            else
+                doc[p.Name] = op["set"].DeepClone();
         }
 
         void Commit()
@@ -350,7 +315,7 @@ namespace SolrStandIn
             }
         }
 
-        Parser NewParser(FieldInfos infos, string df) => new Parser(infos, textFields, df ?? textFields.FirstOrDefault() ?? "BODY", analyzer);
+        Parser NewParser(FieldInfos infos) => new Parser(infos, textFields, textFields.First(), analyzer);
 
         // A query of only negative clauses matches everything but those (as Solr does).
         static Query Fix(Query q)
@@ -373,8 +338,7 @@ namespace SolrStandIn
             try
             {
                 FieldInfos infos = MultiFields.GetMergedFieldInfos(s.IndexReader);
-                Parser parser = NewParser(infos, Get("df"));
-                if ("AND".Equals(Get("q.op"), StringComparison.OrdinalIgnoreCase)) parser.DefaultOperator = Operator.AND;
+                Parser parser = NewParser(infos);
                 string q = Get("q");
                 var query = new BooleanQuery { { Fix(parser.Parse(string.IsNullOrWhiteSpace(q) ? "*:*" : q)), Occur.MUST } };
                 foreach (string fq in All("fq")) query.Add(Fix(parser.Parse(fq)), Occur.MUST);
@@ -387,8 +351,7 @@ namespace SolrStandIn
                     string[] t = part.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     if (t.Length != 2 || (t[1] != "asc" && t[1] != "desc")) throw new BadRequestException($"Can't determine a Sort Order (asc or desc) in sort spec '{part}'");
                     bool desc = t[1] == "desc";
-                    if (t[0] == "score") sortFields.Add(new SortField(null, SortFieldType.SCORE, !desc));
-                    else if (infos.FieldInfo(t[0] + "$n") != null) sortFields.Add(new SortField(t[0] + "$n", SortFieldType.DOUBLE, desc));
+                    if (infos.FieldInfo(t[0] + "$n") != null) sortFields.Add(new SortField(t[0] + "$n", SortFieldType.DOUBLE, desc));
                     else sortFields.Add(new SortField(t[0] + "$s", SortFieldType.STRING, desc));
                 }
                 if (cursor != null && !sortFields.Any(f => f.Field == Key + "$s")) sortFields.Add(new SortField(Key + "$s", SortFieldType.STRING));
@@ -402,7 +365,7 @@ namespace SolrStandIn
                     catch (Exception) { throw new BadRequestException($"Unable to parse 'cursorMark' after totem: value={cursor}"); }
                     if (vals.Count != sortFields.Count) throw new BadRequestException("cursorMark does not match the sort");
                     var after = sortFields.Select((f, i) => f.Type == SortFieldType.STRING ? (vals[i].Type == JTokenType.Null ? null : new BytesRef((string)vals[i]))
-                        : f.Type == SortFieldType.DOUBLE ? (object)J2N.Numerics.Double.GetInstance((double)vals[i]) : J2N.Numerics.Single.GetInstance((float)vals[i])).ToArray();
+                        : (object)J2N.Numerics.Double.GetInstance((double)vals[i])).ToArray();
                     top = s.SearchAfter(new FieldDoc(int.MaxValue, float.NaN, after), query, Math.Max(1, rows), sort);
                     start = 0;
                 }
@@ -467,26 +430,18 @@ namespace SolrStandIn
 
         static JObject Stats(List<JObject> matched, string f)
         {
-            double sum = 0, min = double.MaxValue, max = double.MinValue;
-            long count = 0, missing = 0;
+            double sum = 0;
+            long count = 0;
             foreach (JObject d in matched)
             {
-                var nums = Values(d[f]).Select(v => double.TryParse(Str(v), NumberStyles.Float, CultureInfo.InvariantCulture, out double x) ? (double?)x : null)
-                    .Where(x => x.HasValue).Select(x => x.Value).ToList();
-                if (nums.Count == 0) missing++;
-                foreach (double x in nums)
+                foreach (JToken v in Values(d[f]))
                 {
+                    if (!double.TryParse(Str(v), NumberStyles.Float, CultureInfo.InvariantCulture, out double x)) continue;
                     count++;
                     sum += x;
-                    min = Math.Min(min, x);
-                    max = Math.Max(max, x);
                 }
             }
-            return new JObject
-            {
-                ["min"] = count > 0 ? min : null, ["max"] = count > 0 ? max : null, ["count"] = count, ["missing"] = missing,
-                ["sum"] = sum, ["mean"] = count > 0 ? sum / count : null,
-            };
+            return new JObject { ["count"] = count, ["sum"] = sum };
         }
     }
 }

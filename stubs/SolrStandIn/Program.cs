@@ -26,14 +26,12 @@ namespace SolrStandIn
         {
             int port = 8983;
             string data = Path.Combine(Path.GetTempPath(), "solr-standin");
-            string textFields = "BODY";
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--port") port = int.Parse(args[++i]);
                 else if (args[i] == "--data") data = args[++i];
-                else if (args[i] == "--text-fields") textFields = args[++i];
             }
-            WebApplication app = Server.Start(port, data, textFields);
+            WebApplication app = Server.Start(port, data);
             Console.WriteLine($"Solr stand-in on http://127.0.0.1:{port}/solr, data in {Path.GetFullPath(data)}");
             app.WaitForShutdown();
         }
@@ -41,11 +39,9 @@ namespace SolrStandIn
 
     public static class Server
     {
-        public static WebApplication Start(int port, string dataDir) => Start(port, dataDir, "BODY");
-
-        public static WebApplication Start(int port, string dataDir, string textFields)
+        public static WebApplication Start(int port, string dataDir)
         {
-            var node = new Node(dataDir, (textFields ?? "BODY").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+            var node = new Node(dataDir, new[] { "BODY" });
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.ConfigureKestrel(o => { o.Listen(IPAddress.Loopback, port); o.Limits.MaxRequestBodySize = null; });
@@ -61,20 +57,19 @@ namespace SolrStandIn
                 return Json(new JObject { ["errorCode"] = 0, ["errorMsg"] = "", ["response"] = "true" });
             });
             app.MapGet("/solr/api/admin/cvroutes", () => Results.Text(node.Routes, "application/xml"));
-            app.MapMethods("/solr/servlets/collection", new[] { "GET", "POST" }, (HttpContext ctx) => Collection(node, ctx.Request.Query));
+            app.MapGet("/solr/servlets/collection", (HttpContext ctx) => Collection(node, ctx.Request.Query));
             app.MapPost("/solr/api/admin/backup/startcommit", (HttpRequest req) => Backup(node, req, true));
             app.MapPost("/solr/api/admin/backup/complete", (HttpRequest req) => Backup(node, req, false));
-            app.MapMethods("/solr/{core}/select", new[] { "GET", "POST" }, (HttpContext ctx, string core) => Handle(ctx, false, p => node.Get(core).Select(p)));
-            foreach (string path in new[] { "/solr/{core}/update", "/solr/{core}/update/json" })
-                app.MapMethods(path, new[] { "GET", "POST" }, async (HttpContext ctx, string core) =>
+            app.MapGet("/solr/{core}/select", (HttpContext ctx, string core) => Handle(ctx, false, p => node.Get(core).Select(p)));
+            app.MapPost("/solr/{core}/update", async (HttpContext ctx, string core) =>
+            {
+                string body = await Body(ctx);
+                return Handle(ctx, true, p =>
                 {
-                    string body = await Body(ctx);
-                    return await Handle(ctx, true, p =>
-                    {
-                        node.Get(core).Update(Core.ReadCommands(body), p.Any(kv => (kv.Key == "commit" || kv.Key == "softCommit") && kv.Value == "true"));
-                        return new JObject();
-                    });
+                    node.Get(core).Update(Core.ReadCommands(body), p.Any(kv => kv.Key == "commit" && kv.Value == "true"));
+                    return new JObject();
                 });
+            });
             app.Start();
             return app;
         }
@@ -88,12 +83,10 @@ namespace SolrStandIn
         }
 
         // Runs a select/update; wraps the result with Solr's responseHeader or error shape.
-        static async Task<IResult> Handle(HttpContext ctx, bool update, Func<List<KeyValuePair<string, string>>, JObject> run)
+        static IResult Handle(HttpContext ctx, bool update, Func<List<KeyValuePair<string, string>>, JObject> run)
         {
             var sw = Stopwatch.StartNew();
             var p = ctx.Request.Query.SelectMany(kv => kv.Value.Select(v => new KeyValuePair<string, string>(kv.Key, v))).ToList();
-            if (!update && ctx.Request.HasFormContentType)
-                p.AddRange((await ctx.Request.ReadFormAsync()).SelectMany(kv => kv.Value.Select(v => new KeyValuePair<string, string>(kv.Key, v))));
             int status = 0;
             string msg = null;
             JObject result = null;
@@ -118,7 +111,7 @@ namespace SolrStandIn
             try
             {
                 if (string.IsNullOrEmpty(name)) error = "corename is missing";
-                else if ("CREATECORE".Equals(type, StringComparison.OrdinalIgnoreCase)) node.Get(name, q["uniqueKey"]);
+                else if ("CREATECORE".Equals(type, StringComparison.OrdinalIgnoreCase)) node.Get(name);
                 else if ("DELETECORE".Equals(type, StringComparison.OrdinalIgnoreCase))
                 {
                     if (!node.Delete(name, !"false".Equals(q["deleteDataDir"], StringComparison.OrdinalIgnoreCase)))
