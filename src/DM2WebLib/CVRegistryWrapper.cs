@@ -6,8 +6,8 @@ namespace DM2WebLib
 {
     /// <summary>
     /// Reads the "registry" settings Registry:{section}:{key} from the configuration handed over once
-    /// at start by Configure. An absent or empty value gives the default below (this machine), or null
-    /// for a key with no default.
+    /// at start by Configure (appsettings.json gives the defaults). An absent or empty path gives the
+    /// default below, under the temp folder; any other absent or empty value gives null.
     /// </summary>
     public class CVRegistryWrapper
     {
@@ -16,20 +16,7 @@ namespace DM2WebLib
 
         private static readonly Dictionary<string, string> s_defaults = new Dictionary<string, string>
         {
-            { "Indexgateway:sWebServerURL", "http://127.0.0.1:8090/SearchSvc/CVWebService.svc" },
-            { "Indexgateway:sWebServerClientName", "" },
             { "Indexgateway:sRestoreFolder", Path.Combine(Path.GetTempPath(), "backend-restore") },
-            { "Indexgateway:sContentPreviewServiceURL", "http://127.0.0.1:8091/genPreview/" },
-            { "CommServe:sCSHOSTNAME", "127.0.0.1" },
-            { "CommServe:sCSCLIENTNAME", "localcs" },
-            { "CommServe:sCSGUID", "5f0c3e2a-9b41-4d7e-8a6c-1e2d3b4c5a69" },
-            { "WebSearchServer:nCIPreviewTimeoutInMS", "120000" },
-            { "WebSearchServer:bGenerateCommonPreview", "false" },
-            { "WebSearchServer:bCIDiagnostic", "false" },
-            { "WebSearchServer:bCIFailedOnly", "false" },
-            { "ActiveMQ:sHost", "127.0.0.1" },
-            { "ActiveMQ:nPort", "61613" },
-            { "Log:level", "3" },
             { "Log:path", Path.Combine(Path.GetTempPath(), "backend-logs", "backend.log") },
         };
 
