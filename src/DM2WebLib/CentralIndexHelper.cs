@@ -42,14 +42,6 @@ namespace DM2WebLib
         }
 
         /// <summary>
-        /// Stores a list of names as one comma-separated value.
-        /// </summary>
-        public static void setProp(CVCentralIndexItem item, string name, IEnumerable<string> values)
-        {
-            setProp(item, name, string.Join(",", values));
-        }
-
-        /// <summary>
         /// Leaves the property with an empty value, so that the index update removes the stored
         /// field instead of keeping it.
         /// </summary>

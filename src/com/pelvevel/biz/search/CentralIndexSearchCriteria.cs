@@ -26,11 +26,11 @@ namespace com.pelvevel.biz.search
     {
         private const string CI_URL = "CI_URL";
         private const string FILE_FOLDER = "FILE_FOLDER";
-        private const string DATA_TYPE = "DATA_TYPE";
-        private const string CISTATE = "CISTATE";
-        private const string DATE_DELETED = "DATE_DELETED";
+        private const string DATA_TYPE = Constants.DATA_TYPE_KEY;
+        private const string CISTATE = Constants.CISTATE_KEY;
+        private const string DATE_DELETED = Constants.DATE_DELETED_KEY;
         private const string APPID = "APPID";
-        private const string CV_TURBO_GUID = "CV_TURBO_GUID";
+        private const string CV_TURBO_GUID = Constants.CV_TURBO_GUID_KEY;
 
         /// <summary>
         /// Rows read per page when all matching documents are needed.
@@ -925,7 +925,7 @@ namespace com.pelvevel.biz.search
         private static IndexItem ToIndexItem(JObject doc)
         {
             int.TryParse(Field(doc, DATA_TYPE), out int dataType);
-            return new IndexItem(Field(doc, SolrMetaField.PARENT_GUID), dataType, IsDeleted(doc), false, null)
+            return new IndexItem(Field(doc, SolrMetaField.PARENT_GUID), dataType, false, false, null)
             {
                 DocumentID = Field(doc, SolrMetaField.CONTENTID)
             };

@@ -6,20 +6,17 @@ namespace com.pelvevel.biz.search
     /// </summary>
     public class IndexItem
     {
+        /// <summary>
+        /// The deleted and hidden flags and the properties are not kept: no step reads them.
+        /// </summary>
         public IndexItem(string parentGuid, int dataType, bool isDeleted, bool isHidden, AppMsg.NameValueMaps properties)
         {
             ParentGuid = parentGuid;
             DataType = dataType;
-            IsDeleted = isDeleted;
-            IsHidden = isHidden;
-            Properties = properties;
         }
 
         public string DocumentID { get; set; }
         public string ParentGuid { get; set; }
         public int DataType { get; set; }
-        public bool IsDeleted { get; set; }
-        public bool IsHidden { get; set; }
-        public AppMsg.NameValueMaps Properties { get; set; }
     }
 }

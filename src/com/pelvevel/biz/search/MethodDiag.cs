@@ -18,7 +18,6 @@ namespace com.pelvevel.biz.search
 
         private readonly string taskName;
         private readonly EdgeOperationType operationType;
-        private readonly int subclientId;
         private readonly string lockName;
         private readonly bool logEnabled;
         private readonly Stopwatch stopwatch = Stopwatch.StartNew();
@@ -35,7 +34,6 @@ namespace com.pelvevel.biz.search
         {
             this.taskName = taskName;
             this.operationType = operationType;
-            this.subclientId = subclientId;
             this.logEnabled = logEnabled;
             lockName = (lockPrefix ?? string.Empty) + subclientId;
 
