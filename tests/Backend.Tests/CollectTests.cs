@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -52,12 +53,6 @@ namespace Backend.Tests
             }
         }
 
-        private async Task<JArray> Select(string core, string q)
-        {
-            string reply = await host.Client.GetStringAsync($"{host.IndexServerUrls[0]}/solr/{core}/select?wt=json&rows=100&q={Uri.EscapeDataString(q)}");
-            return (JArray)JObject.Parse(reply)["response"]["docs"];
-        }
-
         [Fact]
         public async Task ProcessCollectQueuesTheBatchOrAnswersTheMissingFile()
         {
@@ -85,7 +80,7 @@ namespace Backend.Tests
             string output = File.ReadAllText(done.Element("modifiedCollectPath").Value);
             Assert.All(new[] { dir, file, gone }, g => Assert.Contains($"<guid>{g}</guid>", output));
 
-            JArray docs = await Select("edge_11", $"ARCHIVE_FILE_ID:{afileId}");
+            List<JObject> docs = await CI.Select(host, "edge_11", $"ARCHIVE_FILE_ID:{afileId}");
             Assert.Equal(3, docs.Count);
             Assert.All(docs, d => Assert.Equal("77", d["JOBID"].ToString()));
             Assert.Equal("1", docs.Single(d => d["CONTENTID"].ToString() == file)["CISTATE"].ToString());
@@ -117,7 +112,7 @@ namespace Backend.Tests
                 Cmd("DEL_ITEM", deleted, d365: D365("ATTACHMENT")));
             Assert.Equal("SUCCESS", (await Poll(14, transaction)).Element("progressStatus").Element("status").Value);
 
-            JArray docs = await Select("dynamic365_14", $"PARENT_GUID:{parent}");
+            List<JObject> docs = await CI.Select(host, "dynamic365_14", $"PARENT_GUID:{parent}");
             Assert.Equal(3, docs.Count);
             JToken Doc(string g) => docs.Single(d => d["CV_OBJECT_GUID"].ToString() == g);
             Assert.Equal($"{parent}!v{live}", Doc(live)["CONTENTID"].ToString());

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Backend.Tests
@@ -60,15 +59,9 @@ namespace Backend.Tests
                 indexingFlag == null ? null : new XElement("indexingFlag", indexingFlag));
         }
 
-        private async Task<JToken> Select(string query)
-        {
-            string json = await host.Client.GetStringAsync($"{host.IndexServerUrls[0]}/solr/edge_11/select?q={query}&wt=json");
-            return JObject.Parse(json)["response"];
-        }
-
         private async Task<int> Found(string word)
         {
-            return (int)(await Select("BODY:" + word))["numFound"];
+            return (await CI.Select(host, "edge_11", "BODY:" + word)).Count;
         }
 
         private static string NewWord()
@@ -98,7 +91,7 @@ namespace Backend.Tests
             Assert.Equal(missing, (string)resp.Element("ciFailedItems").Elements().Single().Element("guid"));
             Assert.Equal(1, await Found(word1));
             Assert.Equal(1, await Found(word2));
-            Assert.Equal("2", (string)(await Select("CONTENTID:" + missing))["docs"][0]["CI_STATUS"]);
+            Assert.Equal("2", (string)(await CI.Doc(host, "edge_11", missing))["CI_STATUS"]);
         }
 
         [Fact]
