@@ -10,11 +10,6 @@ namespace Pelvevel.InfoRetrieval
     /// </summary>
     public class ExportStream : CVStream
     {
-        public ExportStream(Stream inner)
-            : base(inner)
-        {
-        }
-
         /// <summary>
         /// A stream over the first of the written files (deleted when the stream is closed, when
         /// asked).
@@ -26,7 +21,7 @@ namespace Pelvevel.InfoRetrieval
             OutputFiles = outputFiles;
         }
 
-        public List<string> OutputFiles { get; set; } = new List<string>();
+        public List<string> OutputFiles { get; }
 
         public long TotalRecordsRead { get; set; }
     }

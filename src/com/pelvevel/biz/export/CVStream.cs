@@ -7,7 +7,7 @@ namespace com.pelvevel.biz.export
 {
     /// <summary>
     /// Read-only stream over another stream (an export's output); disposing it disposes that
-    /// stream. Without an inner stream it is empty.
+    /// stream.
     /// </summary>
     public class CVStream : Stream
     {
@@ -18,19 +18,15 @@ namespace com.pelvevel.biz.export
             innerStream = inner;
         }
 
-        public override bool CanRead => innerStream == null || innerStream.CanRead;
-        public override bool CanSeek => innerStream != null && innerStream.CanSeek;
+        public override bool CanRead => innerStream.CanRead;
+        public override bool CanSeek => innerStream.CanSeek;
         public override bool CanWrite => false;
-        public override long Length => innerStream?.Length ?? 0;
+        public override long Length => innerStream.Length;
 
         public override long Position
         {
-            get => innerStream?.Position ?? 0;
-            set
-            {
-                if (innerStream == null) throw new NotSupportedException();
-                innerStream.Position = value;
-            }
+            get => innerStream.Position;
+            set => innerStream.Position = value;
         }
 
         public override void Flush()
@@ -39,22 +35,21 @@ namespace com.pelvevel.biz.export
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            return innerStream?.Read(buffer, offset, count) ?? 0;
+            return innerStream.Read(buffer, offset, count);
         }
 
         public override Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
         {
-            return innerStream?.ReadAsync(buffer, offset, count, cancellationToken) ?? Task.FromResult(0);
+            return innerStream.ReadAsync(buffer, offset, count, cancellationToken);
         }
 
         public override ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken cancellationToken = default)
         {
-            return innerStream?.ReadAsync(buffer, cancellationToken) ?? new ValueTask<int>(0);
+            return innerStream.ReadAsync(buffer, cancellationToken);
         }
 
         public override long Seek(long offset, SeekOrigin origin)
         {
-            if (innerStream == null) throw new NotSupportedException();
             return innerStream.Seek(offset, origin);
         }
 
@@ -72,8 +67,7 @@ namespace com.pelvevel.biz.export
         {
             if (disposing)
             {
-                innerStream?.Dispose();
-                innerStream = null;
+                innerStream.Dispose();
             }
             base.Dispose(disposing);
         }
