@@ -35,15 +35,13 @@ namespace Pelvevel.InfoRetrieval
     public class SolrQueryLayerVirtualMachineCloud : SolrQueryLayer { }
 
     /// <summary>
-    /// Layer over all views; the flag is set for cloud or V2 schema indexes.
+    /// Layer over all views; the factory tells it whether the index is a cloud or V2 schema one,
+    /// which nothing the code shows uses.
     /// </summary>
     public class SolrQueryLayerAllView : SolrQueryLayer
     {
-        protected bool isCloudOrV2Schema;
-
         public SolrQueryLayerAllView(bool isCloudOrV2Schema)
         {
-            this.isCloudOrV2Schema = isCloudOrV2Schema;
         }
     }
 }
