@@ -28,8 +28,10 @@ namespace com.pelvevel.biz.search
             List<string> ciSuccess = SearchUtils.GetCIStatus(CIResultType.SUCCESS);
             idxStats.noOfItemsIndexed = idxStats.noOfItemsContentIndexed = idxStats.applicationSize = 0;
 
-            foreach (JObject reply in SelectOnServers(query, 0, new NameValueCollection
+            foreach (JObject reply in ((SolrQueryLayer)QueryLayer).Select(new NameValueCollection
             {
+                { "q", query },
+                { "rows", "0" },
                 { "stats", "true" },
                 { "stats.field", Constants.SIZE_KEY },
                 { "facet", "true" },
@@ -68,13 +70,6 @@ namespace com.pelvevel.biz.search
         protected long CountDocs(string query)
         {
             return QueryLayer.Execute(query, 0).proccessingInfo.totalHits;
-        }
-
-        private List<JObject> SelectOnServers(string query, int rows, NameValueCollection parameters)
-        {
-            parameters["q"] = query;
-            parameters["rows"] = rows.ToString();
-            return ((SolrQueryLayer)QueryLayer).Select(parameters);
         }
     }
 }
