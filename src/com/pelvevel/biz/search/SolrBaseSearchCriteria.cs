@@ -212,7 +212,7 @@ namespace com.pelvevel.biz.search
         {
             SolrDefaultExportHandler exportLayer = (SolrDefaultExportHandler)QueryLayerFactory.GetExportLayer(ciServers[0].type, ExportType.Default, QueryLayer);
             // The export criteria may have added the sort column to the request's field list.
-            exportLayer.Fields = GetQueryParam(searchRequest, "RESPONSE_FIELD_LIST").Split(',').Select(f => f.Trim()).ToList();
+            exportLayer.Fields = RequestedFields();
             return exportLayer.Export(searchQuery, ScanPageSize, exportInput);
         }
 
@@ -227,7 +227,7 @@ namespace com.pelvevel.biz.search
         public virtual Stream CompareResults(PITCompareSearchReq compareReq, ExportResultsInput exportInput)
         {
             SolrQueryLayer layer = (SolrQueryLayer)QueryLayer;
-            List<string> fields = exportInput.rawMode ? new List<string>() : GetQueryParam(searchRequest, "RESPONSE_FIELD_LIST").Split(',').Select(f => f.Trim()).ToList();
+            List<string> fields = exportInput.rawMode ? new List<string>() : RequestedFields();
             layer.Fields = exportInput.rawMode ? new List<string>() : fields.Union(new[] { "CI_URL", "MODIFIEDTIME" }).ToList();
             Dictionary<string, JObject> before = new Dictionary<string, JObject>();
             foreach (JObject doc in layer.ExecuteAll(TimeRangeQuery(compareReq.timeRange1), ScanPageSize))
@@ -263,6 +263,15 @@ namespace com.pelvevel.biz.search
             }
             changes.ForEach(change => exportInput.reportWriter.WriteRow(columns, columns.Select(column => (object)SolrQueryLayer.Text(change[column])).ToList()));
             return new ExportStream(exportInput.reportWriter.Close(), exportInput.streamedMode) { TotalRecordsRead = changes.Count };
+        }
+
+        /// <summary>
+        /// The request's RESPONSE_FIELD_LIST, every entry kept (the export's column positions count
+        /// them).
+        /// </summary>
+        private List<string> RequestedFields()
+        {
+            return GetQueryParam(searchRequest, "RESPONSE_FIELD_LIST").Split(',').Select(f => f.Trim()).ToList();
         }
 
         private string TimeRangeQuery(CVSearchTimeRange range)
