@@ -17,7 +17,6 @@ namespace Backend.Tests
     public class ExchangeIndexTests
     {
         private readonly ServiceHost host;
-        private static readonly HttpClient http = new HttpClient();
 
         public ExchangeIndexTests(ServiceHost host)
         {
@@ -26,7 +25,7 @@ namespace Backend.Tests
 
         private async Task Index(string collection, JArray docs)
         {
-            var resp = await http.PostAsync(host.IndexServerUrls[0] + "/solr/" + collection + "/update?commit=true",
+            var resp = await host.Client.PostAsync(host.IndexServerUrls[0] + "/solr/" + collection + "/update?commit=true",
                 new StringContent(docs.ToString(), Encoding.UTF8, "application/json"));
             resp.EnsureSuccessStatusCode();
         }
@@ -34,7 +33,7 @@ namespace Backend.Tests
         private async Task<JArray> Docs(string collection, string q)
         {
             string url = host.IndexServerUrls[0] + "/solr/" + collection + "/select?wt=json&rows=100&q=" + Uri.EscapeDataString(q);
-            return (JArray)JObject.Parse(await http.GetStringAsync(url))["response"]["docs"];
+            return (JArray)JObject.Parse(await host.Client.GetStringAsync(url))["response"]["docs"];
         }
 
         private static JObject Mail(string id, string owner, long ageDays, int sizeKb, int ciStatus, string folder = null) => new JObject
@@ -55,7 +54,7 @@ namespace Backend.Tests
         /// </summary>
         private async Task<XElement[]> WrittenStats(int subclientId)
         {
-            JObject state = JObject.Parse(await http.GetStringAsync(host.WebServerUrl + "/standin/state"));
+            JObject state = JObject.Parse(await host.Client.GetStringAsync(host.WebServerUrl + "/standin/state"));
             return state["appMgrWrites"].Where(w => (string)w["messageId"] == "821376578").Reverse()
                 .Select(w => XElement.Parse((string)w["request"])).Where(r => (int)r.Element("subclientId") == subclientId)
                 .SelectMany(r => r.Element("stats").Elements("MailboxStats")).ToArray();
