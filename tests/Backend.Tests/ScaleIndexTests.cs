@@ -106,6 +106,13 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task OperationAllAndACoreWithoutARouteAreRefused()
+        {
+            Assert.Equal("15801", (await Scale("all", "scale_pre_a")).Element("err").Element("errorCode").Value);
+            Assert.Equal("15803", (await Scale("pre_configure", "scale_no_route")).Element("err").Element("errorCode").Value);
+        }
+
+        [Fact]
         public async Task ACountMismatchLeavesTheCoreOnTheSource()
         {
             await Index("scale_count_a", "c1");
