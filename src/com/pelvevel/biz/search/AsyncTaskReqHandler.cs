@@ -11,7 +11,18 @@ namespace com.pelvevel.biz.search
     /// </summary>
     public static class AsyncTaskReqHandler
     {
-        private static readonly ConcurrentDictionary<string, IAsyncTaskProcessor> tasks = new ConcurrentDictionary<string, IAsyncTaskProcessor>();
+        /// <summary>
+        /// A finished task that is not ended is dropped once its status has been polled this long.
+        /// </summary>
+        private static readonly TimeSpan PollRetention = TimeSpan.FromMinutes(2);
+
+        private class TaskEntry
+        {
+            public IAsyncTaskProcessor processor;
+            public DateTime? firstPolled;
+        }
+
+        private static readonly ConcurrentDictionary<string, TaskEntry> tasks = new ConcurrentDictionary<string, TaskEntry>();
 
         public static AsyncTaskResp beginTask(AsyncTaskReq req)
         {
@@ -22,7 +33,7 @@ namespace com.pelvevel.biz.search
                 IAsyncTaskProcessor processor = GetProcessor(req);
                 processor.EnsureValidRequest(req);
                 string taskId = Guid.NewGuid().ToString();
-                tasks[taskId] = processor;
+                tasks[taskId] = new TaskEntry { processor = processor };
                 processor.process(req);
                 resp.taskId = taskId;
                 resp.state = AsyncTaskState.INITIATED;
@@ -40,24 +51,30 @@ namespace com.pelvevel.biz.search
 
         public static AsyncTaskResp getTaskStatus(AsyncTaskReq req)
         {
-            IAsyncTaskProcessor processor;
-            if (req?.taskId == null || tasks.TryGetValue(req.taskId, out processor) == false)
+            TaskEntry entry;
+            if (req?.taskId == null || tasks.TryGetValue(req.taskId, out entry) == false)
             {
                 return UnknownTask("AsyncTaskReqHandler:getTaskStatus", req?.taskId);
             }
-            AsyncTaskResp resp = processor.getStatus();
+            AsyncTaskResp resp = entry.processor.getStatus();
             resp.taskId = req.taskId;
+            entry.firstPolled = entry.firstPolled ?? DateTime.UtcNow;
+            if (resp.state != AsyncTaskState.INITIATED && resp.state != AsyncTaskState.IN_PROCESS
+                && DateTime.UtcNow - entry.firstPolled.Value > PollRetention)
+            {
+                endTask(req);
+            }
             return resp;
         }
 
         public static AsyncTaskResp endTask(AsyncTaskReq req)
         {
-            IAsyncTaskProcessor processor;
-            if (req?.taskId == null || tasks.TryRemove(req.taskId, out processor) == false)
+            TaskEntry entry;
+            if (req?.taskId == null || tasks.TryRemove(req.taskId, out entry) == false)
             {
                 return UnknownTask("AsyncTaskReqHandler:endTask", req?.taskId);
             }
-            AsyncTaskResp resp = processor.finish();
+            AsyncTaskResp resp = entry.processor.finish();
             resp.taskId = req.taskId;
             GlobalInitializer.getLogger().DebugLvl("AsyncTaskReqHandler:endTask", 4, "Task [{0}] ended in state [{1}]", req.taskId, resp.state);
             return resp;
