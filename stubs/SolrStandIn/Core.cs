@@ -88,8 +88,8 @@ namespace SolrStandIn
     }
 
     // One core: an IndexWriter, readers from the last commit, and held commit points.
-    // Each field value is indexed under its name (exact, or words for text fields); numbers also
-    // under "name$n" (numeric, for ranges and sort); the first value under "name$s" for sort.
+    // Each field value is indexed under its name (exact, or words for text fields); a value that reads
+    // as a number also under "name$n" (numeric, for ranges and sort); the first value under "name$s" for sort.
     // The whole document is stored as JSON in "_json_".
     sealed class Core : IDisposable
     {
@@ -131,23 +131,21 @@ namespace SolrStandIn
         static string Str(JToken v) => v.Type == JTokenType.String ? (string)v : v.ToString(Formatting.None);
         static bool IsNum(JToken v) => v.Type == JTokenType.Integer || v.Type == JTokenType.Float;
 
-        // Update body: an array of docs, or an object of commands (repeated keys allowed).
-        public static List<KeyValuePair<string, JToken>> ReadCommands(string body)
+        // A value sent as a number, or as a string that reads as one, is also a number.
+        static bool IsNum(JToken v, out double d)
         {
-            var list = new List<KeyValuePair<string, JToken>>();
+            d = 0;
+            return v.Type == JTokenType.Integer || v.Type == JTokenType.Float ? !double.IsNaN(d = (double)v)
+                : v.Type == JTokenType.String && double.TryParse((string)v, NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.IsFinite(d);
+        }
+
+        // Update body: an array of documents, or {"delete": ids or {"query": q}}.
+        public static JToken ReadBody(string body)
+        {
             using var r = new JsonTextReader(new StringReader(body ?? "")) { DateParseHandling = DateParseHandling.None };
-            if (!r.Read()) return list;
-            if (r.TokenType == JsonToken.StartArray)
-                return JArray.Load(r).Select(d => new KeyValuePair<string, JToken>("doc", d)).ToList();
-            if (r.TokenType != JsonToken.StartObject) throw new BadRequestException("Expected a JSON array or object");
-            while (r.Read() && r.TokenType == JsonToken.PropertyName)
-            {
-                string name = (string)r.Value;
-                r.Read();
-                list.Add(new KeyValuePair<string, JToken>(name, JToken.Load(r)));
-            }
-            if (r.TokenType != JsonToken.EndObject || r.Read()) throw new BadRequestException("Malformed JSON body");
-            return list;
+            JToken t = JToken.ReadFrom(r);
+            if (t is JArray || (t is JObject o && o.Count == 1 && o["delete"] != null)) return t;
+            throw new BadRequestException("Expected a JSON array of documents or a delete command");
         }
 
         Document ToLucene(JObject doc)
@@ -161,11 +159,12 @@ namespace SolrStandIn
                     string s = Str(v);
                     if (textFields.Contains(p.Name)) d.Add(new TextField(p.Name, s, Field.Store.NO));
                     else if (s.Length <= 8000) d.Add(new StringField(p.Name, s, Field.Store.NO));
-                    if (IsNum(v)) d.Add(new DoubleField(p.Name + "$n", (double)v, Field.Store.NO));
+                    bool num = IsNum(v, out double n);
+                    if (num) d.Add(new DoubleField(p.Name + "$n", n, Field.Store.NO));
                     if (!first) continue;
                     first = false;
                     d.Add(new SortedDocValuesField(p.Name + "$s", new BytesRef(s.Length > 4000 ? s.Substring(0, 4000) : s)));
-                    if (IsNum(v)) d.Add(new DoubleDocValuesField(p.Name + "$n", (double)v));
+                    if (num) d.Add(new DoubleDocValuesField(p.Name + "$n", n));
                 }
             }
             return d;
@@ -173,37 +172,23 @@ namespace SolrStandIn
 
         // ---- update ----
 
-        public void Update(List<KeyValuePair<string, JToken>> commands, bool commit)
+        public void Update(JToken body, bool commit)
         {
             lock (sync)
             {
-                var written = new Dictionary<string, JObject>(); // this request's writes (null = deleted)
+                var written = new Dictionary<string, JObject>(); // this request's writes
                 DirectoryReader nrt = null; // sees uncommitted changes; only for atomic-update lookups
                 try
                 {
-                    foreach (var c in commands)
+                    if (body is JArray docs)
+                        foreach (JToken doc in docs) Add(doc, written, ref nrt);
+                    else if (body["delete"] is JObject o && o["query"] != null)
                     {
-                        if (c.Key == "doc") Add(c.Value, written, ref nrt);
-                        else if (c.Key == "delete")
-                        {
-                            JToken v = c.Value;
-                            if (v is JObject o && o["query"] != null)
-                            {
-                                nrt = Reopen(nrt);
-                                writer.DeleteDocuments(Fix(NewParser(MultiFields.GetMergedFieldInfos(nrt)).Parse((string)o["query"])));
-                                written.Clear();
-                                nrt.Dispose();
-                                nrt = null;
-                                continue;
-                            }
-                            foreach (JToken id in Values(v))
-                            {
-                                string s = Str(id);
-                                writer.DeleteDocuments(new Term(Key, s));
-                                written[s] = null;
-                            }
-                        }
+                        nrt = Reopen(nrt);
+                        writer.DeleteDocuments(Fix(NewParser(MultiFields.GetMergedFieldInfos(nrt)).Parse((string)o["query"])));
                     }
+                    else
+                        foreach (JToken id in Values(body["delete"])) writer.DeleteDocuments(new Term(Key, Str(id)));
                 }
                 finally { nrt?.Dispose(); }
                 if (commit) Commit();
@@ -296,7 +281,7 @@ namespace SolrStandIn
 
             protected override Query GetRangeQuery(string field, string part1, string part2, bool startInclusive, bool endInclusive)
             {
-                if (infos.FieldInfo(field + "$n") != null && Num(part1, out double? a) && Num(part2, out double? b))
+                if (infos.FieldInfo(field + "$n") != null && Num(part1, out double? a) && Num(part2, out double? b) && (a != null || b != null))
                     return NumericRangeQuery.NewDoubleRange(field + "$n", a, b, startInclusive, endInclusive);
                 LowercaseExpandedTerms = text.Contains(field);
                 return base.GetRangeQuery(field, part1 == "*" ? null : part1, part2 == "*" ? null : part2, startInclusive, endInclusive);
@@ -340,8 +325,7 @@ namespace SolrStandIn
                 FieldInfos infos = MultiFields.GetMergedFieldInfos(s.IndexReader);
                 Parser parser = NewParser(infos);
                 string q = Get("q");
-                var query = new BooleanQuery { { Fix(parser.Parse(string.IsNullOrWhiteSpace(q) ? "*:*" : q)), Occur.MUST } };
-                foreach (string fq in All("fq")) query.Add(Fix(parser.Parse(fq)), Occur.MUST);
+                Query query = Fix(parser.Parse(string.IsNullOrWhiteSpace(q) ? "*:*" : q));
 
                 int start = Int("start", 0), rows = Int("rows", 10);
                 string cursor = Get("cursorMark");

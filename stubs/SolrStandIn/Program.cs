@@ -66,7 +66,7 @@ namespace SolrStandIn
                 string body = await Body(ctx);
                 return Handle(ctx, true, p =>
                 {
-                    node.Get(core).Update(Core.ReadCommands(body), p.Any(kv => kv.Key == "commit" && kv.Value == "true"));
+                    node.Get(core).Update(Core.ReadBody(body), p.Any(kv => kv.Key == "commit" && kv.Value == "true"));
                     return new JObject();
                 });
             });

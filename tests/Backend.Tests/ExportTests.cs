@@ -39,10 +39,10 @@ namespace Backend.Tests
         [Fact]
         public async Task ExportWritesAHeaderAndOneConvertedRowPerItem()
         {
-            await IndexTagged(11, new[] { ("SIZEINKB", "1"), ("CLIENT_ID", "2"), ("ISARCHIVE", "1") }, new[] { ("SIZEINKB", "2"), ("CLIENT_ID", "2"), ("ISARCHIVE", "0") });
+            await IndexTagged(11, new[] { ("SIZEINKB", "10"), ("CLIENT_ID", "2"), ("ISARCHIVE", "1") }, new[] { ("SIZEINKB", "9"), ("CLIENT_ID", "2"), ("ISARCHIVE", "0") });
             CVSearchReq req = TagReq(("RESPONSE_FIELD_LIST", "SIZEINKB,CLIENT_ID,ISARCHIVE"), ("SORTFIELD", "SIZEINKB"), ("INTEGER_TO_YES_NO_FIELDS", "ISARCHIVE"));
             req.advSearchGrp.galaxyFilter[0].clients = new List<CVGalaxySecurityClient> { new CVGalaxySecurityClient { clientId = 2, clientName = "fileserver1" } };
-            Assert.Equal(new[] { "SIZEINKB,CLIENT_ID,ISARCHIVE", "1,fileserver1,Yes", "2,fileserver1,No" }, await Lines("/Export?writer=" + (int)CVExportSearchWriter.csv, req));
+            Assert.Equal(new[] { "SIZEINKB,CLIENT_ID,ISARCHIVE", "9,fileserver1,No", "10,fileserver1,Yes" }, await Lines("/Export?writer=" + (int)CVExportSearchWriter.csv, req));
         }
 
         [Fact]
@@ -63,7 +63,7 @@ namespace Backend.Tests
         [Fact]
         public async Task DisplayNamesHeadTheColumnsAndTheAddedSortColumnIsLeftOut()
         {
-            await IndexTagged(11, new[] { ("SIZEINKB", "5"), ("RANK", "2") }, new[] { ("SIZEINKB", "6"), ("RANK", "1") });
+            await IndexTagged(11, new[] { ("SIZEINKB", "5"), ("RANK", "10") }, new[] { ("SIZEINKB", "6"), ("RANK", "9") });
             CVSearchReq req = TagReq(("RESPONSE_FIELD_LIST", "SIZEINKB"), ("RESPONSE_FIELD_DISP_NAME_LIST", "Size (KB)"), ("SORTFIELD", "RANK"));
             Assert.Equal(new[] { "Size (KB)", "6", "5" }, await Lines("/Export?writer=1", req));
         }
@@ -81,14 +81,14 @@ namespace Backend.Tests
         public async Task PITCompareGivesTheAddedDeletedAndModifiedItems()
         {
             (string, string)[] At(string file, int backup, int modified) =>
-                new[] { ("NAME", file), ("BACKUPTIME", (1700000000 + backup).ToString()), ("MODIFIEDTIME", modified.ToString()) };
-            await Index(host, 11, new[] { At("same", 100, 1), At("changed", 100, 1), At("gone", 100, 1) }.Select(p => Item($@"\p\{tag}\{p[0].Item2}", p.Append(("TAG", tag)).ToArray())).ToArray());
-            await Index(host, 11, new[] { At("same", 200, 1), At("changed", 200, 2), At("new", 200, 2) }.Select(p => Item($@"\p\{tag}\{p[0].Item2}", p.Append(("TAG", tag)).ToArray())).ToArray());
+                new[] { ("NAME", file), ("BACKUPTIME", backup.ToString()), ("MODIFIEDTIME", modified.ToString()) };
+            await Index(host, 11, new[] { At("same", 900, 1), At("changed", 900, 1), At("gone", 900, 1) }.Select(p => Item($@"\p\{tag}\{p[0].Item2}", p.Append(("TAG", tag)).ToArray())).ToArray());
+            await Index(host, 11, new[] { At("same", 1100, 1), At("changed", 1100, 2), At("new", 1100, 2) }.Select(p => Item($@"\p\{tag}\{p[0].Item2}", p.Append(("TAG", tag)).ToArray())).ToArray());
             var compare = new PITCompareSearchReq
             {
                 searchReq = TagReq(("RESPONSE_FIELD_LIST", "NAME")),
-                timeRange1 = new CVSearchTimeRange { fromTime = 1700000050, toTime = 1700000150 },
-                timeRange2 = new CVSearchTimeRange { fromTime = 1700000150, toTime = 1700000250 }
+                timeRange1 = new CVSearchTimeRange { fromTime = 800, toTime = 1000 },
+                timeRange2 = new CVSearchTimeRange { fromTime = 1000, toTime = 2000 }
             };
             string[] lines = await Lines("/PITCompareResults?writer=1", compare);
             Assert.Equal("NAME,CHANGE_TYPE", lines[0]);

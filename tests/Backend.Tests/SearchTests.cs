@@ -24,10 +24,13 @@ namespace Backend.Tests
         }
 
         /// <summary>
-        /// Indexes files a0..a{count-1} (SIZEINKB = position, TAG = this test's tag) under subclient 11.
+        /// Indexes files a0..a{count-1} (SIZEINKB = Sizes[position], TAG = this test's tag) under subclient 11.
         /// </summary>
         private Task Index(int count, string body = null) =>
-            Index(host, 11, Enumerable.Range(0, count).Select(i => Item($@"\s\{tag}\a{i}.txt", ("TAG", tag), ("SIZEINKB", i.ToString()), ("BODY", body))).ToArray());
+            Index(host, 11, Enumerable.Range(0, count).Select(i => Item($@"\s\{tag}\a{i}.txt", ("TAG", tag), ("SIZEINKB", Sizes[i]), ("BODY", body))).ToArray());
+
+        // Numbers of different digit counts, sent as text: they must still sort as numbers.
+        private static readonly string[] Sizes = { "9", "10", "100", "1000", "10000" };
 
         /// <summary>
         /// Indexes the items under the subclient through InsertNewItems.
@@ -73,7 +76,7 @@ namespace Backend.Tests
             req.searchProcessingInfo.resultOffset = 2;
             CVSearchResp resp = await Post("/Search", req);
             Assert.Equal(5, resp.proccessingInfo.totalHits);
-            Assert.Equal(new[] { "2", "3" }, resp.searchResult.resultItem.Select(i => Prop(i, "SIZEINKB")));
+            Assert.Equal(new[] { "100", "1000" }, resp.searchResult.resultItem.Select(i => Prop(i, "SIZEINKB")));
             Assert.All(resp.searchResult.resultItem, i => Assert.Equal(new[] { "CONTENTID", "SIZEINKB" }, i.customProperties.nameValues.Select(n => n.name).OrderBy(n => n)));
 
             CVSearchResp byKeyword = await Post("/Search", Req(tag, 10, ("ENABLE_MIXEDVIEW", "true")));
@@ -99,10 +102,10 @@ namespace Backend.Tests
         public async Task EraseByQueryHidesWhatTheQueryMatches()
         {
             await Index(3);
-            CVSearchReq erase = Req($"TAG:{tag} AND SIZEINKB:(0 OR 2)", 0);
+            CVSearchReq erase = Req($"TAG:{tag} AND SIZEINKB:(9 OR 100)", 0);
             Ok(await host.PostXml("/EraseByQuery", XMLEncoder.encode(erase)));
             CVSearchResp resp = await Post("/Search", Req("TAG:" + tag, 10, ("ENABLE_MIXEDVIEW", "true"), ("RESPONSE_FIELD_LIST", "SIZEINKB")));
-            Assert.Equal(new[] { "1" }, resp.searchResult.resultItem.Select(i => Prop(i, "SIZEINKB")));
+            Assert.Equal(new[] { "10" }, resp.searchResult.resultItem.Select(i => Prop(i, "SIZEINKB")));
         }
 
         [Fact]
