@@ -6,32 +6,21 @@ namespace DM2WebLib
 {
     /// <summary>
     /// Reads the "registry" settings Registry:{section}:{key} from the configuration handed over once
-    /// at start by Configure (appsettings.json gives the defaults). An absent or empty path gives the
-    /// default below, under the temp folder; any other absent or empty value gives null.
+    /// at start by Configure (appsettings.json gives the defaults). An absent or empty restore folder
+    /// gives the default below, under the temp folder; any other absent or empty value gives null.
     /// </summary>
     public class CVRegistryWrapper
     {
         private static IConfiguration s_configuration;
-        private static int s_generation;
 
         private static readonly Dictionary<string, string> s_defaults = new Dictionary<string, string>
         {
             { "Indexgateway:sRestoreFolder", Path.Combine(Path.GetTempPath(), "backend-restore") },
-            { "Log:path", Path.Combine(Path.GetTempPath(), "backend-logs", "backend.log") },
         };
-
-        /// <summary>
-        /// Changes each time Configure is called, so that readers caching a value know to read again.
-        /// </summary>
-        internal static int Generation
-        {
-            get { return s_generation; }
-        }
 
         public static void Configure(IConfiguration configuration)
         {
             s_configuration = configuration;
-            s_generation++;
         }
 
         public static string readRegistry(string section, string key)

@@ -144,11 +144,7 @@ namespace DM2WebLib
                     {
                         foreach (string name in req.headerParams.AllKeys)
                         {
-                            if (name != null && !request.Headers.TryAddWithoutValidation(name, req.headerParams.GetValues(name)) && request.Content != null)
-                            {
-                                request.Content.Headers.Remove(name);
-                                request.Content.Headers.TryAddWithoutValidation(name, req.headerParams.GetValues(name));
-                            }
+                            request.Headers.TryAddWithoutValidation(name, req.headerParams.GetValues(name));
                         }
                     }
                     if (req.logReq)

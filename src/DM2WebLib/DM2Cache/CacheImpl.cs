@@ -52,22 +52,22 @@ namespace DM2WebLib.DM2Cache
 
         public static void Add(string key, object value)
         {
-            AddToRegion(DEFAULT_REGION, key, value, DEFAULT_EXPIRY_SECONDS, 0, null);
+            AddToRegion(DEFAULT_REGION, key, value, DEFAULT_EXPIRY_SECONDS, null);
         }
 
         public static void Add(string key, object value, CacheEntity entity)
         {
-            AddToRegion(entity.ToString(), key, value, DEFAULT_EXPIRY_SECONDS, 0, null);
+            AddToRegion(entity.ToString(), key, value, DEFAULT_EXPIRY_SECONDS, null);
         }
 
         public static void AddToCustomEntity(string key, object value, string customEntity, int expiryInSeconds, int slidingExpiryInSeconds, CvCacheCallbackWrapper.CvCacheRemoveCallback callback)
         {
-            AddToRegion(customEntity ?? DEFAULT_REGION, key, value, expiryInSeconds, slidingExpiryInSeconds, callback);
+            AddToRegion(customEntity ?? DEFAULT_REGION, key, value, expiryInSeconds, callback);
         }
 
         public static void AddToCustomEntityWithExpiry(string key, object value, string customEntity, int expiryInSeconds, int slidingExpiryInSeconds)
         {
-            AddToRegion(customEntity ?? DEFAULT_REGION, key, value, expiryInSeconds, slidingExpiryInSeconds, null);
+            AddToRegion(customEntity ?? DEFAULT_REGION, key, value, expiryInSeconds, null);
         }
 
         public static void Remove(string key)
@@ -90,7 +90,7 @@ namespace DM2WebLib.DM2Cache
             return s_cache.TryGetValue((region, key), out entry) ? entry.Value : null;
         }
 
-        private static void AddToRegion(string region, string key, object value, int expiryInSeconds, int slidingExpiryInSeconds, CvCacheCallbackWrapper.CvCacheRemoveCallback callback)
+        private static void AddToRegion(string region, string key, object value, int expiryInSeconds, CvCacheCallbackWrapper.CvCacheRemoveCallback callback)
         {
             if (key == null || value == null)
             {
@@ -99,19 +99,15 @@ namespace DM2WebLib.DM2Cache
             Entry entry = new Entry { Value = value, Callback = callback };
             MemoryCacheEntryOptions options = new MemoryCacheEntryOptions();
             options.AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expiryInSeconds > 0 ? expiryInSeconds : DEFAULT_EXPIRY_SECONDS);
-            if (slidingExpiryInSeconds > 0)
-            {
-                options.SlidingExpiration = TimeSpan.FromSeconds(slidingExpiryInSeconds);
-            }
             if (callback != null)
             {
                 // Explicit removals call the callback themselves (synchronously); here only the
                 // cache's own evictions are reported.
                 options.RegisterPostEvictionCallback((k, v, reason, state) =>
                 {
-                    if (reason == EvictionReason.Expired || reason == EvictionReason.TokenExpired || reason == EvictionReason.Capacity)
+                    if (reason == EvictionReason.Expired)
                     {
-                        Invoke(entry, key, reason == EvictionReason.Capacity ? CvCacheCallbackWrapper.CvCacheRemovedReason.Evicted : CvCacheCallbackWrapper.CvCacheRemovedReason.Expired);
+                        Invoke(entry, key, CvCacheCallbackWrapper.CvCacheRemovedReason.Expired);
                     }
                 });
             }

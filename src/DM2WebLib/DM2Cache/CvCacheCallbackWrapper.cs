@@ -5,8 +5,7 @@ namespace DM2WebLib.DM2Cache
         public enum CvCacheRemovedReason
         {
             Removed,
-            Expired,
-            Evicted
+            Expired
         }
 
         public delegate void CvCacheRemoveCallback(object key, object value, CvCacheRemovedReason reason);

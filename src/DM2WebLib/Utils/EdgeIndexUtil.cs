@@ -19,13 +19,7 @@ namespace DM2WebLib.Utils
             }
             catch (Exception ex)
             {
-                try
-                {
-                    LogUtil.getLogger().logException("EdgeIndexUtil:EnsureEdgeOperationMonitorLogPath", ex);
-                }
-                catch (Exception)
-                {
-                }
+                LogUtil.getLogger().logException("EdgeIndexUtil:EnsureEdgeOperationMonitorLogPath", ex);
             }
         }
     }

@@ -6,8 +6,8 @@ namespace DM2WebLib.Utils
 {
     /// <summary>
     /// Hands out the loggers (one per application name) and writes their lines to stderr and, when
-    /// Registry:Log:path is set, to that file. The level is Registry:Log:level. Usable before
-    /// Initialize: until then the default application name and the settings' defaults apply.
+    /// Registry:Log:path is set, to that file. The level is Registry:Log:level. Both are read by
+    /// Initialize; until then the default application name and level apply and no file is written.
     /// </summary>
     public static class LogUtil
     {
@@ -16,7 +16,6 @@ namespace DM2WebLib.Utils
         private static readonly ConcurrentDictionary<string, EvDebugDM2Wrapper> s_loggers = new ConcurrentDictionary<string, EvDebugDM2Wrapper>();
         private static readonly object s_fileLock = new object();
         private static string s_defaultAppName = DEFAULT_APP_NAME;
-        private static int s_settingsGeneration = -1;
         private static int s_level = DEFAULT_LOG_LEVEL;
         private static string s_path;
 
@@ -36,7 +35,7 @@ namespace DM2WebLib.Utils
             {
                 s_defaultAppName = appName;
             }
-            s_settingsGeneration = -1;
+            LoadSettings();
             getLogger(appName).DebugLvl("LogUtil:Initialize", 1, "Logging initialized for [{0}] instance [{1}] at level [{2}]", appName, instanceName, Level);
         }
 
@@ -64,16 +63,11 @@ namespace DM2WebLib.Utils
 
         internal static int Level
         {
-            get
-            {
-                LoadSettings();
-                return s_level;
-            }
+            get { return s_level; }
         }
 
         internal static void WriteLine(string line)
         {
-            LoadSettings();
             try
             {
                 Console.Error.WriteLine(line);
@@ -94,11 +88,6 @@ namespace DM2WebLib.Utils
 
         private static void LoadSettings()
         {
-            int generation = CVRegistryWrapper.Generation;
-            if (generation == s_settingsGeneration)
-            {
-                return;
-            }
             int level;
             s_level = int.TryParse(CVRegistryWrapper.readRegistry("Log", "level"), out level) ? level : DEFAULT_LOG_LEVEL;
             string path = CVRegistryWrapper.readRegistry("Log", "path");
@@ -118,7 +107,6 @@ namespace DM2WebLib.Utils
                 path = null;
             }
             s_path = path;
-            s_settingsGeneration = generation;
         }
     }
 }

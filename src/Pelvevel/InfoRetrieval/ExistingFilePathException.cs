@@ -7,8 +7,8 @@ namespace Pelvevel.InfoRetrieval
     /// </summary>
     public class ExistingFilePathException : Exception
     {
-        public ExistingFilePathException(string message, Exception innerException = null)
-            : base(message, innerException)
+        public ExistingFilePathException(string message)
+            : base(message)
         {
         }
     }

@@ -9,8 +9,8 @@ namespace Pelvevel.InfoRetrieval.Exceptions
     {
         private readonly string[] failedSolrHostnames;
 
-        public SearchServerException(string message, string[] failedHostnames = null, Exception innerException = null)
-            : base(message, innerException)
+        public SearchServerException(string message, string[] failedHostnames = null)
+            : base(message)
         {
             failedSolrHostnames = failedHostnames ?? new string[0];
         }
@@ -26,8 +26,8 @@ namespace Pelvevel.InfoRetrieval.Exceptions
     /// </summary>
     public class SearchServerTimeoutException : SearchServerException
     {
-        public SearchServerTimeoutException(string message, string[] failedHostnames = null, Exception innerException = null)
-            : base(message, failedHostnames, innerException)
+        public SearchServerTimeoutException(string message)
+            : base(message)
         {
         }
     }
@@ -37,8 +37,8 @@ namespace Pelvevel.InfoRetrieval.Exceptions
     /// </summary>
     public class SolrServerInitializationFailedException : SearchServerException
     {
-        public SolrServerInitializationFailedException(string message, string[] failedHostnames = null, Exception innerException = null)
-            : base(message, failedHostnames, innerException)
+        public SolrServerInitializationFailedException(string message)
+            : base(message)
         {
         }
     }
@@ -48,10 +48,6 @@ namespace Pelvevel.InfoRetrieval.Exceptions
     /// </summary>
     public class NoResultsException : Exception
     {
-        public NoResultsException(string message = "No results found", Exception innerException = null)
-            : base(message, innerException)
-        {
-        }
     }
 
     /// <summary>
@@ -59,9 +55,5 @@ namespace Pelvevel.InfoRetrieval.Exceptions
     /// </summary>
     public class NoAssociatedClientsException : Exception
     {
-        public NoAssociatedClientsException(string message = "No associated clients", Exception innerException = null)
-            : base(message, innerException)
-        {
-        }
     }
 }

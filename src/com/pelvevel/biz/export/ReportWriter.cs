@@ -45,11 +45,6 @@ namespace com.pelvevel.biz.export
         protected abstract string Extension { get; }
 
         /// <summary>
-        /// Whether ConvertFields is applied to the values.
-        /// </summary>
-        protected virtual bool ApplyConvertFields => true;
-
-        /// <summary>
         /// Writes one row: the values of the given fields, in that order. A file full at MaxLines
         /// is ended and the next one ({reportName}_{n}) begun.
         /// </summary>
@@ -116,7 +111,7 @@ namespace com.pelvevel.biz.export
         private string Convert(string fieldName, object value)
         {
             string text = value as string ?? System.Convert.ToString(value, CultureInfo.InvariantCulture);
-            if (ApplyConvertFields && ConvertFields != null && ConvertFields.TryGetValue(fieldName, out ValueConverter.ValueConverterInput converter) && converter?.convert != null)
+            if (ConvertFields != null && ConvertFields.TryGetValue(fieldName, out ValueConverter.ValueConverterInput converter) && converter?.convert != null)
             {
                 text = converter.convert(text, converter.converterInput);
             }

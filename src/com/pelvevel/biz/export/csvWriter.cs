@@ -30,8 +30,6 @@ namespace com.pelvevel.biz.export
 
         protected override string Extension => ".csv";
 
-        protected override bool ApplyConvertFields => TransformFields;
-
         protected override void WriteFileStart()
         {
             if (string.IsNullOrEmpty(Headers) == false)

@@ -78,15 +78,11 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// Deletes a file of the transaction; the files of a running batch only when forced. The
-        /// processor is forgotten, so a later Create reads the folder again.
+        /// Deletes a file of the transaction. The processor is forgotten, so a later Create reads
+        /// the folder again.
         /// </summary>
         public void Delete(string file, bool force)
         {
-            if (force == false && Status.status == ProcessingStatus.RUNNING)
-            {
-                return;
-            }
             File.Delete(file);
             s_processors.TryRemove(TransactionPath, out _);
         }

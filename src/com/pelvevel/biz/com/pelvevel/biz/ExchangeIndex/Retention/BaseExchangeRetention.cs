@@ -20,11 +20,6 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
         public int recoveryPoint { get; set; }
         public DateTime recoveryTime { get; set; }
 
-        /// <summary>
-        /// The mailbox's (or recovery point's) valid and aged mails after ApplyRetention.
-        /// </summary>
-        public MailboxCount mailboxCount;
-
         protected BaseExchangeRetention(List<CIServer> servers)
         {
             this.servers = servers;
@@ -64,13 +59,6 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
                     counts.agedCountBefore += serverCounts.agedCountBefore;
                     counts.agedCountAfter += serverCounts.agedCountAfter;
                 }
-                mailboxCount = new MailboxCount()
-                {
-                    validCount = counts.validCount,
-                    agedCount = counts.agedCountAfter,
-                    totalCount = counts.validCount + counts.agedCountAfter
-                };
-
                 ExchangeIndexLogger.Logger.DebugLvl(taskName, 2, "Subclient [{0}] mailbox [{1}] recovery point [{2}]: cut-off [{3}], aged before [{4}], aged after [{5}], valid [{6}]",
                     subclientId, mailboxGUID, recoveryPoint, cutOff, counts.agedCountBefore, counts.agedCountAfter, counts.validCount);
             }
