@@ -1,4 +1,4 @@
-// Namespaces that the first commit's using directives name and whose types no job needs.
+// Namespaces that using directives of the sources name and whose types the service does not use.
 namespace XmlDNXMessage { }
 namespace ntw { }
 namespace databrowseMsg { }

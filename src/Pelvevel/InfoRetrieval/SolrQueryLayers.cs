@@ -1,7 +1,6 @@
 namespace Pelvevel.InfoRetrieval
 {
-    // Per-role query layers (see QueryLayerFactoryCommon). Nothing the code shows sets them apart
-    // from SolrQueryLayer yet.
+    // Per-role query layers (see QueryLayerFactoryCommon); each queries as SolrQueryLayer does.
     public class SolrQueryLayerAzureAD : SolrQueryLayer { }
     public class SolrQueryLayerBrowse : SolrQueryLayer { }
     public class SolrQueryLayerCloudPaaS : SolrQueryLayer { }
@@ -36,7 +35,7 @@ namespace Pelvevel.InfoRetrieval
 
     /// <summary>
     /// Layer over all views; the factory tells it whether the index is a cloud or V2 schema one,
-    /// which nothing the code shows uses.
+    /// and it queries the same either way.
     /// </summary>
     public class SolrQueryLayerAllView : SolrQueryLayer
     {

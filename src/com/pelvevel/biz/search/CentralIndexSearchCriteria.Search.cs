@@ -57,7 +57,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public void HideItemsByQuery(CVSearchReq req)
         {
-            string notHidden = "-" + QueryLayer.BuildQuery(CISTATE, new List<string> { Constants.CI_STATE_DELETED });
+            string notHidden = "-" + StateClause(Constants.CI_STATE_DELETED);
             List<JObject> docs = FindDocs(new List<string> { QueryLayer.BuildQuery(req.advSearchGrp?.cvSearchKeyword?.keyword), AppIdClause(), notHidden }, SolrMetaField.CONTENTID);
             long now = Helpers.DateTimeToUnixTime(DateTime.Now);
             GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteria:HideItemsByQuery", LogLevel.DETAIL, "Hiding [{0}] item(s) of subclient [{1}]", docs.Count, apid);

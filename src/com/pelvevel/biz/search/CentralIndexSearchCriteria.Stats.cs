@@ -16,7 +16,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public void ProcessSubclientIdxStatsReq(IdxStats idxStats)
         {
-            FillIdxStats(QueryLayer.BuildQuery("APPID", apid.ToString(), QueryOperator.AND), idxStats);
+            FillIdxStats(AppIdClause(), idxStats);
         }
 
         /// <summary>

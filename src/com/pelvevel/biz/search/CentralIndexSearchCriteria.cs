@@ -96,11 +96,12 @@ namespace com.pelvevel.biz.search
         /// <summary>
         /// Finds the live documents for the given paths, and for the items keyed by path whose
         /// parent guid is given (found when their document has that parent). Returns the documents
-        /// found by this call, keyed by path; the first call picks the path comparer.
+        /// found by this call, keyed by path; the first call takes the path comparer of
+        /// itemsWithParentGuid.
         /// </summary>
         public Dictionary<string, IndexItem> SearchGUIDs(List<string> paths, Dictionary<string, IndexItem> itemsWithParentGuid)
         {
-            EnsureRequestState((paths ?? new List<string>()).Concat(itemsWithParentGuid?.Keys ?? Enumerable.Empty<string>()));
+            EnsureRequestState(itemsWithParentGuid?.Comparer);
             Dictionary<string, IndexItem> found = new Dictionary<string, IndexItem>(knownItems.Comparer);
             if (paths != null && paths.Count > 0)
             {
@@ -139,7 +140,7 @@ namespace com.pelvevel.biz.search
             string tranClientId, bool commit, bool isAdhocRestore, IndexingOptions indexingOptions, IndexOperationType opType,
             Dictionary<string, string> externalGuids)
         {
-            EnsureRequestState(folders.Concat(files));
+            EnsureRequestState(properties.Comparer);
             bool metadataOnly = indexingOptions != null && indexingOptions.updateType == IndexUpdateType.METADATA_ONLY;
             int.TryParse(tranClientId, out int clientId);
             JArray docs = new JArray();
@@ -269,14 +270,14 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public void RestoreDeletedItems(CVCentralIndexItemReq req)
         {
-            string softDeleted = QueryLayer.BuildQuery(CISTATE, new List<string> { Constants.CI_STATE_SOFT_DELETED, Constants.CI_STATE_RECURSIVE_SOFT_DELETED });
+            string softDeleted = StateClause(Constants.CI_STATE_SOFT_DELETED, Constants.CI_STATE_RECURSIVE_SOFT_DELETED);
             List<JObject> docs = FindDocs(SolrMetaField.CONTENTID, ItemGuids(req), softDeleted, SolrMetaField.CONTENTID, CI_URL, DATA_TYPE);
             JObject holder = FindDocs(CI_URL, docs.Select(d => Field(d, CI_URL)).ToList(), LiveClause(), CI_URL).FirstOrDefault();
             if (holder != null)
             {
                 throw new ExistingFilePathException(string.Format("A live item already exists at path [{0}]", Field(holder, CI_URL)));
             }
-            docs.AddRange(FindDescendants(docs, QueryLayer.BuildQuery(CISTATE, new List<string> { Constants.CI_STATE_RECURSIVE_SOFT_DELETED })));
+            docs.AddRange(FindDescendants(docs, StateClause(Constants.CI_STATE_RECURSIVE_SOFT_DELETED)));
             JArray updates = new JArray(docs.Select(d => new JObject
             {
                 [SolrMetaField.CONTENTID] = Field(d, SolrMetaField.CONTENTID),
@@ -347,7 +348,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public void HideItems(CVCentralIndexItemReq req)
         {
-            string notHidden = "-" + QueryLayer.BuildQuery(CISTATE, new List<string> { Constants.CI_STATE_DELETED });
+            string notHidden = "-" + StateClause(Constants.CI_STATE_DELETED);
             List<JObject> docs = FindDocs(SolrMetaField.CONTENTID, ItemGuids(req), notHidden, SolrMetaField.CONTENTID, DATA_TYPE);
             docs.AddRange(FindDescendants(docs, notHidden));
             long now = Pelvevel.Utils.Helpers.DateTimeToUnixTime(DateTime.Now);
@@ -360,7 +361,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public void PruneDeletedItems(CVCentralIndexItemReq req)
         {
-            string query = QueryLayer.BuildQuery(new List<string> { AppIdClause(), DeletedClause() }, QueryOperator.AND);
+            string query = QueryLayer.BuildQuery(new List<string> { AppIdClause(), StateClause(DeletedStates) }, QueryOperator.AND);
             GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteria:PruneDeletedItems", LogLevel.DETAIL, "Deleting by query [{0}]", query);
             SolrLayer.Update(new JObject { ["delete"] = new JObject { ["query"] = query } }, !req.noCommit);
         }
@@ -438,7 +439,7 @@ namespace com.pelvevel.biz.search
                     "Subclient [{0}]: {1} items past retention [{2}]", apid, hide ? "hiding" : "removing", string.Join(" AND ", clauses));
                 if (hide)
                 {
-                    clauses.Add("-" + QueryLayer.BuildQuery(CISTATE, new List<string> { Constants.CI_STATE_DELETED }));
+                    clauses.Add("-" + StateClause(Constants.CI_STATE_DELETED));
                     Write(new JArray(FindDocs(clauses, SolrMetaField.CONTENTID, DATE_DELETED).Select(d => new JObject
                     {
                         [SolrMetaField.CONTENTID] = Field(d, SolrMetaField.CONTENTID),
@@ -559,7 +560,7 @@ namespace com.pelvevel.biz.search
             }, QueryOperator.AND), batchSize);
         }
 
-        private SolrQueryLayer SolrLayer
+        protected SolrQueryLayer SolrLayer
         {
             get { return (SolrQueryLayer)QueryLayer; }
         }
@@ -589,11 +590,10 @@ namespace com.pelvevel.biz.search
             return StringComparer.OrdinalIgnoreCase;
         }
 
-        private void EnsureRequestState(IEnumerable<string> paths)
+        private void EnsureRequestState(IEqualityComparer<string> comparer)
         {
             if (knownItems == null)
             {
-                StringComparer comparer = PickComparer(paths);
                 knownItems = new Dictionary<string, IndexItem>(comparer);
                 existingPaths = new HashSet<string>(comparer);
                 givenParentGuids = new Dictionary<string, string>(comparer);
@@ -718,7 +718,7 @@ namespace com.pelvevel.biz.search
         /// An atomic update setting each property (null, that is removed, when empty or when
         /// clearAll is set). The document key itself is never set.
         /// </summary>
-        private static JObject SetFields(string guid, NameValueMaps props, bool clearAll)
+        internal static JObject SetFields(string guid, NameValueMaps props, bool clearAll)
         {
             JObject update = new JObject { [SolrMetaField.CONTENTID] = guid };
             foreach (NameValueMap prop in props?.nameValues ?? new List<NameValueMap>())
@@ -890,31 +890,14 @@ namespace com.pelvevel.biz.search
         /// <summary>
         /// The APPID filter every query carries; none for subclient 0 (every subclient of the role).
         /// </summary>
-        private string AppIdClause()
+        protected string AppIdClause()
         {
             return apid == 0 ? null : APPID + ":" + apid;
         }
 
-        /// <summary>
-        /// Live documents: neither deleted (hidden) nor soft-deleted.
-        /// </summary>
-        private string LiveClause()
-        {
-            return "-" + DeletedClause();
-        }
-
-        private string DeletedClause()
-        {
-            return QueryLayer.BuildQuery(CISTATE, new List<string>
-            {
-                Constants.CI_STATE_DELETED, Constants.CI_STATE_SOFT_DELETED, Constants.CI_STATE_RECURSIVE_SOFT_DELETED
-            });
-        }
-
         private static bool IsDeleted(JObject doc)
         {
-            string state = Field(doc, CISTATE);
-            return state == Constants.CI_STATE_DELETED || state == Constants.CI_STATE_SOFT_DELETED || state == Constants.CI_STATE_RECURSIVE_SOFT_DELETED;
+            return DeletedStates.Contains(Field(doc, CISTATE));
         }
 
         private static bool IsFolder(JObject doc)
@@ -980,7 +963,7 @@ namespace com.pelvevel.biz.search
             {
                 return null;
             }
-            return value is JArray list ? string.Join(",", list.Select(SolrQueryLayer.Text)) : SolrQueryLayer.Text(value);
+            return SolrQueryLayer.Text(value);
         }
 
         private static string NullIfEmpty(string value)

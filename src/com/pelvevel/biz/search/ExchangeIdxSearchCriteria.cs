@@ -38,7 +38,7 @@ namespace com.pelvevel.biz.search
         {
             List<string> query = new List<string>
             {
-                QueryLayer.BuildQuery("APPID", apid.ToString(), QueryOperator.AND),
+                AppIdClause(),
                 QueryLayer.BuildQuery(Constants.DATA_TYPE_KEY, ((int)documentType).ToString(), QueryOperator.AND),
             };
             if (string.IsNullOrEmpty(mailboxGUID) == false)
@@ -134,11 +134,6 @@ namespace com.pelvevel.biz.search
                 SolrLayer.Update(docs, true);
             }
             return docs.Count;
-        }
-
-        private SolrQueryLayer SolrLayer
-        {
-            get { return (SolrQueryLayer)QueryLayer; }
         }
     }
 }

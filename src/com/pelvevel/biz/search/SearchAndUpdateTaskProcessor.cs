@@ -7,7 +7,6 @@ using DM2ContentIndexingMsg;
 using DM2WebLib;
 using Newtonsoft.Json.Linq;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 
@@ -72,7 +71,7 @@ namespace com.pelvevel.biz.search
                 updateLayer.Servers = req.searchReq.listOfCIServer;
                 foreach (List<string> batch in documentIds.Partition(PAGE_SIZE))
                 {
-                    updateLayer.Update(new JArray(batch.Select(id => UpdateDocument(id, req.updateFields))), false);
+                    updateLayer.Update(new JArray(batch.Select(id => CentralIndexSearchCriteria.SetFields(id, req.updateFields, false))), false);
                     Interlocked.Add(ref numUpdated, batch.Count);
                 }
                 updateLayer.Update(new JArray(), true);
@@ -114,16 +113,6 @@ namespace com.pelvevel.biz.search
             }
             while (page.Count > 0 && documentIds.Count < numFound);
             return documentIds;
-        }
-
-        private static JObject UpdateDocument(string documentId, AppMsg.NameValueMaps updateFields)
-        {
-            JObject doc = new JObject { [SolrMetaField.CONTENTID] = documentId };
-            foreach (AppMsg.NameValueMap field in updateFields.nameValues)
-            {
-                doc[field.name] = new JObject { ["set"] = string.IsNullOrEmpty(field.value) ? null : field.value };
-            }
-            return doc;
         }
     }
 }

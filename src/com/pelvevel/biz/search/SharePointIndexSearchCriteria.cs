@@ -25,7 +25,7 @@ namespace com.pelvevel.biz.search
 
         public IEnumerable<string> GetSiteGUIDs()
         {
-            return GetFacetTerms(QueryLayer.BuildQuery("APPID", apid.ToString(), QueryOperator.AND), SITE_GUID_KEY);
+            return GetFacetTerms(AppIdClause(), SITE_GUID_KEY);
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace com.pelvevel.biz.search
             {
                 FillIdxStats(QueryLayer.BuildQuery(new List<string>
                 {
-                    QueryLayer.BuildQuery("APPID", apid.ToString(), QueryOperator.AND),
+                    AppIdClause(),
                     QueryLayer.BuildQuery(SITE_GUID_KEY, site.Key, QueryOperator.AND),
                 }, QueryOperator.AND), site.Value);
             }

@@ -154,10 +154,31 @@ namespace com.pelvevel.biz.search
             {
                 QueryLayer.BuildQuery(req.advSearchGrp.cvSearchKeyword?.keyword),
                 QueryLayer.BuildQuery("APPID", appIds.Select(id => id.ToString()).ToList()),
-                "-" + QueryLayer.BuildQuery("CISTATE", new List<string> { Constants.CI_STATE_DELETED, Constants.CI_STATE_SOFT_DELETED, Constants.CI_STATE_RECURSIVE_SOFT_DELETED })
+                LiveClause()
             };
             searchQuery = QueryLayer.BuildQuery(clauses, QueryOperator.AND);
             GlobalInitializer.getLogger().DebugLvl("SolrBaseSearchCriteria:init", LogLevel.DETAIL, "Search query [{0}] on [{1}] server(s)", searchQuery, ciServers.Count);
+        }
+
+        /// <summary>
+        /// The CISTATE values of deleted (hidden), soft-deleted and recursively soft-deleted items.
+        /// </summary>
+        protected static readonly string[] DeletedStates = { Constants.CI_STATE_DELETED, Constants.CI_STATE_SOFT_DELETED, Constants.CI_STATE_RECURSIVE_SOFT_DELETED };
+
+        /// <summary>
+        /// Documents in one of the given states (CISTATE).
+        /// </summary>
+        protected string StateClause(params string[] states)
+        {
+            return QueryLayer.BuildQuery(Constants.CISTATE_KEY, states.ToList());
+        }
+
+        /// <summary>
+        /// Live documents: neither deleted (hidden) nor soft-deleted.
+        /// </summary>
+        protected string LiveClause()
+        {
+            return "-" + StateClause(DeletedStates);
         }
 
         /// <summary>
