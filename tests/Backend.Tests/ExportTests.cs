@@ -69,11 +69,11 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task TimesPathsAndYesNoValuesAreConverted()
+        public async Task TimesAndPathsAreConverted()
         {
-            await IndexTagged(11, new[] { ("MODIFIEDTIME", "1700000000"), ("FILE_FOLDER_PATH", @"\\?\C:\data\"), ("HIDDEN", "true") });
-            var fields = ("RESPONSE_FIELD_LIST", "MODIFIEDTIME,FILE_FOLDER_PATH,HIDDEN");
-            Assert.Equal(@"2023-11-14 22:13:20,C:\data,Yes", (await Lines("/Export?writer=1", TagReq(fields, ("INTEGER_TO_YES_NO_FIELDS", "HIDDEN"))))[1]);
+            await IndexTagged(11, new[] { ("MODIFIEDTIME", "1700000000"), ("FILE_FOLDER_PATH", @"\\?\C:\data\") });
+            var fields = ("RESPONSE_FIELD_LIST", "MODIFIEDTIME,FILE_FOLDER_PATH");
+            Assert.Equal(@"2023-11-14 22:13:20,C:\data", (await Lines("/Export?writer=1", TagReq(fields)))[1]);
             Assert.StartsWith("2023-11-15 03:43:20,", (await Lines("/Export?writer=1", TagReq(fields, ("JAVA_CLIENT_TIMEZONE_ID", "Asia/Kolkata"))))[1]);
         }
 

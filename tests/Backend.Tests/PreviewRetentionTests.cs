@@ -96,7 +96,7 @@ namespace Backend.Tests
             string run = Guid.NewGuid().ToString("N");
             string c1 = await IndexMail(Carol, "Carol (carol.report@mbx13.test)", "carol", run + "/c1.htm");
 
-            Assert.NotEqual(ProcessingStatus.RUNNING, (await Prune(true, Carol)).status);
+            Assert.Equal(ProcessingStatus.FAILED, (await Prune(true, Carol)).status);
             Assert.True(File.Exists(Path.Combine(Folder("carol"), run, "c1.htm")));
             Assert.Equal(run + "/c1.htm", (string)(await Doc(c1))["PREVIEW_PATH"]);
             Directory.Delete(Path.Combine(Folder("carol"), run), true);

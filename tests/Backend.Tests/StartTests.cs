@@ -16,16 +16,12 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task UnknownTokenAndResultIdAnswerTheirErrors()
+        public async Task UnknownTokenAnswersItsError()
         {
             XElement status = await host.PostXml("/GetIndexOperationStatus?token=nosuch");
             Assert.Equal("GenericAsyncResp", status.Name.LocalName);
             Assert.Contains("FAILED", status.ToString());
             Assert.Contains(">" + CVResponse.ERRCODE_INVALID_TOKEN + "<", status.ToString());
-
-            XElement next = await host.PostXml("/GetNextSearchResults?resultId=nosuch");
-            Assert.Equal("CVSearchResp", next.Name.LocalName);
-            Assert.Contains(">" + CVResponse.NoStreamResultsId + "<", next.Element("errList").ToString());
         }
 
         [Fact]

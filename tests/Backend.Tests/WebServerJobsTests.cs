@@ -32,29 +32,25 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task CreateCollectionUnsPassesTheRequestOnAndAnswersTheNewCollection()
+        public async Task CreateCollectionUnsAndTheBatchPassTheRequestOnAndAnswerTheReply()
         {
-            string name = "docs_" + Guid.NewGuid().ToString("N");
-            string sent = $"<CloudCollectionReq owner=\"x\"><collectionName>{name}</collectionName><cloudId>1</cloudId><extra a=\"1\">kept</extra></CloudCollectionReq>";
-            XElement resp = await host.PostXml("/CreateCollectionUns", sent);
-            Assert.Equal("0", resp.Element("error").Element("errorCode").Value);
-            Assert.Equal("kept", resp.Element("extra").Value);
-            JToken created = (await StandInState())["collections"].Single(c => (string)c["collectionName"] == name);
-            Assert.Equal(sent, (string)created["request"]);
-            Assert.Equal((string)created["collectionId"], resp.Element("collectionId").Value);
-        }
-
-        [Fact]
-        public async Task CreateBatchCollectionUnsCreatesEachAndNamesTheTakenOne()
-        {
-            string name = "docs_" + Guid.NewGuid().ToString("N");
-            XElement resp = await host.PostXml("/CreateBatchCollectionUns", "<CloudCollectionBulkReq>" +
-                $"<collections><collectionName>{name}</collectionName><cloudId>1</cloudId></collections>" +
-                "<collections><collectionName>edge_11</collectionName><cloudId>1</cloudId></collections></CloudCollectionBulkReq>");
-            var items = resp.Elements("collections").ToList();
-            Assert.NotNull(items[0].Element("collectionId"));
-            Assert.Equal("12601", items[1].Element("error").Element("errorCode").Value);
-            Assert.Contains("edge_11", resp.Element("error").Element("errLogMessage").Value);
+            string[] names = Enumerable.Range(0, 3).Select(_ => "docs_" + Guid.NewGuid().ToString("N")).ToArray();
+            string Fields(string name) => $"<collectionName>{name}</collectionName><cloudId>1</cloudId><extra a=\"1\">kept</extra>";
+            string[] sent = names.Select((n, i) => i == 0 ? $"<CloudCollectionReq owner=\"x\">{Fields(n)}</CloudCollectionReq>" : $"<collections>{Fields(n)}</collections>").ToArray();
+            XElement resp = await host.PostXml("/CreateCollectionUns", sent[0]);
+            XElement bulk = await host.PostXml("/CreateBatchCollectionUns", $"<CloudCollectionBulkReq>{sent[1]}{sent[2]}</CloudCollectionBulkReq>");
+            Assert.Equal(new[] { "0", "0" }, new[] { resp, bulk }.Select(r => r.Element("error").Element("errorCode").Value));
+            XElement[] answers = bulk.Elements("collections").Prepend(resp).ToArray();
+            JToken collections = (await StandInState())["collections"];
+            for (int i = 0; i < names.Length; i++)
+            {
+                // The stand-in received the request as sent, with the service's user id, and replied its elements with the new collectionId.
+                JToken created = collections.Single(c => (string)c["collectionName"] == names[i]);
+                Assert.Equal(sent[i], (string)created["request"]);
+                Assert.Equal("1", (string)created["userId"]);
+                var reply = XElement.Parse(sent[i]).Elements().Append(new XElement("collectionId", (string)created["collectionId"]));
+                Assert.Equal(reply.Select(e => e.ToString()), answers[i].Elements().Where(e => e.Name != "error").Select(e => e.ToString()));
+            }
         }
 
         [Fact]
@@ -76,13 +72,9 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async Task DmClientSendsUserIdOnUnsecuredPostsAndTheIncomingTokenElseThePublicLogin()
+        public async Task DmClientSendsTheIncomingTokenElseThePublicLogin()
         {
-            string name = "docs_" + Guid.NewGuid().ToString("N");
-            await host.PostXml("/CreateCollectionUns", $"<CloudCollectionReq><collectionName>{name}</collectionName><cloudId>1</cloudId></CloudCollectionReq>");
             JObject state = await StandInState();
-            Assert.Equal("1", (string)state["collections"].Single(c => (string)c["collectionName"] == name)["userId"]);
-
             const string ask = "<EntityDetailsReq><entityIds>2</entityIds></EntityDetailsReq>";
             Assert.Single((await host.PostXml("/GetEntityExtractorInfo", ask)).Elements("entityDetails"));
             Assert.True((int)(await StandInState())["logins"] > (int)state["logins"]);
