@@ -36,7 +36,8 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
 
         /// <summary>
         /// The cut-off is retentionDays before now, or before the recovery point's time; mails of
-        /// the request's user (all mails when no user is given) modified before it are aged.
+        /// the request's user (all of the subclient's mails when a recovery point is given without a user)
+        /// modified before it are aged.
         /// </summary>
         public virtual void ApplyRetention(CVExchangeIndexItemReq req)
         {
