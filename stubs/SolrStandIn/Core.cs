@@ -129,15 +129,8 @@ namespace SolrStandIn
         // ---- JSON helpers ----
         static IEnumerable<JToken> Values(JToken t) => t == null || t.Type == JTokenType.Null ? Enumerable.Empty<JToken>() : t is JArray a ? a : new[] { t };
         static string Str(JToken v) => v.Type == JTokenType.String ? (string)v : v.ToString(Formatting.None);
-        static bool IsNum(JToken v) => v.Type == JTokenType.Integer || v.Type == JTokenType.Float;
-
         // A value sent as a number, or as a string that reads as one, is also a number.
-        static bool IsNum(JToken v, out double d)
-        {
-            d = 0;
-            return v.Type == JTokenType.Integer || v.Type == JTokenType.Float ? !double.IsNaN(d = (double)v)
-                : v.Type == JTokenType.String && double.TryParse((string)v, NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.IsFinite(d);
-        }
+        static bool IsNum(string s, out double d) => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.IsFinite(d);
 
         // Update body: an array of documents, or {"delete": ids or {"query": q}}.
         public static JToken ReadBody(string body)
@@ -159,7 +152,7 @@ namespace SolrStandIn
                     string s = Str(v);
                     if (textFields.Contains(p.Name)) d.Add(new TextField(p.Name, s, Field.Store.NO));
                     else if (s.Length <= 8000) d.Add(new StringField(p.Name, s, Field.Store.NO));
-                    bool num = IsNum(v, out double n);
+                    bool num = IsNum(s, out double n);
                     if (num) d.Add(new DoubleField(p.Name + "$n", n, Field.Store.NO));
                     if (!first) continue;
                     first = false;
@@ -420,7 +413,7 @@ namespace SolrStandIn
             {
                 foreach (JToken v in Values(d[f]))
                 {
-                    if (!double.TryParse(Str(v), NumberStyles.Float, CultureInfo.InvariantCulture, out double x)) continue;
+                    if (!IsNum(Str(v), out double x)) continue;
                     count++;
                     sum += x;
                 }
