@@ -33,7 +33,7 @@ namespace Backend.Tests
                 RepoRoot = Path.GetDirectoryName(RepoRoot.TrimEnd(Path.DirectorySeparatorChar));
             }
             WorkFolder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
-            int[] ports = Enumerable.Range(0, 5).Select(_ => FreePort()).ToArray();
+            int[] ports = FreePorts(5);
             IndexServerUrls = new[] { "http://127.0.0.1:" + ports[0], "http://127.0.0.1:" + ports[1] };
             WebServerUrl = "http://127.0.0.1:" + ports[2] + WebServerStandIn.Server.BasePath;
             apps = new[]
@@ -53,13 +53,14 @@ namespace Backend.Tests
             Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + ports[3]) };
         }
 
-        private static int FreePort()
+        // The listeners stay open until all are bound, so the ports differ.
+        private static int[] FreePorts(int count)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            TcpListener[] listeners = Enumerable.Range(0, count).Select(_ => new TcpListener(IPAddress.Loopback, 0)).ToArray();
+            foreach (TcpListener listener in listeners) listener.Start();
+            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
+            foreach (TcpListener listener in listeners) listener.Stop();
+            return ports;
         }
 
         /// <summary>
