@@ -169,6 +169,7 @@ namespace CVCoreHttpClient
             string methodName = "HttpConnect:HttpConnect";
             try
             {
+                _baseUrl = baseUrl;
                 _nameValueHeader = nameValueHeader ?? new NameValueCollection();
 
                 var currentToken = GetCurrentToken();
@@ -278,9 +279,7 @@ namespace CVCoreHttpClient
             var httpResp = HttpUtil.HttpGet(httpReq);
             if (httpResp.statusCode != HttpStatusCode.OK)
             {
-                // Unlike Post there is no fallback, so a non-200 reply whose exception is null
-                // makes this throw statement fail with a NullReferenceException.
-                throw httpResp.exception;
+                throw httpResp.exception ?? new Exception($"HTTP call to [{httpReq.inputUrl}] failed with status:[{httpResp.statusCode}] and no explicit exception information");
             }
             return httpResp.responseString;
         }

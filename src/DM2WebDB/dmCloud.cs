@@ -105,8 +105,8 @@ namespace DM2WebDB
                 string cacheKey = String.Format("GET_PLAN_BASED_EXACT_SEARCH_INFO_{0}_{1}", dcPlanId, subclientId);
                 object cacheObj = DM2Cache.CacheImpl.Get(cacheKey, DM2Cache.CacheImpl.CacheEntity.ANALYSISPLANINFO);
 
-                // A failed TryParse overwrites retVal with 0, not -1. A gateway failure after that
-                // therefore returns 0, which reads as "disabled".
+                // A failed TryParse writes 0 into retVal, so a reply that is not a number sets -1
+                // back.
                 if (cacheObj == null || !int.TryParse(cacheObj.ToString(), out retVal))
                 {
                     string reponse = CVCoreHttpClient.CvHttpClient.Get(string.Format(GET_PLAN_BASED_EXACT_SEARCH_INFO, dcPlanId, subclientId), true);
@@ -116,6 +116,7 @@ namespace DM2WebDB
                     }
                     else
                     {
+                        retVal = -1;
                         GlobalInitializer.getLogger().DebugLvl("dmClient::GetExactSearchFlagFromDCPlanId", 3, "Failed to get the policy ID from the results [" + reponse + "]");
                     }
                 }

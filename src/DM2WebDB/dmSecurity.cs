@@ -220,8 +220,9 @@ namespace DM2WebDB
                     if (guids != null)
                     {
                         // Cached GUIDs are kept in the result even when the address is also
-                        // refetched below.
-                        retVal[smtpCacheKey] = guids;
+                        // refetched below; the result holds a copy, so the cached list is not
+                        // added to.
+                        retVal[smtp] = new List<string>(guids);
                         //Now check if userguid-displayname mapping is available for all the guids found in cache
                         getGuidInfoFrmServer = false;
                         foreach (string guid in guids)
@@ -250,9 +251,9 @@ namespace DM2WebDB
                 if (usersToBeFetched.users.Count > 0)
                 {
                     CvEventUsers fetchedUsers = fetchUserGuidsBySmtp(usersToBeFetched);
-                    // Starts from every input address, including ones already served from cache,
-                    // so those are also logged as unresolved if the server omits them.
-                    List<string> infoNotAvailableBySMTP = new List<string>(inputSmtpValues);
+                    // Starts from the addresses sent to the server; those it omits are logged as
+                    // unresolved.
+                    List<string> infoNotAvailableBySMTP = usersToBeFetched.users.Select(u => u.smtpAddress).ToList();
 
                     if (fetchedUsers != null && fetchedUsers.users != null && fetchedUsers.users.Count > 0)
                     {
@@ -271,20 +272,23 @@ namespace DM2WebDB
                             {
                                 infoNotAvailableBySMTP.Remove(fetchedUser.smtpAddress);
 
-                                if (retVal.ContainsKey(smtpCacheKey))
+                                if (retVal.ContainsKey(fetchedUser.smtpAddress))
                                 {
                                     // When the address was already served from cache, this is the
-                                    // cached list itself, so the fetched GUID is appended to it.
-                                    // The same address can then list a GUID twice.
-                                    guids = retVal[smtpCacheKey];
+                                    // result's copy of the cached list; a GUID it holds is not
+                                    // added twice.
+                                    guids = retVal[fetchedUser.smtpAddress];
                                 }
                                 else
                                 {
                                     guids = new List<string>();
-                                    retVal[smtpCacheKey] = guids;
+                                    retVal[fetchedUser.smtpAddress] = guids;
                                 }
 
-                                guids.Add(fetchedUser.userGuid);
+                                if (!guids.Contains(fetchedUser.userGuid))
+                                {
+                                    guids.Add(fetchedUser.userGuid);
+                                }
                             }
 
                             if (cachedSmtpValue == null)

@@ -98,9 +98,8 @@ namespace DM2WebDB.sea
             {
                 NameValueMapsList msgIn = new NameValueMapsList();
                 XMLDecoder.ReadXml(resp, msgIn);
-                // FirstOrDefault is dereferenced directly, so a response with no maps throws
-                // NullReferenceException.
-                XMLDecoder.ReadXml(msgIn.nameValueMaps.FirstOrDefault().GetValue<string>(DbInOutParam.IndexScalingJobUpdateOutput), res);
+                // A response with no maps leaves the default Error.
+                XMLDecoder.ReadXml(msgIn.nameValueMaps.FirstOrDefault()?.GetValue<string>(DbInOutParam.IndexScalingJobUpdateOutput), res);
             }
             return res;
         }

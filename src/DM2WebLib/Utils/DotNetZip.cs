@@ -26,12 +26,11 @@ namespace DM2WebLib.Utils
             try
             {
                 var archiveMode = ZipArchiveMode.Create;
-                // An existing file with overwrite set is opened in Update mode, so new entries are
-                // added alongside the old ones. An existing file without overwrite makes Create
-                // mode throw, and the method returns false.
+                // An existing file with overwrite set is deleted first. An existing file without
+                // overwrite makes Create mode throw, and the method returns false.
                 if (System.IO.File.Exists(zipName) & overwrite)
                 {
-                    archiveMode = ZipArchiveMode.Update;
+                    System.IO.File.Delete(zipName);
                 }
 
                 using (var zipToCreate = ZipFile.Open(zipName, archiveMode))
