@@ -118,6 +118,25 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task AnIndexServerErrorWhileMarkingAFailedItemAbortsTheTask()
+        {
+            // A file where subclient 19's core folder goes makes the index server answer 500. The first
+            // file is not text, so its extraction fails and the item is marked failed in the index.
+            File.WriteAllText(Path.Combine(host.WorkFolder, "node1", "edge_19"), "");
+            string binary = Path.Combine(restorePath, "b.dat");
+            File.WriteAllText(binary, "a\0b");
+            string next = Guid.NewGuid().ToString();
+            var req = new XElement("CITaskMsgReq", new XElement("referenceKey", await CreateTask()), new XElement("ciOptions", 1),
+                new XElement("centralIndex", new XElement("appId", new XElement("subclientId", 19)), new XElement("indexItems",
+                    new XElement("CVCentralIndexItem", new XElement("itemPath", binary), new XElement("guid", Guid.NewGuid().ToString())),
+                    Item(next, NewWord()))));
+            XElement resp = await host.PostXml("/DoCITask", req.ToString());
+            Assert.Equal("1003", (string)resp.Element("status").Element("errorCode"));
+            // The item after the failure is not extracted.
+            Assert.False(Directory.Exists(Path.Combine(host.WorkFolder, "restore", "GeneratedPreviews", next)));
+        }
+
+        [Fact]
         public async Task EndCITaskRemovesTheMessageAndTheRestoreFolder()
         {
             string key = await CreateTask();

@@ -34,7 +34,7 @@ namespace com.pelvevel.biz
             /// <returns></returns>
             public static CITaskMsgResp CreateCITask(CITaskMsgReq taskReq)
             {
-                // Returns a response with no status when the request is non-null, so callers must
+                // Returns a response with no status when the request is queued, so callers must
                 // treat a null status as "not reported".
                 string methodname = "ContentIndexingTasks:CreateCITask";
                 CITaskMsgResp taskResp = new CITaskMsgResp();
@@ -66,8 +66,7 @@ namespace com.pelvevel.biz
                     }
                     else
                     {
-                        // A null request is the only path here that sets an error status, with
-                        // code 1001.
+                        // A null request sets error status 1001; an exception sets 1003.
                         LogUtil.getLogger().DebugLvl(methodname, DM2ErrorCode.MSG_LEVEL_DEBUG1, "Input request is null.");
                         taskResp.status = new GenericResp();
                         taskResp.status.errorCode = 1001;
@@ -76,9 +75,11 @@ namespace com.pelvevel.biz
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions are logged and swallowed, so the caller gets whatever the
-                    // response held at the time of the failure.
+                    // Any exception is returned to the caller as 1003 with the exception text.
                     LogUtil.getLogger().logException(methodname, ex);
+                    taskResp.status = new GenericResp();
+                    taskResp.status.errorCode = 1003;
+                    taskResp.status.errorMessage = ex.Message;
                 }
                 return taskResp;
             }

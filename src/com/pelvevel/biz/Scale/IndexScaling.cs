@@ -628,9 +628,15 @@ namespace com.pelvevel.biz.Scale
                             deleteRequrl = HttpUtil.CombineUrl(sourceCiServer.cIServerURL, "/solr/servlets/collection");
                         }
                         errMsg = string.Empty;
-                        // The delete outcome is never checked, so a failed delete still leaves the
-                        // core marked a success.
-                        HttpUtil.Get(deleteRequrl, paramsList, ref errMsg);
+                        // A failed delete on the source leaves the core on both clients, so it is
+                        // marked failed.
+                        if (!ParseCollectionRestResp(HttpUtil.Get(deleteRequrl, paramsList, ref errMsg), ref status, ref errMsg) && coreResult.err.errorCode == 0)
+                        {
+                            GlobalInitializer.getLogger().DebugLvl("IndexScaling:DoCoreManipulations", 1, $"Core [{coreInfo.computedCoreName}] deletion failed on source client. Reason : {errMsg}");
+                            coreResult.coreStatus = EJobStatus.failed;
+                            coreResult.err.errorCode = 15808;
+                            coreResult.err.errLogMessage = $"Failed to delete core on the client {sourceCiServer.clientName}";
+                        }
                     }
                 }
                 else
@@ -811,14 +817,11 @@ namespace com.pelvevel.biz.Scale
                                     err = new Error()
                                     {
                                         errorCode = status1.status?.errorCode ?? 0,
-                                        errLogMessage = status1.status?.errorCode != 0 ? status1.status.errorMessage : null
+                                        errLogMessage = status1.status?.errorCode != 0 ? status1.status?.errorMessage : null
                                     }
                                 };
 
-                                // A null status counts as failure because null != 0 is true. The
-                                // errLogMessage line above would then throw on
-                                // status1.status.errorMessage, and the catch turns that into a
-                                // 15805 error.
+                                // A null status counts as failure because null != 0 is true.
                                 if (status1.status?.errorCode != 0)
                                 {
                                     GlobalInitializer.getLogger().DebugLvl("IndexSacling:GetOrReleaseCommitPointForCores", 1,
@@ -890,11 +893,10 @@ namespace com.pelvevel.biz.Scale
             {
                 foundCores = resp.routes.routes.SelectMany(route => route.entries)
                                     .Where(entry => requestedCores.Contains(entry.coreName))
-                                    .Select(entry => entry.coreName).ToList();
+                                    .Select(entry => entry.coreName).Distinct().ToList();
             }
 
-            // The check compares counts only. A core that appears in two route groups is counted
-            // twice and can hide a missing core.
+            // A core that appears in two route groups is counted once.
             if(requestedCores.Count != foundCores.Count)
             {
                 List<string> missingCores = requestedCores.Except(foundCores).ToList();

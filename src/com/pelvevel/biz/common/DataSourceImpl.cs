@@ -39,8 +39,7 @@ namespace com.pelvevel.biz.common
         {
             lock (_lock)
             {
-                // A second removal before any rebuild would find the map already null here.
-                _globalDataSourceMap.Dispose();
+                _globalDataSourceMap?.Dispose();
                 _globalDataSourceMap = null;
                 _isDSMapInitialized = false;
                 GlobalInitializer.getLogger().DebugLvl(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.Name + ":" + System.Reflection.MethodBase.GetCurrentMethod().Name, DM2Log.DEBUG_LEVEL_TWO, "Invoked reset module.");
@@ -51,8 +50,10 @@ namespace com.pelvevel.biz.common
             get
             {
                 // Double-checked so the map is built once under the lock, while reads that find it
-                // already built take no lock.
-                if (!_isDSMapInitialized)
+                // already built take no lock. The map is read once, so a reset by another thread
+                // cannot make this return null.
+                FlattenDataSourceDetailsInfo map = _globalDataSourceMap;
+                if (!_isDSMapInitialized || map == null)
                 {
                     lock (_lock)
                     {
@@ -61,7 +62,7 @@ namespace com.pelvevel.biz.common
                             _globalDataSourceMap = new FlattenDataSourceDetailsInfo();
                             // The cache entry is registered only after a successful build. After a
                             // failed build the flag stays false, so the next access tries again.
-                            // Until then this getter returns a map whose dictionaries are null.
+                            // Until then this getter returns a map whose lookups give null.
                             if (_globalDataSourceMap.IsDataSourceMapInitialized)
                             {
                                 _isDSMapInitialized = true;
@@ -72,9 +73,10 @@ namespace com.pelvevel.biz.common
                                 GlobalInitializer.getLogger().DebugLvl("DataSourceImpl:GetFlattenMap", DM2Log.DEBUG_LEVEL_ONE, "Could not initialize data source information");
                             }
                         }
+                        map = _globalDataSourceMap;
                     }
                 }
-                return _globalDataSourceMap;
+                return map;
             }
         }
         /// <summary>
@@ -429,7 +431,7 @@ namespace com.pelvevel.biz.common
         }
         /// <summary>
         /// Loads every data source in one call. If loading throws, the dictionaries are set to null
-        /// and IsDataSourceMapInitialized stays false, so lookups on this instance would throw.
+        /// and IsDataSourceMapInitialized stays false, so lookups on this instance give null.
         /// </summary>
         public FlattenDataSourceDetailsInfo()
         {
@@ -495,8 +497,8 @@ namespace com.pelvevel.biz.common
         public DataSourceDetailsInfo GetDataSourceDetailsForSubClientId(int subClientId)
         {
             DataSourceDetailsInfo dsInfo = null;
-            // Throws if the maps were cleared by Dispose or by a failed build.
-            _appIdToDsInfoMap.TryGetValue(subClientId, out dsInfo);
+            // Gives null if the maps were cleared by Dispose or by a failed build.
+            _appIdToDsInfoMap?.TryGetValue(subClientId, out dsInfo);
             return dsInfo;
         }
 
@@ -508,7 +510,7 @@ namespace com.pelvevel.biz.common
         public DataSourceDetailsInfo GetDataSourceDetailsFor(int dsId)
         {
             DataSourceDetailsInfo dsInfo = null;
-            _dsIdToDsInfoMap.TryGetValue(dsId, out dsInfo);
+            _dsIdToDsInfoMap?.TryGetValue(dsId, out dsInfo);
             return dsInfo;
         }
 

@@ -217,10 +217,9 @@ namespace com.pelvevel.biz.export
 
                     if (exportInput.excludeFieldsIndex != null)
                     {
-                        // Removal is by position and shifts later items, so indexes are applied in
-                        // list order to an already shrinking list. For example, removing 1 then 3
-                        // from [a,b,c,d,e] drops b and then e.
-                        exportInput.excludeFieldsIndex.ForEach(n =>
+                        // Removal is by position, so the highest index goes first and each removal
+                        // leaves the lower positions in place.
+                        exportInput.excludeFieldsIndex.OrderByDescending(n => n).ToList().ForEach(n =>
                         {
                             fieldList.RemoveAt(n);
                         });
@@ -406,8 +405,8 @@ namespace com.pelvevel.biz.export
         }
 
         /// <summary>
-        /// Errors are logged, never rethrown. With a download GUID the record is still updated with
-        /// success false, size 0 and whatever ZipFilePath holds.
+        /// Errors are logged. With a download GUID the record is then updated with success false,
+        /// size 0 and whatever ZipFilePath holds.
         /// </summary>
         protected virtual void OnComplete(List<string> output)
         {
@@ -456,6 +455,10 @@ namespace com.pelvevel.biz.export
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().logException("SolrExportCriteria:OnComplete", ex);
+                if (string.IsNullOrEmpty(exportInput.downloadGUID) == false)
+                {
+                    new dmDownload().UpdateDownload(exportInput.downloadGUID, ZipFilePath, 0, false);
+                }
             }
 
         }

@@ -681,10 +681,11 @@ namespace com.pelvevel.biz.search
                         {
                             custodianCIPreviewInfo[smtp].ownerId = row.GetValue<string>(DbInOutParam.UserGuid);
                             // Paths are added only if not already present, compared ignoring case,
-                            // so duplicate rows do not add duplicate paths.
+                            // so duplicate rows do not add duplicate paths; a row without a usable
+                            // path adds none.
                             custodianCIPreviewInfo[smtp].previewPathObj = custodianCIPreviewInfo[smtp].previewPathObj ?? new List<CVPreviewPath>();
                             var newObj = GetPreviewPathObj(previewPathXml);
-                            if (!custodianCIPreviewInfo[smtp].previewPathObj.Exists((p) =>
+                            if (newObj != null && !custodianCIPreviewInfo[smtp].previewPathObj.Exists((p) =>
                             {
                                 return string.Equals(p.BasePreviewPath, newObj.BasePreviewPath, StringComparison.InvariantCultureIgnoreCase);
                             }))

@@ -590,7 +590,7 @@ namespace com.pelvevel.biz.search
         public static PreviewRequest getPreviewRequest(DM2ContentIndexingMsg.CVSearchFilter searchFilter)
         {
             EvDebugDM2Wrapper logger = GlobalInitializer.getLogger();
-            PreviewRequest previewInputs = null;
+            PreviewRequest previewInputs = new PreviewRequest();
             string key = string.Empty;
             string value = string.Empty;
             if (searchFilter != null && searchFilter.filters != null && searchFilter.filters.Count > 0)
@@ -598,7 +598,6 @@ namespace com.pelvevel.biz.search
                 int shareFolderId = 0;
                 string path = "";
                 logger.DebugLvl("ViewSourceWrapper::getPreviewRequest()", 4, "Building preview request object by processing [{0}] parameter(s)", searchFilter.filters.Count);
-                previewInputs = new PreviewRequest();
 
                 if (searchFilter.shareFolder != null)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using AppMsg;
 using DM2ContentIndexingMsg;
@@ -138,7 +139,7 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// Non-array "set" values give an empty list, so a single date is dropped.
+        /// A single "set" value is read as an array of one date.
         /// </summary>
         private List<string> getJsonSetDateValue(JObject jObject)
         {
@@ -146,6 +147,10 @@ namespace com.pelvevel.biz.search
             List<string> sArray = new List<string>();
             dynamic dynObject = jObject;
             var jtoken = dynObject.set;
+            if (jtoken.Type != JTokenType.Array)
+            {
+                jtoken = new JArray(jtoken);
+            }
             if (jtoken.Type == JTokenType.Array)
             {
                 foreach (var s in jtoken)
@@ -153,8 +158,9 @@ namespace com.pelvevel.biz.search
                     try
                     {
                         DateTime date = (DateTime)s;
-                        // Formats with the local DateTime value and a literal Z; no conversion to
-                        // UTC happens here.
+                        // A local time (a value with an offset) is converted to UTC before the Z is
+                        // written.
+                        if (date.Kind == DateTimeKind.Local) date = date.ToUniversalTime();
                         string strDt = date.ToString("yyyy-MM-ddTHH:mm:ssZ");
                         if(strDt != null) sArray.Add(strDt.Trim('\"'));
                     }
@@ -171,13 +177,15 @@ namespace com.pelvevel.biz.search
 
         /// <summary>
         /// Walks an array of objects whose keys are attribute names and fills the ref outputs.
-        /// Returns true only when a status of SUCCESS or an all-success ErrorCode list was seen.
+        /// Returns true only when a status of SUCCESS or an all-success ErrorCode list was seen, no
+        /// ErrorCode list failed and the whole reply was parsed.
         /// </summary>
         private bool parseJSONResponseNew(string jsonStr, ref string searchTextPath, ref string previewPath, ref string geoLocation,
                                           ref NameValueMaps customPropList, ref int iErrNo)
         {
             string methodName = "SearchUtils:parseJSONResponseNew";
             bool bIsDoAnalysis = false;
+            bool bErrorCodeFailed = false;
             string geoLat = null;
             string geoLon = null;
             JArray arfsoutput;
@@ -210,36 +218,36 @@ namespace com.pelvevel.biz.search
                                 case GEO_LAT:
                                     isCustemProp = false;
                                     values = getJsonSetValue(jsetObj);
-                                    // Only the first element counts; an empty "set" array makes
-                                    // this index throw and end the parse.
-                                    geoLat = values[0];
+                                    // Only the first element counts; an empty "set" array gives
+                                    // null.
+                                    geoLat = values.FirstOrDefault();
                                     break;
                                 case GEO_LONG:
                                     isCustemProp = false;
                                     values = getJsonSetValue(jsetObj);
-                                    geoLon = values[0];
+                                    geoLon = values.FirstOrDefault();
                                     break;
                                 case SEARCHFILEPATH:
                                     isCustemProp = false;
                                     values = getJsonSetValue(jsetObj);
-                                    searchTextPath = values[0];
+                                    searchTextPath = values.FirstOrDefault();
                                     break;
                                 case PREVIEWFILEPATH:
                                     isCustemProp = false;
                                     values = getJsonSetValue(jsetObj);
-                                    previewPath = values[0];
+                                    previewPath = values.FirstOrDefault();
                                     break;
                                 case ERRNO:
                                      values = getJsonSetValue(jsetObj);
-                                    iErrNo = Convert.ToInt32(values[0]);
+                                    iErrNo = Convert.ToInt32(values.FirstOrDefault());
                                     isCustemProp = false;
                                     break;
                                 // isCustemProp stays true, so the status values are also copied
                                 // into the custom properties.
                                 case STATUS:
                                     values = getJsonSetValue(jsetObj);
-                                    if (string.Compare(values[0], SUCCESS) == 0)
-                                        bIsDoAnalysis = true;
+                                    if (string.Compare(values.FirstOrDefault(), SUCCESS) == 0)
+                                        bIsDoAnalysis = !bErrorCodeFailed;
                                     break;
                                 case ERRORCODE:
                                     values = getJsonSetValue(jsetObj);
@@ -276,13 +284,14 @@ namespace com.pelvevel.biz.search
                            // Runs after the switch so it can reuse the parsed codes: success holds
                            // only if every value equals SUCCESSERRORCODE, e.g. ["10000","10000"]
                            // gives true and ["10000","20"] gives false. An empty list leaves it
-                           // true.
+                           // true unless an earlier list failed.
                            if (key.CompareTo(ERRORCODE) == 0)
                             {
 
                                 // This overwrites any result set by an earlier "status" key in the
-                                // same reply, so the outcome depends on which key appears later.
-                                bIsDoAnalysis = true;
+                                // same reply, but a failing code in an earlier item stays a
+                                // failure.
+                                bIsDoAnalysis = !bErrorCodeFailed;
                                 if (values != null && values.Count > 0)
                                 {
                                    foreach (string s in values)
@@ -290,6 +299,7 @@ namespace com.pelvevel.biz.search
                                         if(s.CompareTo(SUCCESSERRORCODE) != 0)
                                         {
                                             bIsDoAnalysis = false;
+                                            bErrorCodeFailed = true;
                                         }
                                     }
                                 }
@@ -320,9 +330,11 @@ namespace com.pelvevel.biz.search
                     logger.DebugLvl(methodName, 1, "Unable to convert input string to JArray.");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 logger.DebugLvl(methodName, 2, "Failed to process the DoAnalysis response.");
+                logger.logException(methodName, ex);
+                bIsDoAnalysis = false;
             }
 
             return bIsDoAnalysis;

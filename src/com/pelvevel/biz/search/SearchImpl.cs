@@ -3722,7 +3722,7 @@ namespace com.pelvevel.biz.search
                     pollTaskResp = AsyncTaskReqHandler.getTaskStatus(pollTaskReq);
                     if (pollTaskResp.searchAndUpdateResp?.numFound > 0 && bFoundResultsLogged == false)
                     {
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:DoSearchAndUpdate", (int)LogLevel.DEBUG_LEVEL_10, $"TaskId {asyncTaskResp.taskId} numFound {pollTaskResp.searchAndUpdateResp.numFound} numUpdated {pollTaskResp.searchAndUpdateResp.numFound}");
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:DoSearchAndUpdate", (int)LogLevel.DEBUG_LEVEL_10, $"TaskId {asyncTaskResp.taskId} numFound {pollTaskResp.searchAndUpdateResp.numFound} numUpdated {pollTaskResp.searchAndUpdateResp.numUpdated}");
                         bFoundResultsLogged = true;
                     }
                 } while (pollTaskResp.state == AsyncTaskState.INITIATED

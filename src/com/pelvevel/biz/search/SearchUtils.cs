@@ -321,7 +321,7 @@ namespace com.pelvevel.biz.search
                 if (previewZipPaths != null && previewZipPaths.Count > 0)
                 {
                     GlobalInitializer.getLogger().DebugLvl("SearchUtils:TryGetPreviewPath", 3, "Found zipped preview in folder {0}", destinationFolder);
-                    int index = previewZipPaths.IndexOf("Message" + extension);
+                    int index = previewZipPaths.FindIndex(p => System.IO.Path.GetFileName(p) == "Message" + extension);
                     // If "Message" plus the extension is not found in the list, the first archive
                     // in the folder is used.
                     index = index == -1 ? 0 : index;

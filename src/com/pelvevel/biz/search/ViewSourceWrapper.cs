@@ -17,8 +17,8 @@ namespace com.pelvevel.biz.search
     }
 
     /// <summary>
-    /// Two preview paths are equal when their base paths match without regard to case. GetHashCode
-    /// below is case-sensitive, so paths that differ only by case can hash apart.
+    /// Two preview paths are equal when their base paths match without regard to case, and then
+    /// hash alike.
     /// </summary>
     public class PreviewPathComparer : IEqualityComparer<CVPreviewPath>
     {
@@ -29,7 +29,7 @@ namespace com.pelvevel.biz.search
 
         public int GetHashCode(CVPreviewPath path)
         {
-            return path.BasePreviewPath.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(path.BasePreviewPath);
         }
     }
 }

@@ -78,11 +78,14 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 
         /// <summary>
         /// Takes each request from input, creates its text (CreateText) and passes it to output with
-        /// ItemPath set to the text file; completes output when input is done.
+        /// ItemPath set to the text file; completes output when input is done. A
+        /// ContentIndexingException from CreateText is fatal: the requests after it fail without
+        /// extraction and the task ends with it, which aborts the job.
         /// </summary>
         protected virtual void TextGeneratorTask(BlockingCollection<SearchTextReq> output, BlockingCollection<SearchTextReq> input)
         {
             string methodName = "ContentIndexingBase:TextGeneratorTask";
+            ContentIndexingException fatal = null;
             try
             {
                 foreach (SearchTextReq req in input.GetConsumingEnumerable())
@@ -90,7 +93,12 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                     PreviewResponse previewResponse = null;
                     try
                     {
-                        previewResponse = CreateText(req);
+                        previewResponse = fatal == null ? CreateText(req) : null;
+                    }
+                    catch (ContentIndexingException e)
+                    {
+                        fatal = e;
+                        IndexLogger.Logger.DebugLvl(methodName, 1, JobId, "Fatal error creating the text for [{0}], error:{1}", req.ItemGuid, e.Message);
                     }
                     catch (Exception e)
                     {
@@ -108,6 +116,10 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                     req.CustomProperties = previewResponse.CustomProperties;
                     output.Add(req);
                 }
+                if (fatal != null)
+                {
+                    throw fatal;
+                }
             }
             finally
             {
@@ -116,28 +128,39 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
         }
 
         /// <summary>
-        /// Takes each request from input and writes its text to the index (InsertText).
+        /// Takes each request from input and writes its text to the index (InsertText). A
+        /// ContentIndexingException from InsertText is fatal, as in TextGeneratorTask.
         /// </summary>
         protected virtual void InsertTextTask(BlockingCollection<SearchTextReq> input)
         {
             string methodName = "ContentIndexingBase:InsertTextTask";
+            ContentIndexingException fatal = null;
             foreach (SearchTextReq req in input.GetConsumingEnumerable())
             {
                 // InsertText counts the items it wrote; one it marked failed instead is not counted.
                 int written = SuccessItemCount;
                 try
                 {
-                    GenericResp resp = InsertText(req);
-                    if (resp.errorCode == 0 && SuccessItemCount > written)
+                    GenericResp resp = fatal == null ? InsertText(req) : null;
+                    if (resp?.errorCode == 0 && SuccessItemCount > written)
                     {
                         continue;
                     }
+                }
+                catch (ContentIndexingException e)
+                {
+                    fatal = e;
+                    IndexLogger.Logger.DebugLvl(methodName, 1, JobId, "Fatal error inserting the text for [{0}], error:{1}", req.ItemGuid, e.Message);
                 }
                 catch (Exception e)
                 {
                     IndexLogger.Logger.DebugLvl(methodName, 1, JobId, "Failed to insert the text for [{0}], error:{1}", req.ItemGuid, e.Message);
                 }
                 FailedRequests.Enqueue(req);
+            }
+            if (fatal != null)
+            {
+                throw fatal;
             }
         }
 

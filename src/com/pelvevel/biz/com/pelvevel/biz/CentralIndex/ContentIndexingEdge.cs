@@ -417,15 +417,24 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                         CleanUp(req, isErroneous);
                     }
                 }
+                catch (ContentIndexingException e)
+                {
+                    // A fatal error while marking the item aborts the job, as in InsertText.
+                    IndexLogger.Logger.logException(methodName, e);
+                    throw;
+                }
                 catch (Exception e)
                 {
                     IndexLogger.Logger.DebugLvl(methodName, 1, indexRequest.jobId, "Failed to delete the path:{0}, error:{1}", req.ItemPath, e.Message);
                 }
-                // The semaphore is released after cleanup, so the slot also covers the index
-                // update and file deletion done in this finally block.
-                if (isSlimLockRequired)
+                finally
                 {
-                    _semaphoreSlim.Release();
+                    // The semaphore is released after cleanup, so the slot also covers the index
+                    // update and file deletion done in this finally block.
+                    if (isSlimLockRequired)
+                    {
+                        _semaphoreSlim.Release();
+                    }
                 }
                 IndexLogger.Logger.DebugLvl(methodName, 3, indexRequest.jobId, "Time taken to generate text for [{0}] : {1} milliseconds", req.ItemGuid, sw.ElapsedMilliseconds);
             }
@@ -441,10 +450,8 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                 string docId = null;
                 if (indexRequest.indexingOptions != null && indexRequest.indexingOptions.coreType == IndexCoreType.Strecth)
                 {
-                    // docId is still null at this point, so this log line always prints an empty
-                    // id.
-                    IndexLogger.Logger.DebugLvl(methodName, 3, indexRequest.jobId, "Using documentId to downloadtext {0}", docId);
                     docId = resultItem.documentId;
+                    IndexLogger.Logger.DebugLvl(methodName, 3, indexRequest.jobId, "Using documentId to downloadtext {0}", docId);
                 }
                 else
                 {
