@@ -9,13 +9,9 @@ namespace DM2DNXWebBusiness
 {
     public static class IndexingServiceFactory
     {
-        /// <summary>
-        /// The cast uses "as", so a null is returned if SearchImpl does not implement
-        /// IndexingService.
-        /// </summary>
         public static IndexingService CreateService()
         {            
-            return new global::com.pelvevel.biz.search.SearchImpl() as IndexingService;
+            return new global::com.pelvevel.biz.search.SearchImpl();
         }
     }
 }

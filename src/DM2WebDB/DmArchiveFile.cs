@@ -32,7 +32,7 @@ namespace DM2WebDB
                 var resultStr = CvHttpClient.Get(string.Format(GET_VALID_ARCH_INFO_FOR_JOB, jobId, commcellId), true);
                 if (!string.IsNullOrEmpty(resultStr))
                 {
-                    lstArchFileInfoByJob = (AppMsg.NameValueMaps)XmlManagedMsg.XMLDecoder.ReadXml(resultStr, lstArchFileInfoByJob);
+                    lstArchFileInfoByJob = XmlManagedMsg.XMLDecoder.ReadXml(resultStr, lstArchFileInfoByJob);
                     // Empty replies are never cached, so a job with no valid archive files calls
                     // the server again on every lookup.
                     if (lstArchFileInfoByJob?.nameValues?.Count > 0)

@@ -984,9 +984,9 @@ namespace DM2WebDB
 
                 if (!string.IsNullOrEmpty(response))
                 {
-                    // ReadXml decodes into the target it is given, and its return value is cast
+                    // ReadXml decodes into the target it is given, and its return value is kept
                     // here. A null result skips caching and is returned as null.
-                    details = (SubClientDetails)XMLDecoder.ReadXml(response, details);
+                    details = XMLDecoder.ReadXml(response, details);
                     if (details != null)
                     {
                         GlobalInitializer.getLogger().DebugLvl("dmClient::FetchSubclientDetails", 4, "Adding to cache: {0}", response);
@@ -1036,7 +1036,7 @@ namespace DM2WebDB
 
                 if (!string.IsNullOrEmpty(response))
                 {
-                    details = (ClientEntity)XMLDecoder.ReadXml(response, details);
+                    details = XMLDecoder.ReadXml(response, details);
                     if (details != null)
                     {
                         GlobalInitializer.getLogger().DebugLvl("dmClient::FetchclientDetails", 4, "Adding to cache: {0}", response);

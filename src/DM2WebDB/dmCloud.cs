@@ -144,7 +144,7 @@ namespace DM2WebDB
             {
                 // The null object passed in here only tells the decoder the target. The method
                 // returns whatever the decoder produces, or null on an empty reply.
-                analyticsNodesInfo = (DM2ContentIndexingMsg.AnalyticsNodesInfo)XmlManagedMsg.XMLDecoder.ReadXml(response, analyticsNodesInfo);
+                analyticsNodesInfo = XmlManagedMsg.XMLDecoder.ReadXml(response, analyticsNodesInfo);
             }
             return analyticsNodesInfo;
         }
@@ -163,7 +163,7 @@ namespace DM2WebDB
                 string response = CVCoreHttpClient.CvHttpClient.Get(GET_ANALYTICS_ROLES_INFO, true);
                 if (!string.IsNullOrEmpty(response))
                 {
-                    rolesInfo = (DM2ContentIndexingMsg.AnalyticsRolesInfo)XmlManagedMsg.XMLDecoder.ReadXml(response, rolesInfo);
+                    rolesInfo = XmlManagedMsg.XMLDecoder.ReadXml(response, rolesInfo);
                     // A reply that decodes to null is not cached, so the next call asks the
                     // gateway again.
                     if (rolesInfo != null)

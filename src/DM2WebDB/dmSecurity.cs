@@ -130,7 +130,7 @@ namespace DM2WebDB
                     {
                         using (TextReader reader = new StringReader(response))
                         {
-                            ProcessingInstructionInfo processingInstructionInfos = (ProcessingInstructionInfo)serializer.Deserialize<ProcessingInstructionInfo>(reader);
+                            ProcessingInstructionInfo processingInstructionInfos = serializer.Deserialize<ProcessingInstructionInfo>(reader);
                             if (processingInstructionInfos != null)
                             {
                                 entity = processingInstructionInfos.user as UserEntity;
