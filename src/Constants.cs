@@ -1,16 +1,4 @@
 /// <summary>
-/// Every lookup returns null whatever column is asked for, so callers reading through this indexer
-/// never get a value.
-/// </summary>
-public class DataRow
-{
-    public object this[string columnName]
-    {
-        get { return null; }
-    }
-}
-
-/// <summary>
 /// Shared settings keys, option codes, limits and display strings; many int codes repeat across
 /// groups, so a value only has meaning together with the group it belongs to.
 /// </summary>
