@@ -9,7 +9,7 @@ namespace DM2WebDB
     /// </summary>
     public class DbHelper
     {
-        private const string GET_EXCHANGE_RETENTION_TAG_INFO = "IndexingGateway/ExecuteAppMgrSP?messageId={0}";
+        private const string EXECUTE_APP_MGR_SP = "IndexingGateway/ExecuteAppMgrSP?messageId={0}";
         private const string EXECUTE_DB_HANDLER = "IndexingGateway/ExecuteDBHandler?messageId={0}";
 
         /// <summary>
@@ -54,8 +54,7 @@ namespace DM2WebDB
         public static string ExecuteAppMgrSP(int messageId, string reqXml)
         {
             string callingFunction = "DbHelper:ExecuteAppMgrSP";
-            // The constant's name differs from its use. It holds the ExecuteAppMgrSP route.
-            string requestUrl = string.Format(GET_EXCHANGE_RETENTION_TAG_INFO, messageId);
+            string requestUrl = string.Format(EXECUTE_APP_MGR_SP, messageId);
             // Starts empty so a failed post returns "" instead of null.
             string response = "";
             try
