@@ -142,7 +142,7 @@ namespace com.pelvevel.biz
                                         // getFieldValue returning false means the field is not
                                         // set, not that it is zero.
                                         if (false == item.getFieldValue(item.getNameToFieldId("indexingFlag"), ref value))
-                                            item.indexingFlag = (int)taskReq.ciOptions;
+                                            item.indexingFlag = taskReq.ciOptions;
                                     }
                                 }
 
@@ -242,7 +242,7 @@ namespace com.pelvevel.biz
                         }
                         // Success is set only after both steps, so an exception from the queue
                         // delete skips it and goes to the catch.
-                        taskResp.status.errorCode = (int)DM2ErrorCode.DM2ErrorCode_NoError;
+                        taskResp.status.errorCode = DM2ErrorCode.DM2ErrorCode_NoError;
                     }
                     else
                     {

@@ -114,7 +114,7 @@ namespace com.pelvevel.biz.sea
                 retVal = false;
             else if (!IsJTokenNullOrEmpty(joResp[SeaConstants.SEARESTRespConsts.errorCode.ToString()]))
             {                
-                errorCode = SeaErrorCodeUtil.GetErrorCode((int)joResp[SeaConstants.SEARESTRespConsts.errorCode.ToString()], (int)errorCode);                
+                errorCode = SeaErrorCodeUtil.GetErrorCode((int)joResp[SeaConstants.SEARESTRespConsts.errorCode.ToString()], errorCode);                
                 errorMsg = (string)joResp[SeaConstants.SEARESTRespConsts.errorMsg.ToString()];
                 bool.TryParse((string)joResp[SeaConstants.SEARESTRespConsts.response.ToString()], out retVal);                
             }

@@ -49,7 +49,7 @@ namespace com.pelvevel.biz.indexing.util
                     // An empty reply is not cached, so the next call asks the gateway again.
                     if (!string.IsNullOrEmpty(response))
                     {
-                        cloudLang = (IndexServerLanguage)XMLDecoder.ReadXml(response, cloudLang);
+                        cloudLang = XMLDecoder.ReadXml(response, cloudLang);
 
                         GlobalInitializer.getLogger().DebugLvl(methodname, DM2WebLib.DM2ErrorCode.MSG_LEVEL_DEBUG1, "Adding cloud language[{0}] for the cloudID [{1}] to cache: ", cloudLang.ToString(), cloudID);
                         // Only a decoded reply is cached; later calls for the same cloud skip the

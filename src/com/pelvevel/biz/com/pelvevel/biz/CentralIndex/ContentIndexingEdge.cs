@@ -38,7 +38,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
         public IndexServerLanguage CloudLanguage { get; set; }
 
         public bool storePreviewPathInIndex = false;
-        public const uint APP_SYNC_FLAG_PREVIEW_EXTRACTION_TASK_COMPLETE = (uint)0x200;
+        public const uint APP_SYNC_FLAG_PREVIEW_EXTRACTION_TASK_COMPLETE = 0x200;
 
         public override CVSearchResp FindItemsForCI()
         {
@@ -616,7 +616,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                 }
                 else
                 {
-                    IndexLogger.Logger.DebugLvl(methodName, 1, JobId, "Update file entry as preview complete in SyncUploadCache db for localPath[{0}] returned status[{1}] .", req.ItemPath, dmInfo.UpdateFlagForFilePath(req.ItemPath, (uint)APP_SYNC_FLAG_PREVIEW_EXTRACTION_TASK_COMPLETE));
+                    IndexLogger.Logger.DebugLvl(methodName, 1, JobId, "Update file entry as preview complete in SyncUploadCache db for localPath[{0}] returned status[{1}] .", req.ItemPath, dmInfo.UpdateFlagForFilePath(req.ItemPath, APP_SYNC_FLAG_PREVIEW_EXTRACTION_TASK_COMPLETE));
                 }
             }
             catch (Exception e)
