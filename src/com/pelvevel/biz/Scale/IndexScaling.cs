@@ -339,7 +339,7 @@ namespace com.pelvevel.biz.Scale
                                                                     .ToDictionary(entry => entry.Key, entry => entry.Value);
 
                         List<string> dummyCoresList = null;
-                        var releaseResp = GetOrReleaseCommitPointForCores(succeededCoreNameToEntryMap.Values.ToList(),
+                        GetOrReleaseCommitPointForCores(succeededCoreNameToEntryMap.Values.ToList(),
                             IndexScalingConstants.CommitRequestType.release_commit_point, ref dummyCoresList);
                     }
                     GlobalInitializer.getLogger().DebugLvl("IndexScaling:PerformPreConfigure", 1, $"Failed to get commit points for cores, performing rollback");

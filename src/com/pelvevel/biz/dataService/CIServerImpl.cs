@@ -32,8 +32,7 @@ namespace com.pelvevel.biz.dataService
                 return null;
             }
 
-            List<CIServer> list = results.ToList();
-            return list;
+            return results.ToList();
         }
 
         public static List<CIServer> GetAllCIServers()
