@@ -1137,8 +1137,8 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                             subclientId,
                             commitReq,
                             resp,
-                            "Mutex_Central_Index_",
-                            1800000))
+                            Constants.CentralIndexLockPrefix,
+                            ServerConstants.MutextTimeOut))
                 {
                     Criteria.InsertNewItems(commitReq, true, true, extraParams);
                 }
