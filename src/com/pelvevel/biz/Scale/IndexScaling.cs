@@ -485,10 +485,9 @@ namespace com.pelvevel.biz.Scale
                 // The release result is ignored, so a failed release does not stop the move.
                 GetOrReleaseCommitPointForCores(requestedCoresEntry, IndexScalingConstants.CommitRequestType.release_commit_point, ref dummy);
 
-                List<int> indexServersToSync = null;
-                // indexServersToSync actually receives the ids of cores that moved successfully.
+                List<int> successfulCoreIds = null;
                 // Only whether it is non-empty matters below.
-                response = DoCoreManipulations(dbCoresResult.collections, coreToIndexFoldersMap, coresToManipulate, sourceCiServer, destinationCiServer, ref indexServersToSync);
+                response = DoCoreManipulations(dbCoresResult.collections, coreToIndexFoldersMap, coresToManipulate, sourceCiServer, destinationCiServer, ref successfulCoreIds);
 
                 // Only the name and status of each core are carried into the job record. Folders
                 // and errors are left out.
@@ -525,7 +524,7 @@ namespace com.pelvevel.biz.Scale
                 UpdateRoutingInfoInDB(currentRoutes);
                 UpdateRoutingInfoInNodes(serversList, currentRoutes);
 
-                if (indexServersToSync?.Count > 0)
+                if (successfulCoreIds?.Count > 0)
                 {
                     GlobalInitializer.getLogger().DebugLvl("IndexScaling:PerformPostConfigure", 1, $"performing sync of index server with clientId [{scaleReq.indexServerClient.clientId}] stats");
                     dmCloud cloudDBHandler = new dmCloud();
@@ -808,39 +807,38 @@ namespace com.pelvevel.biz.Scale
 
                         if (statusResp.indexFileList?.Count > 0)
                         {
-                            bool isSucceeded = false;
-                            foreach (var status1 in statusResp.indexFileList)
+                            bool hasFailedCores = false;
+                            foreach (var indexFile in statusResp.indexFileList)
                             {
                                 ScaleIndexCoreInfo coreStatus = new ScaleIndexCoreInfo()
                                 {
-                                    coreName = status1.coreName,
+                                    coreName = indexFile.coreName,
                                     err = new Error()
                                     {
-                                        errorCode = status1.status?.errorCode ?? 0,
-                                        errLogMessage = status1.status?.errorCode != 0 ? status1.status?.errorMessage : null
+                                        errorCode = indexFile.status?.errorCode ?? 0,
+                                        errLogMessage = indexFile.status?.errorCode != 0 ? indexFile.status?.errorMessage : null
                                     }
                                 };
 
                                 // A null status counts as failure because null != 0 is true.
-                                if (status1.status?.errorCode != 0)
+                                if (indexFile.status?.errorCode != 0)
                                 {
                                     GlobalInitializer.getLogger().DebugLvl("IndexSacling:GetOrReleaseCommitPointForCores", 1,
-                                        $"Core {status1.coreName} failed with error code [{status1.status?.errorCode}] and message [{status1.status?.errorMessage}]");
-                                    // Despite its name, isSucceeded is set when any core failed,
-                                    // and that ends the whole call with error 15805.
-                                    isSucceeded = true;
-                                    failedCoreNames.Add(status1.coreName);
+                                        $"Core {indexFile.coreName} failed with error code [{indexFile.status?.errorCode}] and message [{indexFile.status?.errorMessage}]");
+                                    // Any failed core ends the whole call with error 15805.
+                                    hasFailedCores = true;
+                                    failedCoreNames.Add(indexFile.coreName);
                                     coreStatus.coreStatus = EJobStatus.failed;
                                 }
                                 else
                                 {
-                                    succeededCores.Add(status1.coreName);
+                                    succeededCores.Add(indexFile.coreName);
                                     coreStatus.coreStatus = EJobStatus.success;
                                 }
                                 response.coresInfo.Add(coreStatus);
                             }
 
-                            if (isSucceeded)
+                            if (hasFailedCores)
                             {
                                 response.err.errorCode = 15805;
                                 response.err.errLogMessage = $"Failed to perform commit for cores {string.Join(",", failedCoreNames)}";
