@@ -25,22 +25,22 @@ namespace com.pelvevel.biz.indexing.util
             IndexServerLanguage cloudLang = IndexServerLanguage.LanguageNone;
             try
             {
-                object cachedJobs = null;
+                object cachedLanguage = null;
                 // Example key for cloud 7: "GET_LANGUAGE_FOR_CLOUD_ID7", with no separator before
                 // the id.
                 string keyVal = string.Format("GET_LANGUAGE_FOR_CLOUD_ID{0}", cloudID);
-                cachedJobs = CacheImpl.Get(keyVal, CacheImpl.CacheEntity.CACHEENTITY_LANG);
-                if (cachedJobs != null && cachedJobs is IndexServerLanguage)
+                cachedLanguage = CacheImpl.Get(keyVal, CacheImpl.CacheEntity.CACHEENTITY_LANG);
+                if (cachedLanguage != null && cachedLanguage is IndexServerLanguage)
                 {
 
                     GlobalInitializer.getLogger().DebugLvl(methodname, 4
-                        , string.Format("Retrieved from cache with key[{0}] and value [{1}] .", keyVal, cachedJobs));
+                        , string.Format("Retrieved from cache with key[{0}] and value [{1}] .", keyVal, cachedLanguage));
                     //found in the cache
-                    return (IndexServerLanguage)cachedJobs;
+                    return (IndexServerLanguage)cachedLanguage;
                 }
                 // A cached entry of another type is neither used nor replaced, so the method then
                 // returns LanguageNone without calling the gateway.
-                if (cachedJobs == null)
+                if (cachedLanguage == null)
                 {
                     GlobalInitializer.getLogger().DebugLvl(methodname, 4, "Request to get cloud language for cloud id: [{0}]", cloudID);
 
