@@ -128,7 +128,7 @@ namespace com.pelvevel.biz.search
         {
             if (!IsValidItem(idxitem))
             {
-                IndexBatchLogger.Logger.DebugLvl(nameof(ActionLogFileParser) + ":" + nameof(SetAttributesForAddItem), (int)IndexingMsg.LogLevel.Level1,
+                IndexBatchLogger.Logger.DebugLvl(nameof(ActionLogFileParser) + ":" + nameof(SetAttributesForAddItem), IndexingMsg.LogLevel.Level1,
                     $"Item with versionGuid: [{idxitem?.fsItem?.versionGuid}] is not valid. Hence not adding the item to solr");
                 return;
             }
@@ -216,7 +216,7 @@ namespace com.pelvevel.biz.search
         {
             if (fsItem == null || fsItem.afileId <= 0 || fsItem.afileOffset < 0)
             {
-                IndexBatchLogger.Logger.DebugLvl(nameof(ActionLogFileParser) + ":" + nameof(IsValidAFileOffset), (int)IndexingMsg.LogLevel.Level1,
+                IndexBatchLogger.Logger.DebugLvl(nameof(ActionLogFileParser) + ":" + nameof(IsValidAFileOffset), IndexingMsg.LogLevel.Level1,
                     $"Invalid archive file [{fsItem?.afileId}] offset [{fsItem?.afileOffset}] for item [{fsItem?.versionGuid}]");
                 return false;
             }

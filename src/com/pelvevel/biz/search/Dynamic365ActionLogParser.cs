@@ -135,7 +135,7 @@ namespace com.pelvevel.biz.search
         {
             if (!IsValidItem(idxitem))
             {
-                IndexBatchLogger.Logger.DebugLvl(nameof(Dynamic365ActionLogParser) + ":" + nameof(SetAttributesForAddItem), (int)IndexingMsg.LogLevel.Level1,
+                IndexBatchLogger.Logger.DebugLvl(nameof(Dynamic365ActionLogParser) + ":" + nameof(SetAttributesForAddItem), IndexingMsg.LogLevel.Level1,
                     $"Item with versionGuid: [{idxitem.fsItem.versionGuid}] is not valid. Hence not adding the item to solr. Check previous logs for exact validation failure");
                 return;
             }
@@ -248,7 +248,7 @@ namespace com.pelvevel.biz.search
             // indexed already in the deleted state with its deletion date.
             if (d365Data?.deletedTime > 0)
             {
-                IndexBatchLogger.Logger.DebugLvl(nameof(Dynamic365ActionLogParser) + ":" + nameof(SetAttributesForAddItem), (int)IndexingMsg.LogLevel.Level3,
+                IndexBatchLogger.Logger.DebugLvl(nameof(Dynamic365ActionLogParser) + ":" + nameof(SetAttributesForAddItem), IndexingMsg.LogLevel.Level3,
                     $"Setting itemState as source deleted as this document [{idxitem.fsItem.versionGuid}] is a recycle bin item");
                 contentIndexingState = Constants.CI_STATE_DELETED;
                 AddNameValue(ref nameValueMaps, Constants.DATE_DELETED_KEY, d365Data.deletedTime.ToString());

@@ -272,7 +272,7 @@ namespace com.pelvevel.biz.search
                             new Dictionary<string, IndexItem>(comparer);
 
                         GlobalInitializer.getLogger().DebugLvl(taskName,
-                            (int)LogLevel.DETAIL, "Checking presence of the parent folders");
+                            LogLevel.DETAIL, "Checking presence of the parent folders");
                         //Verify if parent folders still exist.
                         validItems = indexCriteria.SearchGUIDs(parentFolders.ToList(),
                             itemsWithParentGuid);
@@ -314,7 +314,7 @@ namespace com.pelvevel.biz.search
                         if (parentItemsWithParentGuid != null && parentItemsWithParentGuid.Count > 0)
                         {
                             GlobalInitializer.getLogger().DebugLvl(taskName,
-                           (int)LogLevel.DETAIL, "Checking presence of the files");
+                           LogLevel.DETAIL, "Checking presence of the files");
                             indexCriteria.SearchGUIDs(null, parentItemsWithParentGuid);
                         }
 
@@ -578,11 +578,11 @@ namespace com.pelvevel.biz.search
         /// </summary>
         private void PopulatePermissions(CVCentralIndexItem item, DM2ContentIndexingMsg.ShareDetails shareDetails, bool resetPermission = false)
         {
-            GlobalInitializer.getLogger().DebugLvl("SearchImpl:PopulatePermissions", (int)LogLevel.DETAIL, "PopulatePermissions entered with   resetPermissions:{0}", resetPermission);
+            GlobalInitializer.getLogger().DebugLvl("SearchImpl:PopulatePermissions", LogLevel.DETAIL, "PopulatePermissions entered with   resetPermissions:{0}", resetPermission);
 
             if (!this.IsInheritFromParent(item))
             {
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:PopulatePermissions", (int)LogLevel.DETAIL, "InheritFromParent is false. Not populating permission from parent..");
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:PopulatePermissions", LogLevel.DETAIL, "InheritFromParent is false. Not populating permission from parent..");
                 return;
             }
 
@@ -681,7 +681,7 @@ namespace com.pelvevel.biz.search
             {
                 if (GlobalInitializer.IsVerbose)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(taskName, (int)LogLevel.VERBOSE, "Request: {0}", EncodeWrapper.ToEncodedXml(itemReq));
+                    GlobalInitializer.getLogger().DebugLvl(taskName, LogLevel.VERBOSE, "Request: {0}", EncodeWrapper.ToEncodedXml(itemReq));
                 }
                 if (itemReq.indexingOptions == null)
                 {
@@ -1494,7 +1494,7 @@ namespace com.pelvevel.biz.search
 
                 if (GlobalInitializer.getLogger().GetLogLevel() >= LevelOfLogging.DEBUG_LEVEL_2)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(taskName, (int)LogLevel.DETAIL, "Collect Request  : [{0}]", EncodeWrapper.ToEncodedXml(collectReq));
+                    GlobalInitializer.getLogger().DebugLvl(taskName, LogLevel.DETAIL, "Collect Request  : [{0}]", EncodeWrapper.ToEncodedXml(collectReq));
                 }
                 // A missing transaction id is generated here and returned. The caller must use the
                 // returned id to poll or delete the batch.
@@ -1529,7 +1529,7 @@ namespace com.pelvevel.biz.search
             }
             if (GlobalInitializer.getLogger().GetLogLevel() >= LevelOfLogging.DEBUG_LEVEL_2)
             {
-                GlobalInitializer.getLogger().DebugLvl(taskName, (int)LogLevel.DETAIL, "Collect Response  : [{0}]", EncodeWrapper.ToEncodedXml(response));
+                GlobalInitializer.getLogger().DebugLvl(taskName, LogLevel.DETAIL, "Collect Response  : [{0}]", EncodeWrapper.ToEncodedXml(response));
             }
             return response;
         }
@@ -1557,7 +1557,7 @@ namespace com.pelvevel.biz.search
 
                 if (GlobalInitializer.getLogger().GetLogLevel() >= LevelOfLogging.DEBUG_LEVEL_2)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(taskName, (int)LogLevel.DETAIL, "Delete Request  : [{0}]", EncodeWrapper.ToEncodedXml(req));
+                    GlobalInitializer.getLogger().DebugLvl(taskName, LogLevel.DETAIL, "Delete Request  : [{0}]", EncodeWrapper.ToEncodedXml(req));
                 }
                 // Files go through the processor's Delete before the directory is removed
                 // recursively. A missing directory throws and is reported as 3001.
@@ -1579,7 +1579,7 @@ namespace com.pelvevel.biz.search
             }
             if (GlobalInitializer.getLogger().GetLogLevel() >= LevelOfLogging.DEBUG_LEVEL_2)
             {
-                GlobalInitializer.getLogger().DebugLvl(taskName, (int)LogLevel.DETAIL, "Delete Response  : [{0}]", EncodeWrapper.ToEncodedXml(response));
+                GlobalInitializer.getLogger().DebugLvl(taskName, LogLevel.DETAIL, "Delete Response  : [{0}]", EncodeWrapper.ToEncodedXml(response));
             }
             return response;
         }
@@ -1602,7 +1602,7 @@ namespace com.pelvevel.biz.search
 
                 if (GlobalInitializer.getLogger().GetLogLevel() >= LevelOfLogging.DEBUG_LEVEL_2)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(taskName, (int)LogLevel.DETAIL,
+                    GlobalInitializer.getLogger().DebugLvl(taskName, LogLevel.DETAIL,
                         $"Poll Request  : [{EncodeWrapper.ToEncodedXml(req)}], Time: [{DateTime.Now.ToString(System.DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss:ffff"))}]");
                 }
 
@@ -1623,7 +1623,7 @@ namespace com.pelvevel.biz.search
             }
             if (GlobalInitializer.getLogger().GetLogLevel() >= LevelOfLogging.DEBUG_LEVEL_2)
             {
-                GlobalInitializer.getLogger().DebugLvl(taskName, (int)LogLevel.DETAIL, "Poll Response  : [{0}]", EncodeWrapper.ToEncodedXml(response));
+                GlobalInitializer.getLogger().DebugLvl(taskName, LogLevel.DETAIL, "Poll Response  : [{0}]", EncodeWrapper.ToEncodedXml(response));
             }
 
             return response;
@@ -1659,7 +1659,7 @@ namespace com.pelvevel.biz.search
 
                 if (VERBOSE == true)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.VERBOSE,
+                    GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.VERBOSE,
                         "Search Request  : [{0}]",
                         EncodeWrapper.ToEncodedXml(searchReq));
                 }
@@ -1673,34 +1673,34 @@ namespace com.pelvevel.biz.search
                 }
                 if (VERBOSE == true)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.VERBOSE,
+                    GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.VERBOSE,
                         "Search Request after processing : [{0}]",
                         EncodeWrapper.ToEncodedXml(searchReq));
                 }
                 SolrBaseSearchCriteria criteria = GetSearchCriteria(searchReq.mode);
-                GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.DETAIL, "Initializing Base Search Criteria..");
+                GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.DETAIL, "Initializing Base Search Criteria..");
                 criteria.init(searchReq);
                 // Errors recorded by init skip the search. They are still returned through
                 // criteria.SearchResponse.errList.
                 if (criteria.SearchResponse.errList == null || criteria.SearchResponse.errList.Count == 0)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.VERBOSE, "Initializing Base Search Criteria completed..");
-                    GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.DETAIL, "Initiating Search...");
+                    GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.VERBOSE, "Initializing Base Search Criteria completed..");
+                    GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.DETAIL, "Initiating Search...");
                     criteria.InitiateSearch();
-                    GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.VERBOSE, "Search Initiation completed...");
+                    GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.VERBOSE, "Search Initiation completed...");
                 }
                 else
                 {
-                    GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.DETAIL, "BaseCriteria returned with error..");
+                    GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.DETAIL, "BaseCriteria returned with error..");
                 }
                 searchResp = criteria.SearchResponse;
                 sw.Stop();
-                GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.DETAIL,
+                GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.DETAIL,
                     "Total Search time :[{0}]ms", sw.ElapsedMilliseconds);
             }
             catch (CustomException cex)
             {
-                GlobalInitializer.getLogger().DebugLvl(methodName, (int)LogLevel.BRIEF, "Error in proccessing search result {0} [{1}]", cex.ErrorCode, cex.Message);
+                GlobalInitializer.getLogger().DebugLvl(methodName, LogLevel.BRIEF, "Error in proccessing search result {0} [{1}]", cex.ErrorCode, cex.Message);
                 errList.Add(new Error
                 {
                     errLogMessage = cex.Message,
@@ -2022,7 +2022,7 @@ namespace com.pelvevel.biz.search
             // An empty galaxy filter means no security scope, so the search is refused.
             if (req.advSearchGrp.galaxyFilter.Count == 0)
             {
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:getCIServerForRole", (int)LogLevel.BRIEF,
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:getCIServerForRole", LogLevel.BRIEF,
                     "Edge:Galaxy security is empty. Search cannot continue.");
                 return false;
             }
@@ -2070,7 +2070,7 @@ namespace com.pelvevel.biz.search
 
             if (req.listOfCIServer == null || req.listOfCIServer.Count == 0)
             {
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:getCIServerForRole", (int)LogLevel.BRIEF,
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:getCIServerForRole", LogLevel.BRIEF,
                     $"List of CIServer empty. Search cannot continue for subclient: [{galaxyFilter?.appIdList?.FirstOrDefault()}] and role: [{roleDetails?.Role}]");
                 return false;
             }
@@ -2128,7 +2128,7 @@ namespace com.pelvevel.biz.search
             }
             catch (CustomException ex)
             {
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetNextSearchResults", (int)LogLevel.BRIEF, "Failed to read stream results: {0}", ex.Message);
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetNextSearchResults", LogLevel.BRIEF, "Failed to read stream results: {0}", ex.Message);
                 errList.Add(new Error { errorCode = ex.ErrorCode, errLogMessage = ex.Message });
             }
             catch (Exception ex)
@@ -2146,7 +2146,7 @@ namespace com.pelvevel.biz.search
             }
             if (GlobalInitializer.getLogger().GetLogLevel() >= LevelOfLogging.DEBUG_LEVEL_10)
             {
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetNextSearchResults", (int)LogLevel.DEBUG_LEVEL_10, "Search response  : [{0}]", EncodeWrapper.ToEncodedXml(searchResp));
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetNextSearchResults", LogLevel.DEBUG_LEVEL_10, "Search response  : [{0}]", EncodeWrapper.ToEncodedXml(searchResp));
             }
             return searchResp;
         }
@@ -2293,7 +2293,7 @@ namespace com.pelvevel.biz.search
 
                 if (VERBOSE == true)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", (int)LogLevel.VERBOSE,
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", LogLevel.VERBOSE,
                         "Export Request before processing : [{0}]",
                         EncodeWrapper.ToEncodedXml(req));
                 }
@@ -2319,7 +2319,7 @@ namespace com.pelvevel.biz.search
                 }
                 if (VERBOSE == true)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", (int)LogLevel.VERBOSE,
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", LogLevel.VERBOSE,
                         "Export Request after processing : [{0}]",
                         EncodeWrapper.ToEncodedXml(req));
                 }
@@ -2331,15 +2331,15 @@ namespace com.pelvevel.biz.search
                 SolrExportCriteria exportClass =
                     ExportFactory.GetExportCriteria(expInput);
                 exportClass.init(req, searchCriteria);
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", (int)LogLevel.DETAIL, "Initiating Export...");
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", LogLevel.DETAIL, "Initiating Export...");
                 exportStream = exportClass.ExportStream();
                 if (exportStream != null)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", (int)LogLevel.VERBOSE, "Export completed...");
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", LogLevel.VERBOSE, "Export completed...");
                 }
                 else
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", (int)LogLevel.BRIEF, "Export Failed...");
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", LogLevel.BRIEF, "Export Failed...");
                 }
             }
             catch (Exception ex)
@@ -2352,7 +2352,7 @@ namespace com.pelvevel.biz.search
             finally
             {
                 sw.Stop();
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", (int)LogLevel.BRIEF,
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportSearchResults", LogLevel.BRIEF,
                     "Time taken by Export [{0}]ms", sw.ElapsedMilliseconds);
             }
 
@@ -2376,7 +2376,7 @@ namespace com.pelvevel.biz.search
 
                 if (VERBOSE == true)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", (int)LogLevel.VERBOSE,
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", LogLevel.VERBOSE,
                         "Export Request before processing : [{0}]",
                         EncodeWrapper.ToEncodedXml(req));
                 }
@@ -2397,7 +2397,7 @@ namespace com.pelvevel.biz.search
                 }
                 if (VERBOSE == true)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", (int)LogLevel.VERBOSE,
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", LogLevel.VERBOSE,
                         "Export Request after processing : [{0}]",
                         EncodeWrapper.ToEncodedXml(req));
                 }
@@ -2407,12 +2407,12 @@ namespace com.pelvevel.biz.search
                 if (searchCriteria.SearchResponse.errList == null ||
                     searchCriteria.SearchResponse.errList.Count == 0)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", (int)LogLevel.DETAIL, "Initiating ExecuteStream ...");
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", LogLevel.DETAIL, "Initiating ExecuteStream ...");
 
                     // The caller owns the returned stream and must dispose it.
                     exportStream = searchCriteria.ExecuteStream();
                     GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults",
-                        (int)LogLevel.VERBOSE,
+                        LogLevel.VERBOSE,
                         "The direct search stream has been returned to the caller");
                 }
                 else
@@ -2429,7 +2429,7 @@ namespace com.pelvevel.biz.search
             finally
             {
                 sw.Stop();
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", (int)LogLevel.BRIEF,
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:ExportRawSearchResults", LogLevel.BRIEF,
                     "Time taken by Export [{0}]ms", sw.ElapsedMilliseconds);
             }
 
@@ -2577,7 +2577,7 @@ namespace com.pelvevel.biz.search
 
                 if (VERBOSE == true)
                 {
-                    LogUtil.getLogger().DebugLvl("SearchImpl:GetImportIndexSourceSearchCriteria", (int)LogLevel.VERBOSE,
+                    LogUtil.getLogger().DebugLvl("SearchImpl:GetImportIndexSourceSearchCriteria", LogLevel.VERBOSE,
                        "Search Request after processing : [{0}]",
                        EncodeWrapper.ToEncodedXml(searchReq));
                 }
@@ -2629,7 +2629,7 @@ namespace com.pelvevel.biz.search
             if (req != null && req.advSearchGrp?.galaxyFilter?.Count > 0 && req.advSearchGrp.galaxyFilter[0]?.appIdList?.Count == 1)
             {
                 var subclientId = req.advSearchGrp.galaxyFilter[0].appIdList[0];
-                LogUtil.getLogger().DebugLvl("SearchImpl:ensureSearchServer", (int)LogLevel.VERBOSE, $"Server selection will be based on appId [{subclientId}]");
+                LogUtil.getLogger().DebugLvl("SearchImpl:ensureSearchServer", LogLevel.VERBOSE, $"Server selection will be based on appId [{subclientId}]");
                 // The full Solr URL is rebuilt when the subclient's cloud is a search engine and
                 // not an index server.
                 List<CIServer> ciServerList = GetSearchServer(subclientId, new CIServers() { listOfCIServer = req.listOfCIServer }, true/*Ensure full solr url*/);
@@ -2641,7 +2641,7 @@ namespace com.pelvevel.biz.search
             }
             else if (req != null && req.advSearchGrp?.galaxyFilter?.Count > 0 && req.advSearchGrp.galaxyFilter[0]?.appIdList?.Count > 1)
             {
-                LogUtil.getLogger().DebugLvl("SearchImpl:ensureSearchServer", (int)LogLevel.VERBOSE, $"Server selection will be based on cloudId as the request has more than 1 appids");
+                LogUtil.getLogger().DebugLvl("SearchImpl:ensureSearchServer", LogLevel.VERBOSE, $"Server selection will be based on cloudId as the request has more than 1 appids");
                 retVal = ensureCIServer(req);
             }
             else
@@ -2666,13 +2666,13 @@ namespace com.pelvevel.biz.search
             // solrRole. Any other cloud id is looked up as a list of search engines.
             if (AnalyticsEngineImpl.IsValidCloud(cloudId))
             {
-                LogUtil.getLogger().DebugLvl("SearchImpl:GetSearchServer", (int)LogLevel.VERBOSE, $"{cloudId} is a index server cloud Id. So fetching the server information based on {appId} and its role");
+                LogUtil.getLogger().DebugLvl("SearchImpl:GetSearchServer", LogLevel.VERBOSE, $"{cloudId} is a index server cloud Id. So fetching the server information based on {appId} and its role");
                 solrRole = SearchUtils.GetRoleName(appId);
                 retIndexServers = GetCIServer(appId, cloudId, entities, true, 0);
             }
             else
             {
-                LogUtil.getLogger().DebugLvl("SearchImpl:GetSearchServer", (int)LogLevel.VERBOSE, $"{cloudId} is a search engine cloud Id or invalid cloud. Try to find the server information from list of search engines");
+                LogUtil.getLogger().DebugLvl("SearchImpl:GetSearchServer", LogLevel.VERBOSE, $"{cloudId} is a search engine cloud Id or invalid cloud. Try to find the server information from list of search engines");
                 retIndexServers = dataService.CIServerImpl.getCIServersByCloudId(cloudId);
                 if (retIndexServers != null && ensureFullSolrUrl == true)
                 {
@@ -2796,7 +2796,7 @@ namespace com.pelvevel.biz.search
                     retVal.errorCode = CVResponse.ERRCODE_INVALID_TOKEN;
                     retVal.errorMessage = "Token " + token + " not present in cache with valid response";
                 }
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetIndexOperationStatus", (int)LogLevel.DEBUG_LEVEL_10,
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetIndexOperationStatus", LogLevel.DEBUG_LEVEL_10,
                     $"Indexoperation token [{token}] status = [{retVal.status}] error = [{retVal.errorCode}] [{retVal.errorMessage}] ");
             }
             catch (Exception ex)
@@ -2857,7 +2857,7 @@ namespace com.pelvevel.biz.search
                 if (req.isjobIdSet)
                 {
                     jobId = req.jobId;
-                    GlobalInitializer.getLogger().DebugLvl(method, (int)LogLevel.BRIEF, "Received JobId {0} reparation request.", jobId);
+                    GlobalInitializer.getLogger().DebugLvl(method, LogLevel.BRIEF, "Received JobId {0} reparation request.", jobId);
                 }
 
                 foreach (var subclientInfo in req.scInfo)
@@ -3238,7 +3238,7 @@ namespace com.pelvevel.biz.search
             finally
             {
                 sw.Stop();
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:CompareResults", (int)LogLevel.BRIEF,
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:CompareResults", LogLevel.BRIEF,
                     "Time taken by CompareResults [{0}]ms", sw.ElapsedMilliseconds);
             }
 
@@ -3484,7 +3484,7 @@ namespace com.pelvevel.biz.search
                 if (req.isrecoveryPointSet == true && req.recoveryPoint.recoveryPointId > 0)
                 {
                     cisvr.recoveryPointId = recPointId = req.recoveryPoint.recoveryPointId;
-                    ExchangeIndexLogger.Logger.DebugLvl(taskName, (int)LogLevel.BRIEF, "Exchange retention request for the PIT recovery point.");
+                    ExchangeIndexLogger.Logger.DebugLvl(taskName, LogLevel.BRIEF, "Exchange retention request for the PIT recovery point.");
                 }
                 else
                 {
@@ -3722,7 +3722,7 @@ namespace com.pelvevel.biz.search
                     pollTaskResp = AsyncTaskReqHandler.getTaskStatus(pollTaskReq);
                     if (pollTaskResp.searchAndUpdateResp?.numFound > 0 && bFoundResultsLogged == false)
                     {
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:DoSearchAndUpdate", (int)LogLevel.DEBUG_LEVEL_10, $"TaskId {asyncTaskResp.taskId} numFound {pollTaskResp.searchAndUpdateResp.numFound} numUpdated {pollTaskResp.searchAndUpdateResp.numUpdated}");
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:DoSearchAndUpdate", LogLevel.DEBUG_LEVEL_10, $"TaskId {asyncTaskResp.taskId} numFound {pollTaskResp.searchAndUpdateResp.numFound} numUpdated {pollTaskResp.searchAndUpdateResp.numUpdated}");
                         bFoundResultsLogged = true;
                     }
                 } while (pollTaskResp.state == AsyncTaskState.INITIATED
