@@ -80,7 +80,7 @@ namespace com.pelvevel.biz.search
             string toAgeQuery = DocsQuery(DocumentType.EMAIL, mailboxGUID, "NOT " + AGED_KEY + ":true",
                 Constants.MODIFIED_TIME_KEY + ":[* TO " + cutOffTime + "}");
             QueryLayer.Fields = new List<string> { Constants.CONTENT_ID_KEY };
-            foreach (JObject[] mails in SolrLayer.ExecuteAll(toAgeQuery, 1000).ToList().Chunk(1000))
+            foreach (JObject[] mails in SolrLayer.ExecuteAll(toAgeQuery, ScanPageSize).ToList().Chunk(1000))
             {
                 SolrLayer.Update(new JArray(mails.Select(mail => new JObject
                 {

@@ -108,7 +108,7 @@ namespace com.pelvevel.biz.search
             {
                 mode = PreviewContentMode.REDACTION;
             }
-            else if (this.RecallAppType == 33)
+            else if (this.RecallAppType == APPTYPECONSTANTS.CV_APPTYPE_FILE_SYSTEM)
             {
                 mode = PreviewContentMode.Ignore;
             }
@@ -889,7 +889,7 @@ namespace com.pelvevel.biz.search
             if (Utilities.isEmailTypeIDA(previewInputs.previewSecFields.AppTypeId, previewInputs.dataType)
                 && (!Utilities.isLotusNotesTypeIDA(previewInputs.previewSecFields.AppTypeId)))
             {
-                previewInputs.recallAppType = 56;
+                previewInputs.recallAppType = APPTYPECONSTANTS.CV_APPTYPE_EXCHANGE_MAILBOX;
             }
             else if (Utilities.isCloudTypeIDA(previewInputs.previewSecFields.AppTypeId))
             {
@@ -897,11 +897,11 @@ namespace com.pelvevel.biz.search
             }
             else if (Utilities.isSharePointTypeIDA(previewInputs.previewSecFields.AppTypeId))
             {
-                previewInputs.recallAppType = 78;
+                previewInputs.recallAppType = APPTYPECONSTANTS.CV_APPTYPE_SHAREPOINT;
             }
             else if (Utilities.isFileSystemTypeIDA(previewInputs.previewSecFields.AppTypeId))
             {
-                previewInputs.recallAppType = 33;
+                previewInputs.recallAppType = APPTYPECONSTANTS.CV_APPTYPE_FILE_SYSTEM;
             }
         }
 

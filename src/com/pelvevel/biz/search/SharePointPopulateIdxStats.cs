@@ -144,7 +144,7 @@ namespace com.pelvevel.biz.search
 
                 AppMsg.GenericResp appresp = new AppMsg.GenericResp();
                 DM2WebDB.DbHelper.ExecuteAppMgrSP(
-                    821376578,
+                    SET_IDX_STATS_MESSAGE_ID,
                     mailboxStats,
                     appresp);
                 idxStatsList.Clear();
