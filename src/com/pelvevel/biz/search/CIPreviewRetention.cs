@@ -261,8 +261,7 @@ namespace com.pelvevel.biz.search
             QueryLayer.SortFields = new Dictionary<string, int>() { { "EXTRACTING_AT", 1 } };
             QueryLayer.Fields = new List<string> { "CONTENTID", "PREVIEW_PATH" };
             var query = QueryLayer.BuildQuery(BaseQry, QueryOperator.AND);
-            var searchResult = QueryLayer.Execute(query, PER_BATCH_COUNT);
-            return searchResult;
+            return QueryLayer.Execute(query, PER_BATCH_COUNT);
         }
 
         protected void PruneOneBatchPreview(string custodian, List<GResultItem> resultSet, long batchIndex, long partitionIndex)
@@ -639,7 +638,7 @@ namespace com.pelvevel.biz.search
                 if (!string.IsNullOrEmpty(xml))
                 {
                     FilePath path = new FilePath();
-                    path = (FilePath)XMLDecoder.ReadXml(xml, path);
+                    path = XMLDecoder.ReadXml(xml, path);
                     pathObj = CVPreviewPath.GetPreviewPathObject(path);
                 }
             }
