@@ -20,7 +20,7 @@ namespace com.pelvevel.biz.search
         private string docId;
         private string attachmentId;
         private string parentId;
-        private string htmlString;
+        private string url;
         private int cloudId;
         /// <summary>
         /// These three start as empty strings, so a request with no GUID, path or MIME type field
@@ -311,8 +311,8 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public string URL
         {
-            get { return htmlString; }
-            set { htmlString = value; }
+            get { return url; }
+            set { url = value; }
         }
 
         public string MimeType
