@@ -154,7 +154,7 @@ namespace com.pelvevel.biz.search
                         Dictionary<string, AppMsg.NameValueMaps> customProperties = new Dictionary<string, AppMsg.NameValueMaps>(comparer);
                         PathImpl pathImpl =
                             new PathImpl(new dmClient().GetDelimiter(itemReq.appId.subclientId));
-                        Dictionary<string, string> external2externalGuidPair = new Dictionary<string, string>(comparer);
+                        Dictionary<string, string> path2externalGuidPair = new Dictionary<string, string>(comparer);
 
                         // Runs before the main loop because, with fixPath set, AdjustProperties
                         // rewrites itemPath from the parent's stored folder path. Every path read
@@ -232,7 +232,7 @@ namespace com.pelvevel.biz.search
                                     {
                                         // A duplicate path throws here as well, and is reported as
                                         // an invalid item path.
-                                        external2externalGuidPair.Add(currentpath, item.externalGuid);
+                                        path2externalGuidPair.Add(currentpath, item.externalGuid);
                                     }
                                     // Remove parentFolders that is also file, else it will be created
                                     // as folder later.
@@ -330,7 +330,7 @@ namespace com.pelvevel.biz.search
                             customProperties,
                             itemReq.tranClientId.ToString(), !itemReq.noCommit,
                             itemReq.opType == IndexOperationType.ADHOC_RESTORE, itemReq.indexingOptions, itemReq.opType,
-                            external2externalGuidPair);
+                            path2externalGuidPair);
 
                         // Item already exist when not expected to
                         if (indexCriteria.PopulateAllDocuments(responseItems, idxItemResp) && itemReq.opType == IndexOperationType.DEFAULT)
@@ -865,7 +865,7 @@ namespace com.pelvevel.biz.search
                             opType = updateReq.opType,
                             indexingOptions = updateReq.indexingOptions
                         };
-                        CVCentralIndexItemReq updatePathResp = new CVCentralIndexItemReq
+                        CVCentralIndexItemReq updatePathReq = new CVCentralIndexItemReq
                         {
                             appId = updateReq.appId,
                             noCommit = updateReq.noCommit,
@@ -875,7 +875,7 @@ namespace com.pelvevel.biz.search
                         if (updateReq.indexItems != null)
                         {
                             updateItemReq.indexItems = new List<CVCentralIndexItem>();
-                            updatePathResp.indexItems = new List<CVCentralIndexItem>();
+                            updatePathReq.indexItems = new List<CVCentralIndexItem>();
 
                             // Items with a guid and no oldProperties are treated as moves or
                             // renames. All others go through a metadata update.
@@ -884,7 +884,7 @@ namespace com.pelvevel.biz.search
                                 if (string.IsNullOrEmpty(item.guid) == false
                                     && item.oldProperties == null)
                                 {
-                                    updatePathResp.indexItems.Add(item);
+                                    updatePathReq.indexItems.Add(item);
                                 }
                                 else
                                 {
@@ -896,11 +896,11 @@ namespace com.pelvevel.biz.search
                         }
                         // Moves run before metadata updates, so a metadata change in the same
                         // request applies to the item at its new path.
-                        if (updatePathResp != null
-                            && updatePathResp.indexItems != null
-                            && updatePathResp.indexItems.Count > 0)
+                        if (updatePathReq != null
+                            && updatePathReq.indexItems != null
+                            && updatePathReq.indexItems.Count > 0)
                         {
-                            MoveOrRenameItems(updatePathResp);
+                            MoveOrRenameItems(updatePathReq);
                         }
                         CentralIndexSearchCriteria indexSearchCriteria =
                             CentralIndexSearchCriteria.Create(updateReq.appId.subclientId,
