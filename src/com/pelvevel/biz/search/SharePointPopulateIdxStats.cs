@@ -77,13 +77,13 @@ namespace com.pelvevel.biz.search
             }
 
             SharePointIndexSearchCriteria idxSearchCriteria = new SharePointIndexSearchCriteria((int)subclient, SearchImpl.GetCIServer((int)subclient, 0));
-            var allUsers = idxSearchCriteria.GetSiteGUIDs();
+            var siteGUIDs = idxSearchCriteria.GetSiteGUIDs();
 
             for (int i = 0; ;)
             {
                 // Skip/Take re-enumerates the site list on each page; an empty page ends the loop,
                 // so the offset advances by the actual page size.
-                Dictionary<String, IdxStats> idxStats = allUsers.Skip(i).Take(100).ToList().ToDictionary(key => key, key => new IdxStats()
+                Dictionary<String, IdxStats> idxStats = siteGUIDs.Skip(i).Take(100).ToList().ToDictionary(key => key, key => new IdxStats()
                 {
                     subclientId = this.subclient,
                     mailboxGUID = key
