@@ -20,7 +20,7 @@ namespace com.pelvevel.biz.search
         private string docId;
         private string attachmentId;
         private string parentId;
-        private string htmlString;
+        private string url;
         private int cloudId;
         /// <summary>
         /// These three start as empty strings, so a request with no GUID, path or MIME type field
@@ -108,7 +108,7 @@ namespace com.pelvevel.biz.search
             {
                 mode = PreviewContentMode.REDACTION;
             }
-            else if (this.RecallAppType == 33)
+            else if (this.RecallAppType == APPTYPECONSTANTS.CV_APPTYPE_FILE_SYSTEM)
             {
                 mode = PreviewContentMode.Ignore;
             }
@@ -311,8 +311,8 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public string URL
         {
-            get { return htmlString; }
-            set { htmlString = value; }
+            get { return url; }
+            set { url = value; }
         }
 
         public string MimeType
@@ -889,7 +889,7 @@ namespace com.pelvevel.biz.search
             if (Utilities.isEmailTypeIDA(previewInputs.previewSecFields.AppTypeId, previewInputs.dataType)
                 && (!Utilities.isLotusNotesTypeIDA(previewInputs.previewSecFields.AppTypeId)))
             {
-                previewInputs.recallAppType = 56;
+                previewInputs.recallAppType = APPTYPECONSTANTS.CV_APPTYPE_EXCHANGE_MAILBOX;
             }
             else if (Utilities.isCloudTypeIDA(previewInputs.previewSecFields.AppTypeId))
             {
@@ -897,11 +897,11 @@ namespace com.pelvevel.biz.search
             }
             else if (Utilities.isSharePointTypeIDA(previewInputs.previewSecFields.AppTypeId))
             {
-                previewInputs.recallAppType = 78;
+                previewInputs.recallAppType = APPTYPECONSTANTS.CV_APPTYPE_SHAREPOINT;
             }
             else if (Utilities.isFileSystemTypeIDA(previewInputs.previewSecFields.AppTypeId))
             {
-                previewInputs.recallAppType = 33;
+                previewInputs.recallAppType = APPTYPECONSTANTS.CV_APPTYPE_FILE_SYSTEM;
             }
         }
 
