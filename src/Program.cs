@@ -56,7 +56,7 @@ namespace Backend
                 IndexingService service = IndexingServiceFactory.CreateService();
                 service.QueryParams = context.Request.Query.ToDictionary(q => q.Key, q => q.Value.ToString());
                 object[] arguments = operation.GetParameters().Select(p => p.ParameterType == typeof(string)
-                    ? (object)context.Request.Query[p.Name].FirstOrDefault()
+                    ? context.Request.Query[p.Name].FirstOrDefault()
                     : XMLDecoder.ReadXml(body, Activator.CreateInstance(p.ParameterType))).ToArray();
                 result = operation.Invoke(service, arguments);
             }

@@ -133,7 +133,7 @@ namespace DM2WebDB
                             ProcessingInstructionInfo processingInstructionInfos = serializer.Deserialize<ProcessingInstructionInfo>(reader);
                             if (processingInstructionInfos != null)
                             {
-                                entity = processingInstructionInfos.user as UserEntity;
+                                entity = processingInstructionInfos.user;
                             }
                         }
                         GlobalInitializer.getLogger().DebugLvl("dmSecurity:GetLoggedInUserInfo", 4, "Adding LoggedInUserInfo to cache");

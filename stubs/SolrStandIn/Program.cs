@@ -150,7 +150,7 @@ namespace SolrStandIn
             }).ToList();
             var reply = new XElement("SolrIndexBackup",
                 names.Count == 0 ? Err("error", -1, "No core given in the request") : Err("error", 0, ""),
-                new XElement("indexFileList", files.Count == 0 ? (object)"" : files));
+                new XElement("indexFileList", files.Count == 0 ? "" : files));
             return Results.Text(reply.ToString(SaveOptions.DisableFormatting), "application/xml");
         }
     }
