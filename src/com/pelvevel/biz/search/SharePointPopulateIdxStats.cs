@@ -123,30 +123,7 @@ namespace com.pelvevel.biz.search
 
                 // The whole batch is written under the first entry's subclient, which holds
                 // because one processor only queues stats for its own subclient.
-                IdxStats idx = idxStatsList[0];
-                IndexingMsg.SetOffice365MailboxIdxStats mailboxStats = new IndexingMsg.SetOffice365MailboxIdxStats()
-                {
-                    subclientId = idx.subclientId,
-                    collectionTime = (UInt64)(Pelvevel.Utils.Helpers.DateTimeToUnixTime(DateTime.UtcNow)),
-                    stats = new List<IndexingMsg.MailboxStats>()
-                };
-
-                foreach (var stat in idxStatsList)
-                {
-                    mailboxStats.stats.Add(new IndexingMsg.MailboxStats()
-                    {
-                        mbxGUID = stat.mailboxGUID,
-                        size = stat.applicationSize,
-                        itemsIndexed = stat.noOfItemsIndexed,
-                        itemsContentIndexed = stat.noOfItemsContentIndexed
-                    });
-                }
-
-                AppMsg.GenericResp appresp = new AppMsg.GenericResp();
-                DM2WebDB.DbHelper.ExecuteAppMgrSP(
-                    SET_IDX_STATS_MESSAGE_ID,
-                    mailboxStats,
-                    appresp);
+                SaveIdxStats(idxStatsList[0].subclientId, idxStatsList);
                 idxStatsList.Clear();
             }
         }
